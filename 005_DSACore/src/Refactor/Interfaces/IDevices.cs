@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using DSACore.Refactor.Models;
+
+namespace DSACore.Refactor.Interfaces
+{
+    /// <summary>
+    /// Reads the devices attached to the computer.
+    /// </summary>
+    public interface IDevices
+    {
+        Task<List<Device>> GetDevices();
+    }
+}

@@ -1,0 +1,7 @@
+namespace BelviTec.repository
+{
+    public interface IDirectorySelector
+    {
+        string GetDirectory(string CurrentSelectedDirectory);
+    }
+}

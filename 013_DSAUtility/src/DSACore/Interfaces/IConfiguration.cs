@@ -1,0 +1,12 @@
+using DSACore.WcfModels;
+
+namespace DSACore.Interfaces
+{
+    /// <summary>
+    /// GetVersion returns non-null details or throws.
+    /// </summary>
+    public interface IConfiguration
+    {
+        DsaVersionDetails GetVersion();
+    }
+}

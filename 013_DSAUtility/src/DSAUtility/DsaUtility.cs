@@ -1,0 +1,9 @@
+namespace DSAUtility
+{
+  public static class DsaUtility
+  {
+    public static RegistryController Registry { get; } = RegistryController.GetInstance();
+    public static DownloadController Download { get; } = DownloadController.GetInstance();
+    public static LoggingController Logging { get; } = LoggingController.GetInstance();
+  }
+}
