@@ -6,8 +6,7 @@ using System.Text.RegularExpressions;
 using System.Data;
 
 using Intel.DCA.Common;
-using Intel.DCA.Common.FrameworkConfig;
-using Intel.DCA.Common.SvcLogger;
+using static Intel.DCA.Common.SvcLogger;
 using AnalyzerTask;
 
 namespace WifiAnalyzer

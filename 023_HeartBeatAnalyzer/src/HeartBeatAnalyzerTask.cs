@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using AnalyzerTask;
-using Intel.DCA.Common.SvcLogger;
+using static Intel.DCA.Common.SvcLogger;
 using Intel.DCA.Common;
 
 namespace HeartBeatAnalyzer

@@ -188,7 +188,7 @@ namespace AnalyzerTask
             {
                 // Read before taking the lock so the task's own work does not run while the
                 // scheduler is locked.
-                string version = task.GetATLAssemblyVersion();
+                string version = task.GetATLAssemblyVersion().ToString();
                 lock (_lock)
                 {
                     if (_tasks.ContainsKey(task.Id))

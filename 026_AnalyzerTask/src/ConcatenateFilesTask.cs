@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 
 using System.IO;
-using Intel.DCA.Analyzer;
 using Intel.DCA.Common;
 using System.Security.Cryptography;
 using static Intel.DCA.Common.CommonHelper;
@@ -183,7 +182,11 @@ namespace AnalyzerTask
             try
             {
                 DirectoryInfo fromdi = new DirectoryInfo(concatFromFolder);
-                FileInfo[] getFromTdt = fromdi.GetFiles(fromFilenames);
+                // The mask matches names in any case and in name order, as on Windows: the masks are
+                // lower-cased while the collected files have upper-case names.
+                FileInfo[] getFromTdt = fromdi.GetFiles().Where(f => System.Text.RegularExpressions.Regex.IsMatch(f.Name,
+                    "^" + System.Text.RegularExpressions.Regex.Escape(fromFilenames).Replace(@"\*", ".*") + "$",
+                    System.Text.RegularExpressions.RegexOptions.IgnoreCase)).OrderBy(f => f.Name).ToArray();
                 if (getFromTdt.GetLength(0) < 1) return; 
 
                 // OpenOrCreate does not truncate, so an existing longer file with the same name

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Intel.DCA.Analyzer;
 using Intel.DCA.Common;
 using System.Security.Cryptography;
 using static Intel.DCA.Common.CommonHelper;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Intel.DCA.Analyzer;
 using Intel.DCA.Common;
 using System.Security.Cryptography;
 using static Intel.DCA.Common.CommonHelper;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Intel.DCA.Common;
-using Intel.DCA.Common.SvcLogger;
+using static Intel.DCA.Common.SvcLogger;
 using AnalyzerTask;
 
 namespace DevUseAnalyzer

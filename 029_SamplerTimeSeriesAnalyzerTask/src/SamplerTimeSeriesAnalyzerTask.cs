@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using AnalyzerTask;
 
 using Intel.DCA.Common;
-using Intel.DCA.Common.SvcLogger;
+using static Intel.DCA.Common.SvcLogger;
 
 namespace SamplerTimeSeriesAnalyzerTask
 {

@@ -5,7 +5,6 @@ using System.Data;
 using System.Security.Principal;
 using System.Collections.Generic;
 using AnalyzerTask;
-using LTTaskHost;
 using System.ServiceProcess;
 using System.Linq;
 

@@ -1,6 +1,6 @@
 using System;
 using Intel.DCA.Common;
-using Intel.DCA.Common.SvcLogger;
+using static Intel.DCA.Common.SvcLogger;
 using AnalyzerTask;
 using System.Collections.Generic;
 using System.IO;

@@ -6,7 +6,7 @@ namespace HWMetaAnalyzer
     using System.Linq;
     using System.Text;
     using Intel.DCA.Common;
-    using Intel.DCA.Common.SvcLogger;
+    using static Intel.DCA.Common.SvcLogger;
 
     /// <summary>
     /// ATL task to analyze data from HW_META IDT collector

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using AnalyzerTask;
 using Intel.DCA.Common;
-using Intel.DCA.Common.SvcLogger;
+using static Intel.DCA.Common.SvcLogger;
 using System.Data;
 
 namespace OSSystemAnalyzerTask

@@ -1,0 +1,110 @@
+-- Example rows for a database made from schema.sql: one collector session of four hours with
+-- samples for each analyzer task that LTTaskHost runs (README, "The analyzer tasks and their host").
+--   sqlite3 idc.sqlite < schema.sql && sqlite3 idc.sqlite < example.sql
+
+INSERT INTO DB_META_DATA ("KEY", VALUE, SESSION_ID) VALUES
+    ('OPEN_TIME_UTC', '2024-03-04 08:00:00', 1), ('CLOSE_TIME_UTC', '2024-03-04 12:00:00', 1),
+    ('OPEN_TIME_LOCAL', '2024-03-04 09:00:00', 1), ('CLOSE_TIME_LOCAL', '2024-03-04 13:00:00', 1);
+
+INSERT INTO INPUT_LIBRARIES (ID_INPUT_LIBRARY, NAME, FILE_NAME, VERSION, SESSION_ID) VALUES
+    (1, 'WIFI', 'wifi.dll', '1.0', 1), (2, 'FGWND', 'fgwnd.dll', '1.0', 1), (3, 'HEARTBEAT', 'heartbeat.dll', '1.0', 1),
+    (4, 'DEVINTERFACE', 'devinterface.dll', '1.0', 1), (5, 'QNR_SAMPLER', 'sampler.dll', '1.0', 1),
+    (6, 'OSIL', 'osil.dll', '1.0', 1), (7, 'PROCESS', 'process.dll', '1.0', 1), (8, 'SGX', 'sgx.dll', '1.0', 1),
+    (9, 'HWIL', 'hwil.dll', '1.0', 1);
+
+INSERT INTO INPUTS (ID_INPUT, ID_INPUT_LIBRARY, INPUT_NAME, INPUT_DESCRIPTION, SESSION_ID) VALUES
+    (10, 1, 'INTERFACE_NAME', 'NET:WIFI:AP:CONNECTED\INTERFACE_NAME::', 1),
+    (11, 1, 'STATE', 'NET:WIFI:INTERFACE:STATE::', 1),
+    (12, 1, 'BSSID', 'NET:WIFI:AP:CONNECTED\BSSID::', 1),
+    (13, 1, 'SECURITY', 'NET:WIFI:AP:CONNECTED\SECURITY::', 1),
+    (14, 1, 'LINK_SPEED', 'NET:WIFI:AP:CONNECTED\LINK_SPEED:Kbps:', 1),
+    (15, 1, 'CYPHER', 'NET:WIFI:AP:CONNECTED\CYPHER_ALGORITHM::', 1),
+    (16, 1, 'AUTHENTICATION', 'NET:WIFI:AP:CONNECTED\AUTHENTICATION_ALGORITHM::', 1),
+    (17, 1, 'LEVEL', 'NET:WIFI:AP:CONNECTED\LEVEL:%:', 1),
+    (18, 1, 'ERROR', 'NET:WIFI:INTERFACE:ERROR::', 1),
+    (20, 2, 'NAME', 'OS:FOREGROUND::NAME::', 1),
+    (21, 2, 'WINDOW_WIDTH', 'OS:FOREGROUND::WINDOW_WIDTH:PIXEL:', 1),
+    (22, 2, 'WINDOW_HEIGHT', 'OS:FOREGROUND::WINDOW_HEIGHT:PIXEL:', 1),
+    (23, 2, 'DESKTOP_SURFACE', 'OS:FOREGROUND::DESKTOP_SURFACE:PIXEL:', 1),
+    (30, 3, 'TASK', 'HEART::BEAT:TASK::', 1),
+    (31, 3, 'SERVICE', 'HEART::BEAT:SERVICE::', 1),
+    (40, 4, '2_IN_1_STATE', 'DEVINTERFACE:::2_IN_1_STATE::', 1),
+    (41, 4, 'DEV_GUID', 'DEVINTERFACE:::DEV_GUID::', 1),
+    (42, 4, 'DEVICE_HW_NAME', 'DEVINTERFACE:::DEVICE_HW_NAME::', 1),
+    (43, 4, 'DEVICE_FRIENDLY_NAME', 'DEVINTERFACE:::DEVICE_FRIENDLY_NAME::', 1),
+    (44, 4, 'STATUS', 'DEVINTERFACE:::STATUS::', 1),
+    (50, 5, 'IA_FREQ', 'IA_FREQ', 1),
+    (51, 5, 'GT_FREQ', 'GT_FREQ', 1),
+    (60, 6, 'BYTES_RECEIVED', 'OS:NETWORK INTERFACE::BYTES RECEIVED/SEC::eth0', 1),
+    (61, 6, 'BYTES_SENT', 'OS:NETWORK INTERFACE::BYTES SENT/SEC::eth0', 1),
+    (62, 6, 'MOTHERBOARD', 'OS:QUERY::MOTHERBOARD::', 1),
+    (63, 6, 'BIOS_VERSION', 'OS:REGISTRY::BIOS_VERSION::', 1),
+    (70, 7, 'EXECNAME', 'OS::PROCESS:EXECNAME::', 1),
+    (71, 7, 'FILENAME', 'OS::PROCESS:FILENAME::', 1),
+    (72, 7, 'VERSION', 'OS::PROCESS:VERSION::', 1),
+    (73, 7, 'RUNNING_TIME', 'OS::PROCESS:RUNNING_TIME:MS:', 1),
+    (74, 7, 'IOREAD', 'OS::PROCESS:IOREAD:BYTES:', 1),
+    (75, 7, 'USER', 'OS::PROCESS:USER:SECS:', 1),
+    (76, 7, 'PEAK_WORKSET_SIZE', 'OS::PROCESS:PEAK_WORKSET_SIZE:KBYTES:', 1),
+    (80, 8, 'CPUID_FEATURE', 'HW:SGX::CPUID_FEATURE::', 1),
+    (81, 8, 'CPUID_FEATURE_VERSION', 'HW:SGX::CPUID_FEATURE_VERSION::', 1),
+    (82, 8, 'IS_CAPABLE', 'HW:SGX::IS_CAPABLE::', 1),
+    (83, 8, 'CAP_GET_STATUS', 'HW:SGX::CAP_GET_STATUS::', 1),
+    (90, 9, 'TJ_MAX', 'HW_META:::TJ_MAX::', 1),
+    (91, 9, 'BASETDP', 'HW_META:::BASETDP:WATTS:', 1),
+    (92, 9, 'IA_LFM_MHZ', 'HW_META:::IA_LFM_MHZ::', 1),
+    (93, 9, 'IA_MAX_NON_TURBO_FREQ_MHZ', 'HW_META:::IA_MAX_NON_TURBO_FREQ_MHZ::', 1),
+    (94, 9, 'C0', 'HW::CORE:C0:PERCENT:', 1),
+    (95, 9, 'TEMPERATURE', 'HW::CORE:TEMPERATURE:CENTIGRADE:', 1),
+    (96, 9, 'AVG_FREQ', 'HW::CORE:AVG_FREQ:MHZ:', 1),
+    (97, 9, 'PACKAGE_RAP', 'HW::PACKAGE:RAP:WATTS:', 1),
+    (98, 9, 'PSYS_RAP', 'HW:::PSYS_RAP:WATTS:', 1),
+    (99, 9, 'GT_FREQ', 'HW:::GT_FREQ:MHZ:', 1);
+
+INSERT INTO COUNTERS_STRING_TIME_DATA (MEASUREMENT_TIME, ID_INPUT, VALUE, PRIVATE_DATA, SESSION_ID) VALUES
+    ('2024-03-04 09:00:00', 10, 'Wireless-AC 9560', 0, 1),
+    ('2024-03-04 09:00:00', 11, 'CONNECTED', 0, 1),
+    ('2024-03-04 10:00:00', 11, 'DISCONNECTED', 0, 1),
+    ('2024-03-04 09:00:00', 12, 'ab:cd:ef:12:34:56', 0, 1),
+    ('2024-03-04 09:30:00', 18, 'AUTH_TIMEOUT', 0, 1),
+    ('2024-03-04 09:00:00', 20, 'notepad.exe', 100, 1),
+    ('2024-03-04 09:30:00', 20, 'game.exe', 200, 1),
+    ('2024-03-04 09:00:00', 41, '{5a2e}', 1, 1), ('2024-03-04 09:00:00', 42, 'USB\VID_046D', 1, 1),
+    ('2024-03-04 09:00:00', 43, 'USB Mouse', 1, 1),
+    ('2024-03-04 10:00:00', 41, '{5a2e}', 1, 1), ('2024-03-04 10:00:00', 42, 'USB\VID_046D', 1, 1),
+    ('2024-03-04 10:00:00', 43, 'USB Mouse', 1, 1),
+    ('2024-03-04 09:00:00', 62, 'Manufacturer=Contoso' || char(1) || 'Product=X1', 0, 1),
+    ('2024-03-04 09:00:00', 63, 'Version=1.2.3', 0, 1),
+    ('2024-03-04 09:00:00', 70, 'notepad.exe', 100, 1),
+    ('2024-03-04 09:00:00', 71, 'C:\Windows\notepad.exe', 100, 1),
+    ('2024-03-04 09:00:00', 72, '10.0', 100, 1);
+
+INSERT INTO COUNTERS_ULL_TIME_DATA (MEASUREMENT_TIME, ID_INPUT, VALUE, PRIVATE_DATA, SESSION_ID) VALUES
+    ('2024-03-04 09:00:00', 13, 1, 0, 1), ('2024-03-04 09:00:00', 14, 866000, 0, 1),
+    ('2024-03-04 09:00:00', 15, 4, 0, 1), ('2024-03-04 09:00:00', 16, 7, 0, 1),
+    ('2024-03-04 09:00:00', 17, 80, 0, 1),
+    ('2024-03-04 09:00:00', 21, 800, 100, 1), ('2024-03-04 09:00:00', 22, 600, 100, 1),
+    ('2024-03-04 09:30:00', 21, 1920, 200, 1), ('2024-03-04 09:30:00', 22, 1080, 200, 1),
+    ('2024-03-04 09:00:00', 23, 2073600, 0, 1),
+    ('2024-03-04 09:00:00', 30, 1, 0, 1), ('2024-03-04 09:00:05', 30, 1, 0, 1),
+    ('2024-03-04 09:00:10', 30, 1, 0, 1), ('2024-03-04 09:00:00', 31, 1, 0, 1),
+    ('2024-03-04 09:00:00', 40, 2, 0, 1), ('2024-03-04 10:00:00', 40, 3, 0, 1),
+    ('2024-03-04 09:00:00', 44, 1, 1, 1), ('2024-03-04 10:00:00', 44, 2, 1, 1),
+    ('2024-03-04 09:00:00', 50, 2400, 1, 1), ('2024-03-04 09:00:00', 51, 300, 1, 1),
+    ('2024-03-04 09:00:00', 73, 60000, 100, 1), ('2024-03-04 09:00:00', 74, 4096, 100, 1),
+    ('2024-03-04 09:00:00', 76, 2048, 100, 1),
+    ('2024-03-04 09:00:00', 80, 1, 0, 1), ('2024-03-04 09:00:00', 81, 2, 0, 1),
+    ('2024-03-04 09:00:00', 82, 1, 0, 1), ('2024-03-04 09:00:00', 83, 0, 0, 1);
+
+INSERT INTO COUNTERS_DOUBLE_TIME_DATA (MEASUREMENT_TIME, ID_INPUT, VALUE, PRIVATE_DATA, SESSION_ID) VALUES
+    ('2024-03-04 09:00:00', 60, 1000, 0, 1), ('2024-03-04 09:30:00', 60, 3000, 0, 1),
+    ('2024-03-04 09:00:00', 61, 500, 0, 1),
+    ('2024-03-04 09:00:00', 75, 1.5, 100, 1),
+    ('2024-03-04 09:00:00', 90, 100, 0, 1), ('2024-03-04 09:00:00', 91, 15, 0, 1),
+    ('2024-03-04 09:00:00', 92, 800, 0, 1), ('2024-03-04 09:00:00', 93, 2800, 0, 1),
+    ('2024-03-04 09:00:00', 94, 5, 1, 1), ('2024-03-04 09:01:00', 94, 55, 1, 1),
+    ('2024-03-04 09:00:00', 95, 45, 1, 1),
+    ('2024-03-04 09:00:00', 96, 1800, 1, 1),
+    ('2024-03-04 09:00:00', 97, 6, 0, 1), ('2024-03-04 09:01:00', 97, 20, 0, 1),
+    ('2024-03-04 09:00:00', 98, 10, 1, 1),
+    ('2024-03-04 09:00:00', 99, 300, 1, 1), ('2024-03-04 09:01:00', 99, 500, 1, 1);
