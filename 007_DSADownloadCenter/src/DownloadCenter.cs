@@ -1,4 +1,4 @@
-using DownloadCenterTypes;
+using static DSADownloadCenter.DownloadCenterTypes;
 using DSAUtility;
 using System;
 using System.IO;
@@ -6,7 +6,7 @@ using System.Net;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;
-using Environment = DownloadCenterTypes.Environment;
+using Environment = DSADownloadCenter.DownloadCenterTypes.Environment;
 
 namespace DSADownloadCenter
 {
@@ -27,11 +27,11 @@ namespace DSADownloadCenter
     internal class WebController : LoggingBaseClass
     {
         // Test data options for development and debugging.
-        // When Common.IsBetaVersion() is true, TestDataFolderName can point GetXmlDocumentFromDownloadCenterUri
+        // When Common.IsBetaBuild() is true, TestDataFolderName can point GetXmlDocumentFromDownloadCenterUri
         //    to the appropriate local folder.
         // The filenames of the files inside that folder determine which calls for live data get replaced by the test data.
         // If the files do not exist, the call gets redirected to the live DSA Download Center.
-        // When Common.IsBetaVersion() is false, the test data is always ignored.
+        // When Common.IsBetaBuild() is false, the test data is always ignored.
         private const string TestDataFolderName = @"Test Data\";
         internal WebController()
         {
@@ -233,7 +233,7 @@ namespace DSADownloadCenter
             bool replacedResponse = false;
             try
             {
-                if (Common.IsBetaVersion())
+                if (Common.IsBetaBuild())
                 {
                     string filePath = Path.Combine(DsaUtility.Logging.LogDirectory, Path.Combine(TestDataFolderName, localFileName));
                     if (File.Exists(filePath))
@@ -279,7 +279,7 @@ namespace DSADownloadCenter
                 case SslPolicyErrors.RemoteCertificateNameMismatch:
                 case SslPolicyErrors.RemoteCertificateChainErrors:
                     // These are expected when testing against an older DC.
-                    valid = Common.IsBetaVersion();
+                    valid = Common.IsBetaBuild();
                     break;
             }
 

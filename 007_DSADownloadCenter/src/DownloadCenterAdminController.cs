@@ -1,4 +1,4 @@
-using DownloadCenterTypes;
+using static DSADownloadCenter.DownloadCenterTypes;
 using System.Collections.Generic;
 using System.Net;
 using System.Xml;
@@ -55,7 +55,7 @@ namespace DSADownloadCenter
             if(xmlDocument != null)
             {
                 ManifestController manifestController = new ManifestController();
-                return manifestController.ReadDSAManifestFromXml(xmlDocument.DocumentElement?.FirstChild, messages);
+                return manifestController.ReadManifestFromXml(xmlDocument.DocumentElement?.FirstChild, messages);
             }
             else
             {

@@ -1,5 +1,5 @@
 namespace DSAUtility {
-    using DsaUtility;
+    using static DSAUtility.DsaUtility;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using System;

@@ -1,5 +1,5 @@
 namespace DSAUtility {
-    using DsaUtility;
+    using static DSAUtility.DsaUtility;
     using System;
     using System.IO;
     using System.Net;
@@ -7,13 +7,13 @@ namespace DSAUtility {
     using System.Security.Cryptography.X509Certificates;
     using System.Xml;
 
-    public class WebController : LoggingBaseClass {
+    public partial class DownloadController : LoggingBaseClass {
         /// <summary>
         /// Gets the user agent for this application.
         /// </summary>
         private string UserAgent {
-            get;
-        } = "DSA";
+            get { return DsaUserAgent; }
+        }
 
         /// <summary>
         /// TEST DATA
@@ -24,13 +24,13 @@ namespace DSAUtility {
         /// <summary>
         /// Returns an instance of the web controller.
         /// </summary>
-        private static readonly WebController _instance;
+        private static readonly DownloadController _instance;
 
         /// <summary>
         /// A static constructor sets the singleton and the default certificate validation callback.
         /// </summary>
-        static WebController() {
-            _instance = new WebController();
+        static DownloadController() {
+            _instance = new DownloadController();
 
             // Allows remote certificates to be validated without providing certificates.
             ServicePointManager.ServerCertificateValidationCallback = RemoteServerCertificateValidationCallback;
@@ -40,7 +40,7 @@ namespace DSAUtility {
         /// Retrieves the singleton instance of the web controller.
         /// </summary>
         /// <returns>The web controller instance.</returns>
-        public static WebController GetInstance() {
+        public static DownloadController GetInstance() {
             return _instance;
         }
 
@@ -285,7 +285,7 @@ namespace DSAUtility {
             TraceMethodStart("localFileName: " + localFileName + ", response: <response>", "TryGetDataFromTestCache");
             bool result = false;
             try {
-                if (!Common.IsProdVersion()) {
+                if (!Common.IsProdBuild()) {
                     string filepath = Path.Combine(Logging.LogDirectory, Path.Combine(TestDataFolderName, localFileName));
                     if (File.Exists(filepath)) {
                         response = File.ReadAllText(filepath);
@@ -314,7 +314,7 @@ namespace DSAUtility {
             X509Certificate certificate,
             X509Chain chain,
             SslPolicyErrors sslPolicyErrors) {
-            TraceMethodStart(typeof(WebController), string.Format("sender: {0}, certificate: {1}, chain: {2}, sslPolicyErrors: {3}",
+            TraceMethodStart(typeof(DownloadController), string.Format("sender: {0}, certificate: {1}, chain: {2}, sslPolicyErrors: {3}",
                     sender, certificate, chain, sslPolicyErrors), "RemoteServerCertificateValidationCallback");
             bool result = false;
             switch (sslPolicyErrors) {
@@ -325,10 +325,10 @@ namespace DSAUtility {
                 case SslPolicyErrors.RemoteCertificateNameMismatch:
                 case SslPolicyErrors.RemoteCertificateChainErrors:
                     // Any non-prod environment we want to allow a missing or shaky certificate.
-                    result = !Common.IsProdVersion();
+                    result = !Common.IsProdBuild();
                     break;
             }
-            TraceMethodEnd(typeof(WebController), string.Format("{0}", result), "RemoteServerCertificateValidationCallback");
+            TraceMethodEnd(typeof(DownloadController), string.Format("{0}", result), "RemoteServerCertificateValidationCallback");
             return result;
         }
     }

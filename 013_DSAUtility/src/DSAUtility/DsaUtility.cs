@@ -5,5 +5,8 @@ namespace DSAUtility
     public static RegistryController Registry { get; } = RegistryController.GetInstance();
     public static DownloadController Download { get; } = DownloadController.GetInstance();
     public static LoggingController Logging { get; } = LoggingController.GetInstance();
+    public static LocalizationController Localization { get; } = LocalizationController.GetInstance();
+    // the older name of Download
+    public static DownloadController Web => Download;
   }
 }

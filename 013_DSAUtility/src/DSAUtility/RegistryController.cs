@@ -73,6 +73,8 @@ namespace DSAUtility
 
     public int? GetIntValue(RegistryKey key, string valueName)
     {
+      if (key == null)
+        return null;
       try
       {
         var kind = key.GetValueKind(valueName);

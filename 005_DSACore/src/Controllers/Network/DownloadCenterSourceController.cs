@@ -161,7 +161,7 @@ namespace DSACore.Controllers.Network
         private static Dictionary<int, DownloadCenterRecord> ParseDownloadRecordsXmlDocument(XmlDocument xmlDownloadRecords, string language, int? osId)
         {
             var recordList = new Dictionary<int, DownloadCenterRecord>();
-            var dcRecordController = new DownloadCenterRecordController();
+            var dcRecordController = new DSADownloadCenter.DownloadCenterRecordController();
 
             if (xmlDownloadRecords?.DocumentElement?.FirstChild == null)
             {

@@ -1,0 +1,7 @@
+namespace DSADownloadCenter.Resources
+{
+    public static class Errors
+    {
+        public const string ApiError = "Download Center API error:";
+    }
+}
