@@ -2512,7 +2512,7 @@ namespace Analyzer
 					string guid = MySysInfo.SurSerialNum;
 					// An empty SurSerialNum is replaced by a fixed marker so that file names are
 					// never missing the id.
-					if (guid == "")
+					if (string.IsNullOrEmpty(guid))
 						guid = dptf_hotprocess_constants.DPTF_HOTPROCESS_NULL_GUID_STRING;
 
 					DtConfigInfo.DPTFFileName = dptf_hotprocess_constants.DPTF_FILE_BASE_NAME_STRING + guid + "_"

@@ -398,15 +398,16 @@ namespace Analyzer
                     if (fileNumber == 0)
                     {
                         // This uses the folder saved by samplefiles, not the Directory argument,
-                        // so samplefiles must have run first with the same folder.
-                        filepath = this.directory + "\\" + keyfoundfiles[0].ToString();
+                        // so samplefiles must have run first with the same folder. Name, since
+                        // ToString gives the whole path under Mono.
+                        filepath = this.directory + "\\" + keyfoundfiles[0].Name;
                     }
                     else if (fileNumber == 1)
                     {
                         if (userlogskeyfoundfiles.Length > 0)
                         {
                             //Append the keys file from userlog to the master keys
-                            filepath = this.directory + DtScpWifiConfigSetup.USERLOGS_DIR + "\\" + userlogskeyfoundfiles[0].ToString();
+                            filepath = this.directory + DtScpWifiConfigSetup.USERLOGS_DIR + "\\" + userlogskeyfoundfiles[0].Name;
                         }
                         else
                         {

@@ -83,22 +83,31 @@ namespace Analyzer
             {
                 if (m.ModuleName.ToLowerInvariant().Equals("analyzer.dll"))
                 {
-                    analyzerDirectory = m.FileName;
+                    // Mono names its own executable as the file of every managed module, so the
+                    // path is taken from the assembly.
+                    analyzerDirectory = typeof(sysinfo).Assembly.Location;
                     break;
                 }
             }
             int lastslash;
             if (analyzerDirectory != null)
             {
-                lastslash = analyzerDirectory.LastIndexOf('\\');
+                lastslash = analyzerDirectory.LastIndexOf(Path.DirectorySeparatorChar);
                 analyzerDirectory = analyzerDirectory.Substring(0, lastslash);
             }
             else
                 analyzerDirectory = ".";
             readProcTable(analyzerDirectory + "\\apptable.csv");
 
-            // We want to identify the user who ran this process.
-            sid = currentUser.User;
+            // We want to identify the user who ran this process. Mono has no SIDs (User throws
+            // there), so sid then stays null.
+            try
+            {
+                sid = currentUser.User;
+            }
+            catch (NotImplementedException)
+            {
+            }
             username = currentUser.Name;
 
             // We need to find out how many cores and the type of processor.

@@ -2,6 +2,8 @@ using System;
 
 namespace DSACore
 {
+    public delegate void DataReceivedRestEvent(object sender, DataReceivedRestEventArgs e);
+
     /// <summary>
     /// Carries download progress for a driver identified by a string id.
     /// </summary>

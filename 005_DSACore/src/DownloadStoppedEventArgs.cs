@@ -2,6 +2,8 @@ using System;
 
 namespace DSACore
 {
+    public delegate void DownloadStoppedRestEvent(object sender, DownloadStoppedRestEventArgs e);
+
     /// <summary>
     /// Reports why a download identified by a string id stopped, along with a status message.
     /// </summary>

@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
-using Intel.DCA.Analyzer;
 using Intel.DCA.Common;
 
 
 namespace AnalyzerTask
 {
-    using Analyzer = Analyzer.FrameworkShell;
-
     /// <summary>
     /// Runs the analysis engine over the interval from the last analysis time to this run's start
     /// time.
@@ -56,13 +53,13 @@ namespace AnalyzerTask
                 Analyzer.globalData.bScanSamplesForSummary = true;
                 Analyzer.globalData.bGenerateDPTFAndHOTPROCESS = true;
                 Analyzer.globalData.EsrvRegistryKey = options.CollectorServiceName;
-                Analyzer.Interval.dtConfigInfo tdtConfig = new Analyzer.Interval.dtConfigInfo(Analyzer.Interval.dtConfigInfo.SaveDtreeFlag.NoSave,
-                    Analyzer.Interval.dtConfigInfo.SaveForUploadFlag.NotZip, Analyzer.Interval.dtConfigInfo.SaveAsPreviousFlag.NoSave, "");
+                Analyzer.Interval.dtConfigInfo tdtConfig = new Analyzer.Interval.dtConfigInfo(Analyzer.Interval.dtConfigInfo.SaveDtreeFlag.No,
+                    Analyzer.Interval.dtConfigInfo.SaveForUploadFlag.Yes, Analyzer.Interval.dtConfigInfo.SaveAsPreviousFlag.No, "");
                 Analyzer.Interval.dtSysInfo daInfo = new Analyzer.Interval.dtSysInfo(options.SystemGuid, options.SystemStag, null);
 
                 Analyzer.globalData.MaxCpuFrequency = Convert.ToInt32(daInfo.MaxClockSpeed);
-                tdtConfig.SaveDatForUpload = Analyzer.Interval.dtConfigInfo.SaveDatForUploadFlag.SaveDatAll;
-                tdtConfig.RequestPeerRept = Analyzer.Interval.dtConfigInfo.RequestPeerReptFlag.NotZip;
+                tdtConfig.SaveDatForUpload = Analyzer.Interval.dtConfigInfo.SaveDatForUploadFlag.Grant;
+                tdtConfig.RequestPeerRept = Analyzer.Interval.dtConfigInfo.RequestPeerReptFlag.Grant;
 
                 string uploaddirectory = options.UploadDataLocation;
 

@@ -6,9 +6,12 @@ using static Intel.DCA.Common.CommonHelper;
 
 namespace AnalyzerTask
 {
+    // Callers spell the two durations in several ways; each spelling is a name of the same value.
     public enum SummaryDuration
     {
-        Daily, Hourly
+        Daily, Hourly,
+        DAILY = Daily, HOURLY = Hourly,
+        Date = Daily, Date_Hour = Hourly
     }
 
     public class SqlAggregatorTask : AnalyzerTaskBase

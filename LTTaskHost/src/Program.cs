@@ -7,6 +7,7 @@ using System.Threading;
 using AnalyzerTask;
 using Intel.DCA.Common;
 using Intel.DCA.Config;
+using Intel.DCA.DBAccessLayer;
 using Microsoft.Win32;
 
 namespace LTTaskHost
@@ -50,6 +51,8 @@ namespace LTTaskHost
             AnalyzerTaskScheduler scheduler = AnalyzerTaskScheduler.Instance;
             options.Logger = new SvcLogger(options.CollectorDataLocation, "AnalyzerTaskScheduler", "SURV8_log_SurSvc.txt");
             scheduler.Logger = options.Logger;
+            // The database access layer (002) gives its tasks the database, GUID, output folder and logger of these options.
+            DCADBHelper.Options = options;
 
             foreach (string line in File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, TaskListFileName)))
             {

@@ -4,7 +4,6 @@ using DSACore.Controllers.Flow;
 using DSACore.Controllers.Network;
 using DSACore.Interfaces;
 using DSACore.Models;
-using DSACore.Models.DCA;
 using DSADownloadCenter;
 using DSAUtility;
 using System;
@@ -579,8 +578,8 @@ namespace DSACore.Controllers
         {
             var availableSoftware = new AvailableSoftware();
 
-            // First throws if the BIOS record has no Firmware component.
-            var biosManifest = biosDownloadRecord.Manifest.Components.First(x => x.Type == DSADownloadCenter.ManifestTypes.ComponentType.Firmware);
+            // The record was selected by its Bios components (DownloadCenterRecordController.SelectBios).
+            var biosManifest = biosDownloadRecord.Manifest.Components.First(x => x.Type == DSADownloadCenter.ManifestTypes.ComponentType.Bios);
 
             var biosDevice = new Device { Name = "BIOS" };
 

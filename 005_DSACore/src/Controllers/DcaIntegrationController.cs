@@ -8,7 +8,6 @@ using System.Xml;
 using DSACore.Controllers.Computer;
 using DSACore.Interfaces;
 using DSACore.Models;
-using DSACoreInterop;
 using DSAUtility;
 
 namespace DSACore.Controllers
@@ -93,7 +92,7 @@ namespace DSACore.Controllers
 
             DriverController dc = new DriverController();
             // The drivers must be loaded into each device before the loop reads device.Drivers.
-            dc.GetDrivers(devices).RunSynchronously();
+            dc.GetDrivers(devices).Wait();
             foreach (Device device in devices)
             {
                 AvailableSoftware availableSoftware = new AvailableSoftware();
@@ -130,7 +129,8 @@ namespace DSACore.Controllers
             try
             {
                 StringBuilder sb = CreateDcaDetectionData(availableSoftware);
-                string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), SUR_DSA_APPDATA_FOLDER);
+                // %ProgramData% is the common application data folder (Mono gives /usr/share for the latter).
+                string path = Path.Combine(Environment.GetEnvironmentVariable("ProgramData") ?? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), SUR_DSA_APPDATA_FOLDER);
                 FileHelper fileHelper = new FileHelper();
 
                 if (!fileHelper.CreateSafeDirectory(path))

@@ -736,7 +736,7 @@ namespace DSACore.Controllers
         {
             foreach (var childNode in node.Children)
             {
-                if (childNode.Category == SystemReportCategory.Default)
+                if (childNode.Category == SystemReportCategory.Unknown)
                 {
                     childNode.Category = node.Category;
                 }

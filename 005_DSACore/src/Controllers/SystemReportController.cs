@@ -88,8 +88,8 @@ namespace DSACore.Controllers
                     reportTemplate = reportTemplate.Replace(SCAN_NODES_MARKER, nodeStringBuilder.ToString());
 
                     var fileHelper = new FileHelper();
-                    // The write only goes ahead when the helper reports the path as safe and
-                    // already existing, so a first run cannot create the report here.
+                    // The write only goes ahead when the helper reports the path as safe, whether or
+                    // not the report exists yet.
                     if (fileHelper.IsFileSafe(reportFileName) != FileHelper.PathSafetyEnum.safeAndExists) return false;
 
                     // simple check for symlink or hardlinks

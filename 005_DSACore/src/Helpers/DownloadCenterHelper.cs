@@ -30,7 +30,7 @@ namespace DSACore.Helpers
         }
 
         /// <summary>
-        /// Only Test selects the test environment. Local, Production and any unlisted value all
+        /// Only Test selects the test environment. Dev, Production and any unlisted value all
         /// resolve to Production.
         /// </summary>
         public DownloadCenterTypes.Environment GetEnvironment()
@@ -40,7 +40,7 @@ namespace DSACore.Helpers
                 case DSAUtility.SourceEnvironment.Test:
                     return DownloadCenterTypes.Environment.Test;
                 case DSAUtility.SourceEnvironment.Production:
-                case DSAUtility.SourceEnvironment.Local:
+                case DSAUtility.SourceEnvironment.Dev:
                     return DownloadCenterTypes.Environment.Production;
                 default:
                     return DownloadCenterTypes.Environment.Production;
@@ -48,7 +48,7 @@ namespace DSACore.Helpers
         }
 
         /// <summary>
-        /// Unlike GetEnvironment, an unlisted source environment returns false here. Local matches
+        /// Unlike GetEnvironment, an unlisted source environment returns false here. Dev matches
         /// the same record id as Production.
         /// </summary>
         public bool IsIdsaDownloadRecord(int recordId)
@@ -58,7 +58,7 @@ namespace DSACore.Helpers
                 case DSAUtility.SourceEnvironment.Test:
                     return recordId == 25300;
                 case DSAUtility.SourceEnvironment.Production:
-                case DSAUtility.SourceEnvironment.Local:
+                case DSAUtility.SourceEnvironment.Dev:
                     return recordId == 28425;
                 default:
                     return false;
@@ -66,7 +66,7 @@ namespace DSACore.Helpers
         }
 
         /// <summary>
-        /// Builds the URL from the result of GetEnvironment, so Local also reads the production
+        /// Builds the URL from the result of GetEnvironment, so Dev also reads the production
         /// manifest list. For Test, the URL is the test base followed by "DSA_manifests.xml".
         /// </summary>
         public string GetAllManifestsUrl()
@@ -88,7 +88,7 @@ namespace DSACore.Helpers
         {
             switch (sourceEnvironment)
             {
-                case DSAUtility.SourceEnvironment.Local:
+                case DSAUtility.SourceEnvironment.Dev:
                     return DownloadCenterTypes.Environment.Production;
                 case DSAUtility.SourceEnvironment.Test:
                     return DownloadCenterTypes.Environment.Test;

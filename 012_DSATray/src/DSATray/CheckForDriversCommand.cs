@@ -9,9 +9,9 @@ namespace DSATray
     {
         public void Execute(object parameter)
         {
-            // Picks the production driver-check page when Common.IsProdVersion() is true,
+            // Picks the production driver-check page when Common.IsProdBuild() is true,
             // otherwise the beta page; the URL is handed to the shell to open.
-            Process.Start(Common.IsProdVersion() ? DSATray.Resources.Resources.DsaUrl : DSATray.Resources.Resources.DsaBetaUrl);
+            Process.Start(Common.IsProdBuild() ? DSATray.Resources.Resources.DsaUrl : DSATray.Resources.Resources.DsaBetaUrl);
         }
 
         public bool CanExecute(object parameter)

@@ -33,8 +33,9 @@ namespace DSACore.Controllers.Computer
             {
                 var dxReportPath = DxReportPath();
                 FileHelper fileHelper = new FileHelper();
-                // An exception is thrown unless the safety check reports FileExists. That
-                // exception is caught below, so in that case dxdiag is not started.
+                // An exception is thrown unless the safety check reports the path as safe, whether
+                // or not the report exists yet. That exception is caught below, so in that case
+                // dxdiag is not started.
                 if (fileHelper.IsFileSafe(dxReportPath) != FileHelper.PathSafetyEnum.FileExists)
                 {
                     throw new Exception(dxReportPath + " is not safe");

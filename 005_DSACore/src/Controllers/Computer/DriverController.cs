@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -156,8 +157,10 @@ namespace DSACore.Controllers.Computer
         private static void GetDrivers_HardwareDetection(List<Device> devices)
         {
             // Devices are processed concurrently, so each call must touch only its own device; one
-            // failing device surfaces as an AggregateException from the awaited task.
-            Parallel.ForEach(devices, GetDriversByDevice_HardwareDetection);
+            // failing device surfaces as an AggregateException from the awaited task. Devices without
+            // an interop handle (read from Devices.xml with their drivers, or already enumerated)
+            // are left as they are.
+            Parallel.ForEach(devices.Where(device => device.InteropDevice != null), GetDriversByDevice_HardwareDetection);
         }
 
         private static void GetDriversByDevice_HardwareDetection(Device device)

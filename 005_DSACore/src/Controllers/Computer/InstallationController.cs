@@ -1,4 +1,3 @@
-using DSACore.Controllers.DB;
 using DSACore.Models;
 using DSADownloadCenter;
 using DSAUtility;

@@ -1,4 +1,5 @@
 using DSACore.Controllers.Network;
+using DSADownloadCenter;
 using DSAUtility;
 using System;
 using System.Linq;

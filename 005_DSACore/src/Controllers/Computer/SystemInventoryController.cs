@@ -1,7 +1,6 @@
 using DSAUtility;
 using DSACore.Models;
 using DSADownloadCenter;
-using DSACore.Controllers.DB;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -3,7 +3,7 @@ namespace DSACore.Controllers.Network
     using DSACore.Controllers.Computer;
     using DSACore.Interfaces;
     using DSADownloadCenter;
-    using DsaApp;
+    using static DSACore.DsaApp;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml;
-using DsaApp;
+using static DSACore.DsaApp;
 
 namespace DSACore.Controllers.Network
 {

@@ -4,9 +4,9 @@ using System.Diagnostics;
 using System.Linq;
 using System.Globalization;
 using DSACore.Models;
-using DSACore.Refactor.Controllers.Computer;
+using DSACore.Controllers.Computer;
 
-namespace DSACore.Refactor.Controllers
+namespace DSACore.Controllers
 {
     public class CustomOptaneAndRstDetectionController : DSAUtility.LoggingBaseClass
     {
@@ -46,30 +46,33 @@ namespace DSACore.Refactor.Controllers
             return _instance;
         }
 
-        public List<DetectedSoftware> DetectCustomRstOptane(List<DSADownloadCenter.DownloadCenterRecord> downloadRecords, bool isOptaneCapable, List<Models.Device> devices, List<Models.Driver> drivers)
+        public WmiSearchController WmiSearch { get; set; } = new WmiSearchController();
+
+        public List<DetectedCustomOptaneRst> DetectCustomRstOptane(List<DSADownloadCenter.DownloadCenterRecord> downloadRecords, bool isOptaneCapable, List<Models.Device> devices)
         {
             TraceMethodStart($"Processing {downloadRecords.Count} records");
-            var detectedSoftware = new List<DetectedSoftware>();;
-            // Only records with an SRT component that has no hardware signatures are handled here.
+            var detectedSoftware = new List<DetectedCustomOptaneRst>();;
+            // Only records with a Service-detected component that has no hardware signatures are
+            // handled here.
             // The same filter is applied again per component below, because a record can also
             // carry components that do not qualify.
-            var customRecords = downloadRecords.Where(dr => dr.Manifest.Components.Any(c => c.Type == DSADownloadCenter.ManifestTypes.ComponentType.SRT && c.HardwareSignatures.Count == 0)).ToList();
+            var customRecords = downloadRecords.Where(dr => dr.Manifest.Components.Any(c => c.VersionDetectionType == DSADownloadCenter.ManifestTypes.DetectionType.Service && c.HardwareSignatures.Count == 0)).ToList();
             DSAUtility.DsaUtility.Logging.TraceInformation($"Found {customRecords.Count} custom records", GetType());
             foreach (var record in customRecords)
             {
                 var manifest = record.Manifest;
-                foreach (var component in manifest.Components.Where(c => c.Type == DSADownloadCenter.ManifestTypes.ComponentType.SRT && c.HardwareSignatures.Count == 0))
+                foreach (var component in manifest.Components.Where(c => c.VersionDetectionType == DSADownloadCenter.ManifestTypes.DetectionType.Service && c.HardwareSignatures.Count == 0))
                 {
                     // Components with any other detection type are skipped silently, with no log
                     // line.
-                    if (component.VersionDetectionType == DSADownloadCenter.ManifestTypes.DetectionType.QueryVersion)
+                    if (component.VersionDetectionType == DSADownloadCenter.ManifestTypes.DetectionType.Service)
                     {
                         // The query is matched case-insensitively against "OPTANE" and "RST".
                         // Other values are ignored, and a null query would throw here, outside any
                         // try block.
                         if (component.VersionDetectionQuery.ToUpperInvariant() == "OPTANE")
                         {
-                            var optaneRecord = ProcessOptaneRecord(record, manifest, component, isOptaneCapable, devices, drivers);
+                            var optaneRecord = ProcessOptaneRecord(record, manifest, component, isOptaneCapable, devices);
                             // A null result from processing makes AddOptaneRecord return false, so
                             // "Skipping" is logged both for no match and for a lower-version
                             // match.
@@ -84,7 +87,7 @@ namespace DSACore.Refactor.Controllers
                         }
                         else if (component.VersionDetectionQuery.ToUpperInvariant() == "RST")
                         {
-                            var rstRecord = ProcessRstRecord(record, manifest, component, isOptaneCapable, devices, drivers);
+                            var rstRecord = ProcessRstRecord(record, manifest, component, isOptaneCapable, devices);
                             if (AddRstRecord(detectedSoftware, rstRecord))
                             {
                                 DSAUtility.DsaUtility.Logging.TraceInformation($"Found {rstRecord.RecordId}, Version {rstRecord.Version}", GetType());
@@ -98,6 +101,28 @@ namespace DSACore.Refactor.Controllers
                 }
             }
             TraceMethodEnd($"Found {detectedSoftware.Count} custom records");
+            return detectedSoftware;
+        }
+
+        /// <summary>
+        /// Detects again the Optane or RST software of an offered update, e.g. after its install,
+        /// with the driver version now found for its storage device (null when none).
+        /// </summary>
+        public DetectedCustomOptaneRst DetectCustomRstOptane(AvailableSoftware software, bool isOptaneCapable, string driverVersion)
+        {
+            TraceMethodStart($"{software}, driverVersion: {driverVersion}");
+            var isRaid = software.MatchedDevice != null && IsRaid(new List<Models.Device> { software.MatchedDevice });
+            var isOptane = software.Component.VersionDetectionQuery?.ToUpperInvariant() == "OPTANE";
+            var guiVersion = DsaApp.VersionDetection.GetVersion(DSADownloadCenter.ManifestTypes.DetectionType.RegistryValue, isOptane ? _optaneInstallGuid : _rstInstallGuid);
+            var detectedSoftware = isOptane
+                ? ProcessOptaneRecord(isRaid, isOptaneCapable, software.RecordId, software.Version, guiVersion, driverVersion)
+                : ProcessRstRecord(isRaid, isOptaneCapable, software.RecordId, software.Version, guiVersion, driverVersion);
+            if (detectedSoftware != null)
+            {
+                detectedSoftware.MatchedDevice = software.MatchedDevice;
+            }
+
+            TraceMethodEnd($"{detectedSoftware}");
             return detectedSoftware;
         }
 
@@ -150,7 +175,7 @@ namespace DSACore.Refactor.Controllers
             // the chipset result. Both the chipset and the processor must be in their lists.
             if (isOptaneCapable)
             {
-                var wmiClass = DsaApp.WmiSearch.SearchClass(@"root\CIMV2", "Win32_Processor");
+                var wmiClass = WmiSearch.SearchClass(@"root\CIMV2", "Win32_Processor");
                 if (wmiClass?.Instances != null)
                 {
                     if (wmiClass.Instances?.Count >= 1)
@@ -238,16 +263,18 @@ namespace DSACore.Refactor.Controllers
             return false;
         }
 
-        public string GetRaidDriverVersion(List<Models.Device> devices, List<Models.Driver> drivers)
+        public string GetRaidDriverVersion(List<Models.Device> devices, out Models.Device raidDevice)
         {
             TraceMethodStart();
+            raidDevice = null;
 
             var deviceController = new DeviceController();
             foreach (var device in devices)
             {
                 if (deviceController.MatchCustomIds(device, _raidDeviceIds))
                 {
-                    var matchingDrivers = drivers.Where(dr => deviceController.MatchDeviceHardwareIdsWithDriverHardwareIds(device, dr.HardwareIds)).ToList();
+                    raidDevice = device;
+                    var matchingDrivers = device.Drivers;
                     if (matchingDrivers.Count > 0)
                     {
                         // The highest driver Version among those matching the device is reported.
@@ -255,9 +282,9 @@ namespace DSACore.Refactor.Controllers
                         // and later devices are not looked at.
                         var sortedDrivers = matchingDrivers.OrderByDescending(dr => dr.Version);
                         var driver = sortedDrivers.First();
-                        DSAUtility.DsaUtility.Logging.TraceInformation($"RAID device {device.DeviceId} has driver version {driver.VersionAsString}", GetType());
-                        TraceMethodEnd(driver.VersionAsString);
-                        return driver.VersionAsString;
+                        DSAUtility.DsaUtility.Logging.TraceInformation($"RAID device {device.DeviceId} has driver version {driver.Version}", GetType());
+                        TraceMethodEnd(driver.Version.ToString());
+                        return driver.Version.ToString();
                     }
                 }
             }
@@ -268,7 +295,7 @@ namespace DSACore.Refactor.Controllers
             return null;
         }
 
-        public string GetAhciDriverVersion(List<Models.Device> devices, List<Models.Driver> drivers)
+        public string GetAhciDriverVersion(List<Models.Device> devices, out Models.Device ahciDevice)
         {
             TraceMethodStart();
 
@@ -280,6 +307,7 @@ namespace DSACore.Refactor.Controllers
                 "DEV_A286", "DEV_A28E", "DEV_A352",
                 "DEV_A353", "DEV_A356", "DEV_A357"
             };
+            ahciDevice = null;
 
             var deviceController = new DeviceController();
             foreach (var device in devices)
@@ -288,14 +316,15 @@ namespace DSACore.Refactor.Controllers
                 // and the highest version among its drivers is returned.
                 if (deviceController.MatchCustomIds(device, ahciIds))
                 {
-                    var matchingDrivers = drivers.Where(dr => deviceController.MatchDeviceHardwareIdsWithDriverHardwareIds(device, dr.HardwareIds)).ToList();
+                    ahciDevice = device;
+                    var matchingDrivers = device.Drivers;
                     if (matchingDrivers.Count > 0)
                     {
                         var sortedDrivers = matchingDrivers.OrderByDescending(dr => dr.Version);
                         var driver = sortedDrivers.First();
-                        DSAUtility.DsaUtility.Logging.TraceInformation($"AHCI device {device.DeviceId} has driver version {driver.VersionAsString}", GetType());
-                        TraceMethodEnd(driver.VersionAsString);
-                        return driver.VersionAsString;
+                        DSAUtility.DsaUtility.Logging.TraceInformation($"AHCI device {device.DeviceId} has driver version {driver.Version}", GetType());
+                        TraceMethodEnd(driver.Version.ToString());
+                        return driver.Version.ToString();
                     }
                 }
             }
@@ -342,10 +371,10 @@ namespace DSACore.Refactor.Controllers
             TraceMethodEnd();
         }
 
-        internal DetectedSoftware ProcessOptaneRecord(DSADownloadCenter.DownloadCenterRecord downloadRecord, DSADownloadCenter.Manifest manifest, DSADownloadCenter.ManifestComponent component, bool isOptaneCapable, List<Models.Device> devices, List<Models.Driver> drivers)
+        internal DetectedCustomOptaneRst ProcessOptaneRecord(DSADownloadCenter.DownloadCenterRecord downloadRecord, DSADownloadCenter.Manifest manifest, DSADownloadCenter.ManifestComponent component, bool isOptaneCapable, List<Models.Device> devices)
         {
             TraceMethodStart();
-            DetectedSoftware detectedSoftware = null;
+            DetectedCustomOptaneRst detectedSoftware = null;
 
             try
             {
@@ -358,10 +387,15 @@ namespace DSACore.Refactor.Controllers
                 var guiVersion = DsaApp.VersionDetection.GetVersion(DSADownloadCenter.ManifestTypes.DetectionType.RegistryValue, _optaneInstallGuid);
                 // The driver version comes from the RAID controller when one is present, and
                 // otherwise from the AHCI controller list.
-                var driverVersion = isRaid ? GetRaidDriverVersion(devices, drivers) : GetAhciDriverVersion(devices, drivers);
+                Models.Device matchedDevice;
+                var driverVersion = isRaid ? GetRaidDriverVersion(devices, out matchedDevice) : GetAhciDriverVersion(devices, out matchedDevice);
                 // The public overload takes only plain values, with no devices, WMI or registry.
                 // Any exception in gathering them above is logged and gives a null result.
                 detectedSoftware = ProcessOptaneRecord(isRaid, isOptaneCapable, manifestRecordId, manifestVersion, guiVersion, driverVersion);
+                if (detectedSoftware != null)
+                {
+                    detectedSoftware.MatchedDevice = matchedDevice;
+                }
             }
             catch (Exception ex)
             {
@@ -372,7 +406,7 @@ namespace DSACore.Refactor.Controllers
             return detectedSoftware;
         }
 
-        public DetectedSoftware ProcessOptaneRecord(
+        public DetectedCustomOptaneRst ProcessOptaneRecord(
             bool isRaid,
             bool isOptaneCapable,
             int manifestRecordId,
@@ -381,7 +415,7 @@ namespace DSACore.Refactor.Controllers
             string installedDriverVersion)
         {
             TraceMethodStart();
-            DetectedSoftware detectedSoftware = null;
+            DetectedCustomOptaneRst detectedSoftware = null;
 
             try
             {
@@ -409,7 +443,7 @@ namespace DSACore.Refactor.Controllers
                     // isOptaneCapable or RAID.
                     if (manifestMajorVersion == 17 && driverMajorVersion == 17)
                     {
-                        detectedSoftware = new DetectedSoftware()
+                        detectedSoftware = new DetectedCustomOptaneRst()
                         {
                             RecordId = manifestRecordId,
                             LearnMoreRecordId = _optaneDcRecordId,
@@ -420,7 +454,7 @@ namespace DSACore.Refactor.Controllers
                     }
                     else if (isRaid && isOptaneCapable && manifestMajorVersion == 16 && driverMajorVersion == 16)
                     {
-                        detectedSoftware = new DetectedSoftware()
+                        detectedSoftware = new DetectedCustomOptaneRst()
                         {
                             RecordId = manifestRecordId,
                             LearnMoreRecordId = _optaneDcRecordId,
@@ -432,7 +466,7 @@ namespace DSACore.Refactor.Controllers
                     }
                     else if (isOptaneCapable && manifestMajorVersion == 16 && driverMajorVersion == 15)
                     {
-                        detectedSoftware = new DetectedSoftware()
+                        detectedSoftware = new DetectedCustomOptaneRst()
                         {
                             RecordId = manifestRecordId,
                             LearnMoreRecordId = _optaneDcRecordId,
@@ -443,7 +477,7 @@ namespace DSACore.Refactor.Controllers
                     }
                     else if (isOptaneCapable && (manifestMajorVersion == driverMajorVersion || manifestMajorVersion == guiMajorVersion))
                     {
-                        detectedSoftware = new DetectedSoftware()
+                        detectedSoftware = new DetectedCustomOptaneRst()
                         {
                             RecordId = manifestRecordId,
                             LearnMoreRecordId = _optaneDcRecordId,
@@ -463,10 +497,10 @@ namespace DSACore.Refactor.Controllers
             return detectedSoftware;
         }
 
-        internal DetectedSoftware ProcessRstRecord(DSADownloadCenter.DownloadCenterRecord downloadRecord, DSADownloadCenter.Manifest manifest, DSADownloadCenter.ManifestComponent component, bool isOptaneCapable, List<Models.Device> devices, List<Models.Driver> drivers)
+        internal DetectedCustomOptaneRst ProcessRstRecord(DSADownloadCenter.DownloadCenterRecord downloadRecord, DSADownloadCenter.Manifest manifest, DSADownloadCenter.ManifestComponent component, bool isOptaneCapable, List<Models.Device> devices)
         {
             TraceMethodStart();
-            DetectedSoftware detectedSoftware = null;
+            DetectedCustomOptaneRst detectedSoftware = null;
 
             try
             {
@@ -474,10 +508,15 @@ namespace DSACore.Refactor.Controllers
                 // The GUI version is looked up in the registry by the RST install GUID, separate
                 // from the Optane one.
                 var guiVersion = DsaApp.VersionDetection.GetVersion(DSADownloadCenter.ManifestTypes.DetectionType.RegistryValue, _rstInstallGuid);
-                var driverVersion = isRaid ? GetRaidDriverVersion(devices, drivers) : GetAhciDriverVersion(devices, drivers);
+                Models.Device matchedDevice;
+                var driverVersion = isRaid ? GetRaidDriverVersion(devices, out matchedDevice) : GetAhciDriverVersion(devices, out matchedDevice);
                 var manifestRecordId = manifest.RecordId.GetValueOrDefault();
                 var manifestVersion = component.Version ?? downloadRecord.Version;
                 detectedSoftware = ProcessRstRecord(isRaid, isOptaneCapable, manifestRecordId, manifestVersion, guiVersion, driverVersion);
+                if (detectedSoftware != null)
+                {
+                    detectedSoftware.MatchedDevice = matchedDevice;
+                }
             }
             catch (Exception ex)
             {
@@ -488,7 +527,7 @@ namespace DSACore.Refactor.Controllers
             return detectedSoftware;
         }
 
-        public DetectedSoftware ProcessRstRecord(
+        public DetectedCustomOptaneRst ProcessRstRecord(
             bool isRaid,
             bool isOptaneCapable,
             int manifestRecordId,
@@ -497,7 +536,7 @@ namespace DSACore.Refactor.Controllers
             string installedDriverVersion)
         {
             TraceMethodStart();
-            DetectedSoftware detectedSoftware = null;
+            DetectedCustomOptaneRst detectedSoftware = null;
 
             try
             {
@@ -518,7 +557,7 @@ namespace DSACore.Refactor.Controllers
 
                     if (isRaid && isOptaneCapable && manifestMajorVersion == 16 && driverMajorVersion == 16)
                     {
-                        detectedSoftware = new DetectedSoftware()
+                        detectedSoftware = new DetectedCustomOptaneRst()
                         {
                             RecordId = manifestRecordId,
                             LearnMoreRecordId = _rstDcRecordId,
@@ -530,7 +569,7 @@ namespace DSACore.Refactor.Controllers
                     }
                     else if (isOptaneCapable && manifestMajorVersion == 16 && driverMajorVersion == 15)
                     {
-                        detectedSoftware = new DetectedSoftware()
+                        detectedSoftware = new DetectedCustomOptaneRst()
                         {
                             RecordId = manifestRecordId,
                             LearnMoreRecordId = _rstDcRecordId,
@@ -541,7 +580,7 @@ namespace DSACore.Refactor.Controllers
                     }
                     else if (manifestMajorVersion == driverMajorVersion || manifestMajorVersion == guiMajorVersion)
                     {
-                        detectedSoftware = new DetectedSoftware()
+                        detectedSoftware = new DetectedCustomOptaneRst()
                         {
                             RecordId = manifestRecordId,
                             LearnMoreRecordId = _rstDcRecordId,
@@ -561,7 +600,7 @@ namespace DSACore.Refactor.Controllers
             return detectedSoftware;
         }
 
-        internal bool AddOptaneRecord(List<DetectedSoftware> detectedSoftware, DetectedSoftware optaneSoftware)
+        internal bool AddOptaneRecord(List<DetectedCustomOptaneRst> detectedSoftware, DetectedCustomOptaneRst optaneSoftware)
         {
             if (optaneSoftware == null)
             {
@@ -582,26 +621,26 @@ namespace DSACore.Refactor.Controllers
                 // both types.
                 detectedSoftware.Remove(optaneRecord);
                 detectedSoftware.Add(optaneSoftware);
-                var rstDetectedSoftware = detectedSoftware.Find(ds => ds.Type == "RST");
-                if (rstDetectedSoftware != null)
+                var rstDetectedCustomOptaneRst = detectedSoftware.Find(ds => ds.Type == "RST");
+                if (rstDetectedCustomOptaneRst != null)
                 {
-                    detectedSoftware.Remove(rstDetectedSoftware);
+                    detectedSoftware.Remove(rstDetectedCustomOptaneRst);
                 }
                 return true;
             }
             else
             {
                 detectedSoftware.Add(optaneSoftware);
-                var rstDetectedSoftware = detectedSoftware.Find(ds => ds.Type == "RST");
-                if (rstDetectedSoftware != null)
+                var rstDetectedCustomOptaneRst = detectedSoftware.Find(ds => ds.Type == "RST");
+                if (rstDetectedCustomOptaneRst != null)
                 {
-                    detectedSoftware.Remove(rstDetectedSoftware);
+                    detectedSoftware.Remove(rstDetectedCustomOptaneRst);
                 }
                 return true;
             }
         }
 
-        internal bool AddRstRecord(List<DetectedSoftware> detectedSoftware, DetectedSoftware rstSoftware)
+        internal bool AddRstRecord(List<DetectedCustomOptaneRst> detectedSoftware, DetectedCustomOptaneRst rstSoftware)
         {
             if (rstSoftware == null)
             {

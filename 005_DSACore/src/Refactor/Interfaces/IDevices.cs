@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DSACore.Refactor.Models;
+using DSACore.Models;
 
-namespace DSACore.Refactor.Interfaces
+namespace DSACore.Interfaces
 {
     /// <summary>
     /// Reads the devices attached to the computer.

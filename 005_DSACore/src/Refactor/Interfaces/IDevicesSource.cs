@@ -1,13 +1,14 @@
+using System;
 using System.Collections.Generic;
-using DSACore.Refactor.Models;
+using DSACore.Models;
 
-namespace DSACore.Refactor.Interfaces
+namespace DSACore.Interfaces
 {
     /// <summary>
-    /// Synchronous device enumeration.
+    /// Synchronous device enumeration; errors of single devices are added to the list.
     /// </summary>
     public interface IDevicesSource
     {
-        List<Device> EnumerateDevices();
+        List<Device> EnumerateDevices(List<Exception> exceptions);
     }
 }

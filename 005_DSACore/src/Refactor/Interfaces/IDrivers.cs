@@ -1,15 +1,14 @@
 using System.Collections.Generic;
-using DSACore.Refactor.Models;
+using DSACore.Models;
 using System.Threading.Tasks;
 
-namespace DSACore.Refactor.Interfaces
+namespace DSACore.Interfaces
 {
     /// <summary>
-    /// GetDriversOld returns the driver list; GetDrivers returns no data.
+    /// GetDrivers fills each device's Drivers and returns no data.
     /// </summary>
     public interface IDrivers
     {
-        Task<List<Driver>> GetDriversOld(List<Device> devices);
         Task GetDrivers(List<Device> devices);
     }
 }

@@ -1,12 +1,12 @@
-using DSADownloadCenter.DownloadCenterTypes;
+using System.Threading.Tasks;
 
-namespace DSACore.Refactor.Interfaces
+namespace DSACore.Interfaces
 {
     /// <summary>
-    /// Maps a board model to a catalogue product id for the given environment.
+    /// Maps a board model to a catalogue product id; the settings choose the environment.
     /// </summary>
     public interface IProductLookupSource
     {
-        int GetProductId(string model, Environment environment);
+        Task<int> GetProductId(string model, ISettings settings);
     }
 }

@@ -1,6 +1,7 @@
 using System;
+using DSAUtility;
 
-namespace DSACore.Refactor.Interfaces
+namespace DSACore.Interfaces
 {
     /// <summary>
     /// Typed get and set pairs for user and scan settings.
@@ -48,5 +49,6 @@ namespace DSACore.Refactor.Interfaces
         void SetUserInitiatedScan(bool value);
         string GetDataSourceDirectory();
         void SetDataSourceDirectory(string value);
+        void LogSettings();
     }
 }

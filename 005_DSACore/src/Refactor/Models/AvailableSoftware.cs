@@ -4,10 +4,11 @@ using System.IO;
 using DSAUtility;
 using System;
 using System.Collections.Generic;
-using DSACore.Models;
 using System.Text;
+using DSACore.Controllers.Network;
+using DSACore.Helpers;
 
-namespace DSACore.Refactor.Models
+namespace DSACore.Models
 {
     /// <summary>
     /// Wraps one downloadable component of a Download Center record together with the device,
@@ -22,7 +23,7 @@ namespace DSACore.Refactor.Models
         public string CommandParameters => DownloadCenterRecord.Manifest.CommandParameters;
         public ManifestComponent Component { get; set; }
         public ManifestTypes.ComponentType ComponentType => Component.Type;
-        public SystemReportTypes.Category Category => SystemReportTypes.CategoryFromComponentType(Component.Type);
+        public SystemReportCategory Category => SystemReportHelper.CategoryFromComponentType(Component.Type);
         public DownloadCenterRecord DownloadCenterRecord { get; set; }
         public string DownloadUrl => File?.Url;
         public string DcRecordUrl => $"https://downloads.example/download/{RecordId}";
@@ -62,7 +63,7 @@ namespace DSACore.Refactor.Models
         /// <summary>
         /// A missing file and a file with no size both report 0.
         /// </summary>
-        public long FileSize => File != null ? File.Size ?? 0 : 0;
+        public long FileSize => File != null ? File.Size : 0;
         /// <summary>
         /// Prefers the component's file date over the record's, and falls back to DateTime.MinValue
         /// when neither is known.
@@ -83,6 +84,8 @@ namespace DSACore.Refactor.Models
         public bool IsUpdate { get; internal set; }
         public bool IsBlockedByDependency { get; internal set; }
         public bool RunDism { get; set; }
+        public AvailableSoftwareType Type { get; set; }
+        public bool IsOptaneCapable { get; set; }
         /// <summary>
         /// A dependency block always wins. Otherwise, for graphics components, an OEM-customized
         /// installed driver blocks the update. Every other case is allowed, including when no
@@ -121,7 +124,7 @@ namespace DSACore.Refactor.Models
 
         #region "Internal Declarations"
 
-        internal ThreadedDownloadRestController ThreadedDownload { get; set; }
+        public ThreadedDownloadRestController ThreadedDownload { get; set; }
 
         #endregion "Internal Declarations"
 
@@ -133,19 +136,19 @@ namespace DSACore.Refactor.Models
 
         #region "Device Driver"
 
-        internal Device MatchedDevice { get; set; }
+        public Device MatchedDevice { get; set; }
 
         /// <summary>
         /// Setting the driver also overwrites InstalledVersion, so assign InstalledVersion after
         /// this when both are set.
         /// </summary>
-        internal Driver MatchedDriver
+        public Driver MatchedDriver
         {
             get => _matchedDriver;
             set
             {
                 _matchedDriver = value;
-                InstalledVersion = MatchedDriver?.VersionAsString;
+                InstalledVersion = MatchedDriver?.Version?.ToString();
             }
         }
 
@@ -153,14 +156,14 @@ namespace DSACore.Refactor.Models
 
         #region "Rest API Implementation"
 
-        internal DownloadCenterFile File { get; set; }
+        public DownloadCenterFile File { get; set; }
 
         #endregion "Rest API Implementation"
 
         #region "DCApp"
         internal InstallationInfo InstallationInfo { get; set; }
 
-        internal InstallationStatus InstallationStatus { get; set; }
+        public InstallationStatus InstallationStatus { get; set; }
         #endregion "DCApp"
 
         /// <summary>

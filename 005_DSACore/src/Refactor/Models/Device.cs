@@ -1,8 +1,9 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using DSAUtility;
 
-
-
-namespace DSACore.Refactor.Models
+namespace DSACore.Models
 {
     public class Device
     {
@@ -56,11 +57,45 @@ namespace DSACore.Refactor.Models
 
         internal Interop.Device InteropDevice { get; set; }
 
+        /// <summary>
+        /// The hardware ids and their shorter forms (Common.IncludedDevicePatterns, e.g.
+        /// VEN_8086&amp;DEV_3E92 of PCI\VEN_8086&amp;DEV_3E92&amp;SUBSYS_..), which manifests match against.
+        /// Filled by GetPartialHardwareIds.
+        /// </summary>
+        public IEnumerable<string> HardwareIdsForComparison => _hardwareIdsForComparison;
+
+        private List<string> _hardwareIdsForComparison = new List<string>();
+
         public Device()
         {
             HardwareIds = new List<string>();
             CompatibleIds = new List<string>();
             Drivers = new List<Driver>();
+        }
+
+        internal Device(Interop.Device interopDevice) : this()
+        {
+            InteropDevice = interopDevice;
+            DeviceId = interopDevice.DeviceId;
+            ClassGuid = interopDevice.ClassGuidString;
+            Name = Common.FixSymbols(interopDevice.Name);
+            HardwareIds.AddRange(interopDevice.HardwareIds);
+            CompatibleIds.AddRange(interopDevice.CompatibleIds);
+            GetPartialHardwareIds();
+        }
+
+        /// <summary>
+        /// Runs after HardwareIds are filled.
+        /// </summary>
+        public void GetPartialHardwareIds()
+        {
+            var ids = new List<string>(HardwareIds);
+            foreach (var pattern in Common.IncludedDevicePatterns)
+            {
+                ids.AddRange(HardwareIds.Select(hardwareId => Regex.Match(hardwareId, pattern)).Where(match => match.Success).Select(match => match.Value));
+            }
+
+            _hardwareIdsForComparison = ids.Distinct(System.StringComparer.OrdinalIgnoreCase).ToList();
         }
     }
 }

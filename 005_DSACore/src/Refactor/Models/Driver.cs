@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using DSACore.Refactor.Controllers.Computer;
+using DSACore.Controllers.Computer;
 #pragma warning disable CS0618 // Type or member is obsolete for HardwareIds and CompatibleIds
 
-namespace DSACore.Refactor.Models
+namespace DSACore.Models
 {
     /// <summary>
     /// IsOemCustomized is detected lazily and cached. Setting it directly skips detection.
@@ -17,7 +17,7 @@ namespace DSACore.Refactor.Models
         /// <summary>
         /// Release Date for the driver
         /// </summary>
-        public DateTime? ReleaseDate { get; set; }
+        public DateTime ReleaseDate { get; set; }
         /// <summary>
         /// Gets or sets the InfFile producing this driver.
         /// </summary>
@@ -33,6 +33,13 @@ namespace DSACore.Refactor.Models
                 if (_isOemCustomized != null)
                 {
                     return _isOemCustomized.Value;
+                }
+
+                // A driver whose INF cannot be read (e.g. one listed in Devices.xml without the
+                // flag) counts as a failure case.
+                if (CantCheckOemCustomized)
+                {
+                    return false;
                 }
 
                 // Otherwise, detect it
@@ -54,6 +61,11 @@ namespace DSACore.Refactor.Models
                 _isOemCustomized = value;
             }
         }
+
+        /// <summary>
+        /// Set when the customisation cannot be detected; IsOemCustomized then reads false.
+        /// </summary>
+        public bool CantCheckOemCustomized { get; set; }
 
         /// <summary>
         /// Exposes the cached value without triggering detection. It is null when detection has not

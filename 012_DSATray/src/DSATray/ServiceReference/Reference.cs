@@ -129,7 +129,6 @@ namespace DSATray.ServiceReference {
         }
     }
     
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ServiceModel.ServiceContractAttribute(ConfigurationName="ServiceReference.ITray")]
     public interface ITray {
@@ -149,7 +148,6 @@ namespace DSATray.ServiceReference {
         System.Threading.Tasks.Task StartAutoScanAsync();
     }
     
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public interface ITrayChannel : ITray, System.ServiceModel.IClientChannel {
     }

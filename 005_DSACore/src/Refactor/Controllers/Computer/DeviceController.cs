@@ -4,13 +4,13 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Xml;
-using DSACore.Refactor.Interfaces;
-using DSACore.Refactor.Models;
+using DSACore.Interfaces;
+using DSACore.Models;
 using DSADownloadCenter;
 using DSAUtility;
 using Task = System.Threading.Tasks.Task;
 
-namespace DSACore.Refactor.Controllers.Computer
+namespace DSACore.Controllers.Computer
 {
 	public class DeviceController : IDevices
 	{
@@ -175,7 +175,12 @@ namespace DSACore.Refactor.Controllers.Computer
 
         private List<Device> GetDevices_HardwareDetection()
         {
-            var enumeratedDevices = DevicesSource.EnumerateDevices();
+            var enumerationErrors = new List<Exception>();
+            var enumeratedDevices = DevicesSource.EnumerateDevices(enumerationErrors);
+            foreach (var enumerationError in enumerationErrors)
+            {
+                DsaUtility.Logging.TraceWarning("Device enumeration error", enumerationError, typeof(DeviceController));
+            }
             List<Device> filteredDevices = enumeratedDevices.Where(IncludeDevice).ToList();
 
             // Add additional identifiers here for each device based on our own innovative schemes.
@@ -196,7 +201,7 @@ namespace DSACore.Refactor.Controllers.Computer
             return filteredDevices;
         }
 
-        static void LogDevices(IEnumerable<Device> devices)
+        public static void LogDevices(IEnumerable<Device> devices)
         {
             var xmlController = new XmlController();
 

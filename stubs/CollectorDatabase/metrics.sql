@@ -1,0 +1,53 @@
+-- Rows for the FPS, battery and user-wait tasks (016 FPSAnalyzerTask, 019 BatteryAnalyserTask and
+-- StaticBatteryAnalyserTask, 021 UserWaitAnalyserTask), loaded after example.sql into its session 1: frame rates
+-- and the game-phase signal of game.exe (PID 200); the battery's capacities and its charge, remaining time
+-- (seconds, 4294967295 for unknown) and power source (1 AC, 0 battery); the mouse cursor's states and the disk
+-- and page-fault counters around them.
+--   sqlite3 idc.sqlite < metrics.sql
+
+INSERT INTO INPUT_LIBRARIES (ID_INPUT_LIBRARY, NAME, FILE_NAME, VERSION, SESSION_ID) VALUES
+    (11, 'GFX', 'gfx.dll', '1.0', 1), (12, 'ACPI-BATTERY', 'acpibattery.dll', '1.0', 1), (13, 'MOUSE', 'mouse.dll', '1.0', 1);
+
+INSERT INTO INPUTS (ID_INPUT, ID_INPUT_LIBRARY, INPUT_NAME, INPUT_DESCRIPTION, SESSION_ID) VALUES
+    (110, 11, 'FPS', 'OS:GFX:TRACE:GFX_PERF:FPS:PID', 1), (111, 11, 'FPS_SIGNAL', 'OS:GFX:MATH:GFX_PERF:FPS:', 1),
+    (120, 12, 'THEORETICAL_CAPACITY', 'ACPI-BATTERY:::THEORETICAL_CAPACITY:mWh:', 1),
+    (121, 12, 'FULL_CHARGE_CAPACITY', 'ACPI-BATTERY:::FULL_CHARGE_CAPACITY:mWh:', 1),
+    (122, 12, 'BATTERY_COUNT', 'ACPI-BATTERY:::BATTERY_COUNT::', 1), (123, 12, 'CHEMISTRY', 'ACPI-BATTERY:::CHEMISTRY::', 1),
+    (124, 12, 'VOLTAGE', 'ACPI-BATTERY:::VOLTAGE:mV:', 1), (125, 12, 'CHARGE', 'ACPI-BATTERY:::CHARGE:%:', 1),
+    (126, 12, 'POWER_SOURCE', 'ACPI-BATTERY:::POWER_SOURCE::', 1),
+    (130, 13, 'ICON_STATE', 'UX:MOUSE::ICON_STATE::', 1),
+    (131, 6, 'DISK_IDLE_TIME', 'OS:PHYSICALDISK::% IDLE TIME::_Total', 1), (132, 6, 'PAGE_FAULTS', 'OS:MEMORY::PAGE FAULTS/SEC::', 1);
+
+INSERT INTO COUNTERS_DOUBLE_TIME_DATA (MEASUREMENT_TIME, ID_INPUT, VALUE, PRIVATE_DATA, SESSION_ID) VALUES
+    ('2024-03-04 09:31:00', 110, 30, 200, 1), ('2024-03-04 09:31:00', 111, 20, 200, 1),
+    ('2024-03-04 09:31:10', 110, 32, 200, 1), ('2024-03-04 09:31:10', 111, 20, 200, 1),
+    ('2024-03-04 09:31:20', 110, 28, 200, 1), ('2024-03-04 09:31:20', 111, 20, 200, 1),
+    ('2024-03-04 09:31:30', 110, 30, 200, 1), ('2024-03-04 09:31:30', 111, 20, 200, 1),
+    ('2024-03-04 09:31:40', 110, 58, 200, 1), ('2024-03-04 09:31:40', 111, 1, 200, 1),
+    ('2024-03-04 09:31:50', 110, 61, 200, 1), ('2024-03-04 09:31:50', 111, 1, 200, 1),
+    ('2024-03-04 09:32:00', 110, 60, 200, 1), ('2024-03-04 09:32:00', 111, 1, 200, 1),
+    ('2024-03-04 09:32:10', 110, 205, 200, 1), ('2024-03-04 09:32:10', 111, 1, 200, 1),
+    ('2024-03-04 09:32:20', 110, 59, 200, 1), ('2024-03-04 09:32:20', 111, 1, 200, 1),
+    ('2024-03-04 09:32:30', 110, 62, 200, 1), ('2024-03-04 09:32:30', 111, 1, 200, 1),
+    ('2024-03-04 09:32:40', 110, 60, 200, 1), ('2024-03-04 09:32:40', 111, 1, 200, 1),
+    ('2024-03-04 09:32:50', 110, 8, 200, 1), ('2024-03-04 09:32:50', 111, 20, 200, 1),
+    ('2024-03-04 09:33:00', 110, 31, 200, 1), ('2024-03-04 09:33:00', 111, 20, 200, 1),
+    ('2024-03-04 09:33:10', 110, 30, 200, 1), ('2024-03-04 09:33:10', 111, 20, 200, 1),
+    ('2024-03-04 09:33:20', 110, 29, 200, 1), ('2024-03-04 09:33:20', 111, 20, 200, 1),
+    ('2024-03-04 09:33:30', 110, 30, 200, 1), ('2024-03-04 09:33:30', 111, 20, 200, 1),
+    ('2024-03-04 09:29:50', 131, 80, 0, 1), ('2024-03-04 09:29:50', 132, 100, 0, 1),
+    ('2024-03-04 09:30:01', 131, 60, 0, 1), ('2024-03-04 09:30:01', 132, 300, 0, 1),
+    ('2024-03-04 09:30:10', 131, 20, 0, 1), ('2024-03-04 09:30:10', 132, 500, 0, 1);
+
+INSERT INTO COUNTERS_ULL_TIME_DATA (MEASUREMENT_TIME, ID_INPUT, VALUE, PRIVATE_DATA, SESSION_ID) VALUES
+    ('2024-03-04 09:00:00', 120, 50000, 1, 1), ('2024-03-04 09:00:00', 121, 45000, 1, 1), ('2024-03-04 09:00:00', 122, 1, 0, 1),
+    ('2024-03-04 09:00:00', 124, 4294967295, 1, 1), ('2024-03-04 09:00:00', 125, 80, 1, 1), ('2024-03-04 09:00:00', 126, 1, 0, 1),
+    ('2024-03-04 10:00:00', 124, 7200, 1, 1), ('2024-03-04 10:00:00', 125, 80, 1, 1), ('2024-03-04 10:00:00', 126, 0, 0, 1),
+    ('2024-03-04 11:00:00', 124, 5400, 1, 1), ('2024-03-04 11:00:00', 125, 55, 1, 1),
+    ('2024-03-04 11:30:00', 124, 4294967295, 1, 1), ('2024-03-04 11:30:00', 125, 40, 1, 1), ('2024-03-04 11:30:00', 126, 1, 0, 1);
+
+INSERT INTO COUNTERS_STRING_TIME_DATA (MEASUREMENT_TIME, ID_INPUT, VALUE, PRIVATE_DATA, SESSION_ID) VALUES
+    ('2024-03-04 09:00:00', 123, 'LION', 1, 1),
+    ('2024-03-04 09:29:58', 130, 'OTHER', 0, 1), ('2024-03-04 09:29:59', 130, 'APPSTARTING', 0, 1),
+    ('2024-03-04 09:30:02', 130, 'WAIT', 0, 1), ('2024-03-04 09:30:05', 130, 'OTHER', 0, 1),
+    ('2024-03-04 09:31:00', 130, 'OTHER', 0, 1);
