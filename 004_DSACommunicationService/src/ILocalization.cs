@@ -1,4 +1,5 @@
 using DSACore;
+using DSAUtility;
 using System.ServiceModel;
 
 namespace DSACommunicationService {

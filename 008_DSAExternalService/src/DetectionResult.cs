@@ -1,4 +1,4 @@
-using DSACore.Models;
+using DSACore;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 

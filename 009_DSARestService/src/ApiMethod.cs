@@ -34,7 +34,7 @@ namespace DSARestService
                 // The path must start with a separator before the version; a missing second "/"
                 // makes slash -1 and Substring throws, which surfaces as the invalid-call
                 // exception below.
-                var slash = apiPath.IndexOf("/", StringComparison.Ordinal);
+                var slash = apiPath.IndexOf("/", 1, StringComparison.Ordinal);
                 var version = apiPath.Substring(1, slash - 1);
                 // A bare major number such as "2" becomes "2.0" because Version rejects a single
                 // component.

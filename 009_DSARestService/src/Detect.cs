@@ -9,6 +9,7 @@ using DSACore.Models;
 using DSARestService.ClientModels;
 using DSAUtility;
 using Microsoft.Win32;
+using Device = DSARestService.ClientModels.Device;
 
 namespace DSARestService
 {

@@ -6,7 +6,6 @@ using DSACore.Controllers;
 using DSACore.Controllers.Flow;
 using DSACore.Interfaces;
 using DSARestService.ClientModels;
-using DSAServiceNative.RestService;
 using DSAUtility;
 using IO = System.IO;
 

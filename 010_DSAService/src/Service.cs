@@ -303,7 +303,7 @@ namespace DSAService
         {
             var settings = DsaApp.Settings.GetAutoCheckScanFrequency();
 
-            if (settings != AutoCheckScanFrequency.Off)
+            if (settings != AutoCheckScanFrequency.Never)
             {
                 var nextScan = DsaApp.Settings.GetAutoCheckScanNextScan();
                 var lastScan = DsaApp.Settings.GetAutoCheckScanLastScan();
@@ -332,7 +332,7 @@ namespace DSAService
 
                     try
                     {
-                        new DSACore.Controllers.Flow.ScanFlowController().ScanDownloadOnly(UserLanguage.English, false);
+                        new DSACore.Controllers.Flow.ScanFlowController().ScanDownloadOnly(UserLanguage.En, false);
                         success = true;
 
                         Logging.TraceInformation($"Found {DsaApp.Settings.GetNumberUpdatesAvailable()} updates.", GetType());
@@ -415,7 +415,7 @@ namespace DSAService
             {
                 var filePath = Path.Combine(Common.ProgramFilesDir, @"Intel\Driver and Support Assistant", "DSATray.exe");
 
-                StartProcessAsCurrentUser(filePath);
+                filePath.StartProcessAsCurrentUser();
 
                 Logging.TraceInformation("Started tray (" + filePath + ")", GetType());
             }

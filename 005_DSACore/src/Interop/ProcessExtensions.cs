@@ -60,6 +60,22 @@ namespace DSACore.Interop
         private static extern bool CloseHandle(IntPtr handle);
 
         /// <summary>
+        /// True when a user is logged on at the console. Where wtsapi32.dll does not exist there are
+        /// no sessions, and this process's user is the user programs are started as.
+        /// </summary>
+        public static bool ActiveUserSessionExists()
+        {
+            try
+            {
+                return WTSQueryUserToken(WTSGetActiveConsoleSessionId(), out var token) && CloseHandle(token);
+            }
+            catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+            {
+                return true;
+            }
+        }
+
+        /// <summary>
         /// Returns the id of the started process. cmdLine holds the arguments only.
         /// </summary>
         public static int StartProcessAsCurrentUser(this string appPath, string cmdLine = null, string workDir = null, bool visible = true)
@@ -72,8 +88,10 @@ namespace DSACore.Interop
                     throw new Win32Exception(Marshal.GetLastWin32Error());
                 }
             }
-            catch (DllNotFoundException)
+            catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
             {
+                // A relative path is only found with this platform's separators
+                appPath = appPath.Replace('\\', Path.DirectorySeparatorChar);
                 var startInfo = new ProcessStartInfo(appPath, cmdLine ?? string.Empty)
                 {
                     UseShellExecute = false,

@@ -49,7 +49,8 @@ namespace DSAUtility
 
         public bool FileHasHardLinks(string path)
         {
-            return new Mono.Unix.UnixFileInfo(path).LinkCount > 1;
+            // Mono.Posix takes the path as given, without MONO_IOMAP's mapping of Windows separators
+            return new Mono.Unix.UnixFileInfo(path.Replace('\\', Path.DirectorySeparatorChar)).LinkCount > 1;
         }
 
         public bool IsUri(string directory)

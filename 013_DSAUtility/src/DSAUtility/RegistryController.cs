@@ -38,6 +38,9 @@ namespace DSAUtility
     };
     private static readonly RegistryController _instance = new RegistryController();
     private readonly Dictionary<RegistryHive, RegistryKey> _baseKeys;
+    // Mono's file-backed registry loses values when threads open one key at the same time, so the
+    // settings (read by parallel scan tasks and service calls) are read and written one at a time.
+    private static readonly object _settingsLock = new object();
 
     public static RegistryController GetInstance()
     {
@@ -197,13 +200,19 @@ namespace DSAUtility
 
     public void SetSettingValue(string key, string value)
     {
-      CreateKeyIfNotExist(RegistryHive.LocalMachine, "Software\\Intel\\Driver and Support Assistant\\Settings");
-      SetStringValue(RegistryHive.LocalMachine, "Software\\Intel\\Driver and Support Assistant\\Settings", key, value);
+      lock (_settingsLock)
+      {
+        CreateKeyIfNotExist(RegistryHive.LocalMachine, "Software\\Intel\\Driver and Support Assistant\\Settings");
+        SetStringValue(RegistryHive.LocalMachine, "Software\\Intel\\Driver and Support Assistant\\Settings", key, value);
+      }
     }
 
     public string GetSettingValue(string key)
     {
-      return GetStringValue(RegistryHive.LocalMachine, "Software\\Intel\\Driver and Support Assistant\\Settings", key);
+      lock (_settingsLock)
+      {
+        return GetStringValue(RegistryHive.LocalMachine, "Software\\Intel\\Driver and Support Assistant\\Settings", key);
+      }
     }
 
     private RegistryController()
