@@ -38,6 +38,7 @@ var prod = new DSAUtility.BuildKind();
 prod.SetAssembly(typeof(object).Assembly);
 DSAUtility.Common.BuildKind = prod;
 check.Execute(null);
+while (!System.IO.File.Exists(@""" + Path.Combine(browser, "browser.log") + @""")) System.Threading.Thread.Sleep(50);
 DSAUtility.Common.BuildKind = new Beta();
 check.Execute(null);
 "));
