@@ -28,7 +28,7 @@ namespace DSAServiceHelper
 
             // The message is passed through unchanged; what happens on a null or empty message is
             // left to LoggingController.
-            LoggingController.TraceInformation(message);
+            DsaUtility.Logging.TraceInformation(message, typeof(ConditionalLoggingController));
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace DSAServiceHelper
                 return;
             }
 
-            LoggingController.TraceWarning(message);
+            DsaUtility.Logging.TraceWarning(message, typeof(ConditionalLoggingController));
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace DSAServiceHelper
                 return;
             }
 
-            LoggingController.TraceError(message);
+            DsaUtility.Logging.TraceError(message, typeof(ConditionalLoggingController));
         }
     }
 }

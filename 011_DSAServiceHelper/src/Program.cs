@@ -99,6 +99,8 @@ namespace DSAServiceHelper
                                 if (IsProcessRunningAsAdmin())
                                 {
                                     Logging.TraceInformation("Install: running as admin", typeof(Program));
+                                    // Started elevated (as the service's user where there are no sessions), this process is the elevated helper the service follows next
+                                    Console.WriteLine(Process.GetCurrentProcess().Id);
 
                                     // Since admin permissions are needed for download and installation, we do it all in admin context
                                     var install = new Install();
@@ -194,6 +196,8 @@ namespace DSAServiceHelper
             }
 
             Logging.TraceInformation($"Exiting with exit code {retVal}", typeof(Program));
+            // Where there are no sessions the service reads the exit code (a process id for install) from the output: an exit code keeps 8 bits there
+            Console.WriteLine(retVal);
             return retVal;
         }
 

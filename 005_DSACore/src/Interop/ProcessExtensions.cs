@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
+using DSACore.Controllers.Computer;
 
 namespace DSACore.Interop
 {
@@ -90,15 +91,19 @@ namespace DSACore.Interop
             }
             catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
             {
-                // A relative path is only found with this platform's separators
-                appPath = appPath.Replace('\\', Path.DirectorySeparatorChar);
+                // A relative path is only found with this platform's separators, and a program that is
+                // not marked executable (a .NET program) only by its full path
+                appPath = Path.GetFullPath(appPath.Replace('\\', Path.DirectorySeparatorChar));
                 var startInfo = new ProcessStartInfo(appPath, cmdLine ?? string.Empty)
                 {
                     UseShellExecute = false,
                     WorkingDirectory = workDir ?? Path.GetDirectoryName(appPath),
-                    CreateNoWindow = !visible
+                    CreateNoWindow = !visible,
+                    RedirectStandardOutput = true
                 };
-                return Process.Start(startInfo).Id;
+                var process = Process.Start(startInfo);
+                ProcessController.GetInstance().ReadHandedOnIds(process);
+                return process.Id;
             }
 
             var environment = IntPtr.Zero;

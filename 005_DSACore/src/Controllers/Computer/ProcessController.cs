@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -9,12 +10,16 @@ namespace DSACore.Controllers.Computer
 {
     /// <summary>
     /// Follows the processes of an install: the helper hands on to the elevated helper and that to
-    /// the installer, each giving the next one's id as its exit code.
+    /// the installer, each giving the next one's id as its exit code. Where there are no sessions
+    /// (not Windows) an exit code keeps 8 bits only and a process can wait only for the processes it
+    /// started itself: there a program hands on the ids as lines of its output, which the programs it
+    /// starts share, so the output ends when the last of them has ended.
     /// </summary>
     public class ProcessController : LoggingBaseClass
     {
         private static readonly ProcessController _instance = new ProcessController();
         private static readonly TimeSpan PollInterval = TimeSpan.FromSeconds(1);
+        private readonly ConcurrentDictionary<int, BlockingCollection<int>> _handedOnIds = new ConcurrentDictionary<int, BlockingCollection<int>>();
 
         public static ProcessController GetInstance()
         {
@@ -23,12 +28,25 @@ namespace DSACore.Controllers.Computer
 
         /// <summary>
         /// Waits for the process to end and returns its exit code; -1 when there is no such process
-        /// or its exit code cannot be read.
+        /// or its exit code cannot be read. For a process followed on an output, the next id handed
+        /// on there; -1 at the end of the output.
         /// </summary>
         public int WaitForProcess(int processId)
         {
             TraceMethodStart($"processId: {processId}");
             var exitCode = Common.ERROR_EXIT_CODE;
+            if (_handedOnIds.TryGetValue(processId, out var handedOnIds))
+            {
+                if (handedOnIds.TryTake(out var handedOnId, Timeout.Infinite))
+                {
+                    exitCode = handedOnId;
+                    _handedOnIds[handedOnId] = handedOnIds;
+                }
+
+                TraceMethodEnd($"{exitCode}");
+                return exitCode;
+            }
+
             try
             {
                 using (var process = Process.GetProcessById(processId))
@@ -44,6 +62,26 @@ namespace DSACore.Controllers.Computer
 
             TraceMethodEnd($"{exitCode}");
             return exitCode;
+        }
+
+        /// <summary>
+        /// Reads the ids that a process started where there are no sessions hands on (see above).
+        /// </summary>
+        internal void ReadHandedOnIds(Process process)
+        {
+            var handedOnIds = _handedOnIds[process.Id] = new BlockingCollection<int>();
+            process.OutputDataReceived += (sender, e) =>
+            {
+                if (e.Data == null)
+                {
+                    handedOnIds.CompleteAdding();
+                }
+                else if (int.TryParse(e.Data, out var handedOnId))
+                {
+                    handedOnIds.Add(handedOnId);
+                }
+            };
+            process.BeginOutputReadLine();
         }
 
         /// <summary>
