@@ -25,7 +25,12 @@ namespace Tests.DsaService
         public readonly string LogDirectory, DownloadDirectory;
         readonly Process _process;
 
-        public RunningService()
+        public RunningService() : this(null)
+        {
+        }
+
+        /// <summary>Runs prepare on the laid-out sandbox and the start of the service just before it starts.</summary>
+        internal RunningService(Action<RunningService, ProcessStartInfo> prepare)
         {
             var install = Box.Dir("drive", "Program Files", "Intel", "Driver and Support Assistant");
             var output = Path.Combine(Sandbox.RepoRoot, "010_DSAService", "bin", Path.GetFileName(Sandbox.BinDir.TrimEnd('/')));
@@ -69,6 +74,7 @@ namespace Tests.DsaService
             psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Box.Registry;
             psi.EnvironmentVariables["ProgramData"] = Box.ProgramData;
             psi.EnvironmentVariables["SystemDrive"] = Box.SystemDrive;
+            prepare?.Invoke(this, psi);
             _process = Process.Start(psi);
             for (var i = 0; i < 300 && !Log.Contains("Successful startup") && !_process.HasExited; i++)
                 Thread.Sleep(100);
