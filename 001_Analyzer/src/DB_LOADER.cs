@@ -35,10 +35,13 @@ namespace Analyzer
         public string GUID;
     }
 
-    public class COUNTERS_ULL_TIME_DATA
+    /// <summary>
+    /// A sample of one input; the three tables differ only in the type of VALUE.
+    /// </summary>
+    public class COUNTERS_TIME_DATA<T>
     {
         public int ID_INPUT;
-        public ulong VALUE;
+        public T VALUE;
         public DateTime TIME_STAMP_LOCAL;
         public DateTime TIME_STAMP_UTC;
         public double TIME_STAMP_IN_ELAPSED_TIME_IN_MS;
@@ -46,26 +49,16 @@ namespace Analyzer
         public DateTime MEASUREMENT_TIME_UTC;
     }
 
-    public class COUNTERS_DOUBLE_TIME_DATA
+    public class COUNTERS_ULL_TIME_DATA : COUNTERS_TIME_DATA<ulong>
     {
-        public int ID_INPUT;
-        public double VALUE;
-        public DateTime TIME_STAMP_LOCAL;
-        public DateTime TIME_STAMP_UTC;
-        public double TIME_STAMP_IN_ELAPSED_TIME_IN_MS;
-        public long TIME_STAMP_IN_SAMPLES;
-        public DateTime MEASUREMENT_TIME_UTC;
     }
 
-    public class COUNTERS_STRING_TIME_DATA
+    public class COUNTERS_DOUBLE_TIME_DATA : COUNTERS_TIME_DATA<double>
     {
-        public int ID_INPUT;
-        public string VALUE;
-        public DateTime TIME_STAMP_LOCAL;
-        public DateTime TIME_STAMP_UTC;
-        public double TIME_STAMP_IN_ELAPSED_TIME_IN_MS;
-        public long TIME_STAMP_IN_SAMPLES;
-        public DateTime MEASUREMENT_TIME_UTC;
+    }
+
+    public class COUNTERS_STRING_TIME_DATA : COUNTERS_TIME_DATA<string>
+    {
     }
 
     /// <summary>
@@ -121,15 +114,9 @@ namespace Analyzer
                                 i.ID_INPUT, i.ID_INPUT_LIBRARY, i.ID_BLOB_INPUT, i.INDEX_IN_BLOB, i.INPUT_NAME, i.INPUT_DESCRIPTION, i.INPUT_TYPE, i.GUID);
                         // SQLite integers are signed: an unsigned value above 2^63 is stored as its
                         // two's complement.
-                        foreach (COUNTERS_ULL_TIME_DATA c in counters_ull)
-                            Execute(connection, "INSERT INTO COUNTERS_ULL_TIME_DATA VALUES (@0, @1, @2, @3, @4, @5, @6)", c.TIME_STAMP_LOCAL, c.TIME_STAMP_UTC,
-                                c.TIME_STAMP_IN_ELAPSED_TIME_IN_MS, c.TIME_STAMP_IN_SAMPLES, c.MEASUREMENT_TIME_UTC, c.ID_INPUT, unchecked((long)c.VALUE));
-                        foreach (COUNTERS_DOUBLE_TIME_DATA c in counters_double)
-                            Execute(connection, "INSERT INTO COUNTERS_DOUBLE_TIME_DATA VALUES (@0, @1, @2, @3, @4, @5, @6)", c.TIME_STAMP_LOCAL, c.TIME_STAMP_UTC,
-                                c.TIME_STAMP_IN_ELAPSED_TIME_IN_MS, c.TIME_STAMP_IN_SAMPLES, c.MEASUREMENT_TIME_UTC, c.ID_INPUT, c.VALUE);
-                        foreach (COUNTERS_STRING_TIME_DATA c in counters_string)
-                            Execute(connection, "INSERT INTO COUNTERS_STRING_TIME_DATA VALUES (@0, @1, @2, @3, @4, @5, @6)", c.TIME_STAMP_LOCAL, c.TIME_STAMP_UTC,
-                                c.TIME_STAMP_IN_ELAPSED_TIME_IN_MS, c.TIME_STAMP_IN_SAMPLES, c.MEASUREMENT_TIME_UTC, c.ID_INPUT, c.VALUE);
+                        InsertCounters(connection, "COUNTERS_ULL_TIME_DATA", counters_ull, v => unchecked((long)v));
+                        InsertCounters(connection, "COUNTERS_DOUBLE_TIME_DATA", counters_double, v => v);
+                        InsertCounters(connection, "COUNTERS_STRING_TIME_DATA", counters_string, v => v);
                         transaction.Commit();
                     }
                 }
@@ -138,6 +125,13 @@ namespace Analyzer
             {
                 globalData.addmsg("Warning: Could not load the samples into " + dbFile + ": " + e.Message);
             }
+        }
+
+        private static void InsertCounters<T>(SqliteConnection connection, string table, IEnumerable<COUNTERS_TIME_DATA<T>> rows, Func<T, object> value)
+        {
+            foreach (COUNTERS_TIME_DATA<T> c in rows)
+                Execute(connection, "INSERT INTO " + table + " VALUES (@0, @1, @2, @3, @4, @5, @6)", c.TIME_STAMP_LOCAL, c.TIME_STAMP_UTC,
+                    c.TIME_STAMP_IN_ELAPSED_TIME_IN_MS, c.TIME_STAMP_IN_SAMPLES, c.MEASUREMENT_TIME_UTC, c.ID_INPUT, value(c.VALUE));
         }
 
         private static void Execute(SqliteConnection connection, string sql, params object[] values)

@@ -10,9 +10,5 @@ namespace DSADownloadCenter
         public DocumentLoadException()
         {
         }
-
-        public DocumentLoadException(string message) : base(message)
-        {
-        }
     }
 }

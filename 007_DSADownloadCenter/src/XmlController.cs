@@ -72,14 +72,6 @@ namespace DSADownloadCenter
             return element;
         }
 
-        /// <summary>
-        /// Null is written as an empty element, which ReadBoolValue reads back as null.
-        /// </summary>
-        public XmlNode BoolValueAsXmlNode(XmlDocument document, string name, bool? value)
-        {
-            return StringValueAsXmlNode(document, name, value.HasValue ? (value.Value ? "true" : "false") : "", false);
-        }
-
         #endregion
 
         #region Child elements of the download-center documents

@@ -184,9 +184,9 @@ namespace AnalyzerTask
                 DirectoryInfo fromdi = new DirectoryInfo(concatFromFolder);
                 // The mask matches names in any case and in name order, as on Windows: the masks are
                 // lower-cased while the collected files have upper-case names.
-                FileInfo[] getFromTdt = fromdi.GetFiles().Where(f => System.Text.RegularExpressions.Regex.IsMatch(f.Name,
-                    "^" + System.Text.RegularExpressions.Regex.Escape(fromFilenames).Replace(@"\*", ".*") + "$",
-                    System.Text.RegularExpressions.RegexOptions.IgnoreCase)).OrderBy(f => f.Name).ToArray();
+                var mask = new System.Text.RegularExpressions.Regex("^" + System.Text.RegularExpressions.Regex.Escape(fromFilenames).Replace(@"\*", ".*") + "$",
+                    System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                FileInfo[] getFromTdt = fromdi.GetFiles().Where(f => mask.IsMatch(f.Name)).OrderBy(f => f.Name).ToArray();
                 if (getFromTdt.GetLength(0) < 1) return; 
 
                 // OpenOrCreate does not truncate, so an existing longer file with the same name

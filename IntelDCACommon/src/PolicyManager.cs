@@ -11,7 +11,7 @@ namespace Intel.DCA.Common
     /// </summary>
     public class PolicyManager
     {
-        public const string PolicyFileName = "Policy.xml";
+        private const string PolicyFileName = "Policy.xml";
 
         private static readonly PolicyManager instance = new PolicyManager();
 

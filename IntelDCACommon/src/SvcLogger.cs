@@ -13,7 +13,7 @@ namespace Intel.DCA.Common
     {
         /// <summary>
         /// Severity of a line. Callers spell the same level in several ways; each spelling is its own
-        /// member so that the line shows the spelling the caller used.
+        /// member so that the line shows the spelling the caller used, in upper case.
         /// </summary>
         public enum LogLevel
         {
@@ -59,11 +59,11 @@ namespace Intel.DCA.Common
         // One lock for every instance, since several loggers may write to the same file.
         private static readonly object FileLock = new object();
 
-        public readonly int MaxTextLength = 200000;
+        private const int MaxTextLength = 200000;
 
-        public string LogFileName { get; private set; }
+        private readonly string LogFileName;
 
-        public string EntryName { get; private set; }
+        private readonly string EntryName;
 
         /// <summary>
         /// The file is logFilePath\logFileName; the folder must exist. A file already past

@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Security.Cryptography;
-using System.ServiceModel;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using Tests.DsaService;
+using static Tests.DsaService.ServiceEndpointTests;
 using Xunit;
 
 namespace Tests.DsaEndToEnd
@@ -41,16 +40,14 @@ namespace Tests.DsaEndToEnd
                     File.WriteAllText(Path.Combine(service.LogDirectory, "Test Data", Path.GetFileName(file)), File.ReadAllText(file).Replace("@SIZE@", size).Replace("@HASH@", hash));
                 foreach (var file in new[] { "30421/gfx.exe", "30422/wifi.exe", "40001/tool.exe" })
                     File.Copy(Installer, Path.Combine(box.Dir("mirror", Path.GetDirectoryName(file)), Path.GetFileName(file)));
-                var helper = Path.Combine(Sandbox.RepoRoot, "011_DSAServiceHelper", "bin", Path.GetFileName(Sandbox.BinDir.TrimEnd('/')));
-                foreach (var file in Directory.GetFiles(helper))
-                    File.Copy(file, Path.Combine(start.WorkingDirectory, Path.GetFileName(file)), true);
+                RunningService.CopyOutput("011_DSAServiceHelper", start.WorkingDirectory);
 
                 File.WriteAllText(Path.Combine(box.Root, "tool.cs"), "[assembly: System.Reflection.AssemblyFileVersion(\"0.9.0.0\")] class Tool { static void Main() { } }");
                 Process.Start("mcs", $"-out:\"{Path.Combine(box.Dir("drive", "Tools"), "tool.exe")}\" \"{Path.Combine(box.Root, "tool.cs")}\"").WaitForExit();
 
-                File.WriteAllText(Path.Combine(box.Dir("registry", "LocalMachine", "software", "intel", "driver and support assistant", "settings"), "values.xml"),
-                    $@"<values><value name=""DataSourceDirectory"" type=""string"">{box.Dir("data")}</value><value name=""DownloadDirectory"" type=""string"">{service.DownloadDirectory}</value>
-  <value name=""AutoCheckScanFrequency"" type=""string"">1</value><value name=""AutoCheckScanNextScan"" type=""string"">638000000000000000</value></values>");
+                service.SetRegistry(RunningService.Settings,
+                    $@"<value name=""DataSourceDirectory"" type=""string"">{box.Dir("data")}</value><value name=""DownloadDirectory"" type=""string"">{service.DownloadDirectory}</value>
+  <value name=""AutoCheckScanFrequency"" type=""string"">1</value><value name=""AutoCheckScanNextScan"" type=""string"">638000000000000000</value>");
                 start.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:" + MirrorPort;
             });
 
@@ -92,14 +89,7 @@ namespace Tests.DsaEndToEnd
             _size = new FileInfo(e2e.Installer).Length;
         }
 
-        static JToken Rest(string method, string path)
-        {
-            using (var client = new WebClient { Proxy = null })
-            {
-                var url = "http://127.0.0.1:28380/2/" + path;
-                return JObject.Parse(method == "POST" ? client.UploadString(url, "") : client.DownloadString(url))["Response"];
-            }
-        }
+        static JToken Rest(string method, string path) => Call(method, "/2/" + path);
 
         /// <summary>Reads until done holds (or 30 seconds have passed); returns the last value read.</summary>
         static T Until<T>(Func<T> read, Func<T, bool> done)
@@ -181,8 +171,7 @@ namespace Tests.DsaEndToEnd
         [Fact]
         public void ExternalScanDownloadInstallAndIsLatest()
         {
-            var external = new ChannelFactory<DSAExternalService.IExternal>(new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = 1 << 24 },
-                "net.tcp://127.0.0.1:28382/DSAExternalService/External").CreateChannel();
+            var external = Channel<DSAExternalService.IExternal>("28382/DSAExternalService/External");
             var session = external.GetProductsAndDownloads("en", "us").SessionId;
             external.StartDownload(session, new List<int> { 30421 });
             var download = Until(() => external.DownloadProgress(session).Single(), d => d.Status != 3);

@@ -19,7 +19,7 @@ namespace Tests.DsaService
     /// </summary>
     public sealed class RunningService : IDisposable
     {
-        const string Settings = @"software\intel\driver and support assistant\settings";
+        internal const string Settings = @"software\intel\driver and support assistant\settings";
 
         public readonly Sandbox Box = new Sandbox();
         public readonly string LogDirectory, DownloadDirectory;
@@ -33,9 +33,7 @@ namespace Tests.DsaService
         internal RunningService(Action<RunningService, ProcessStartInfo> prepare)
         {
             var install = Box.Dir("drive", "Program Files", "Intel", "Driver and Support Assistant");
-            var output = Path.Combine(Sandbox.RepoRoot, "010_DSAService", "bin", Path.GetFileName(Sandbox.BinDir.TrimEnd('/')));
-            foreach (var file in Directory.GetFiles(output))
-                File.Copy(file, Path.Combine(install, Path.GetFileName(file)));
+            CopyOutput("010_DSAService", install);
 
             var data = Box.Dir("data");
             File.WriteAllText(Path.Combine(data, "Devices.xml"), @"<Devices><Device><DeviceId>PCI\VEN_8086&amp;DEV_9A49&amp;SUBSYS_00000000&amp;REV_01\3</DeviceId>
@@ -80,7 +78,14 @@ namespace Tests.DsaService
                 Thread.Sleep(100);
         }
 
-        void SetRegistry(string key, string values) =>
+        /// <summary>Copies the build output of a project (of the tests' configuration) into a folder.</summary>
+        internal static void CopyOutput(string project, string folder)
+        {
+            foreach (var file in Directory.GetFiles(Path.Combine(Sandbox.RepoRoot, project, "bin", Path.GetFileName(Sandbox.BinDir.TrimEnd('/')))))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)), true);
+        }
+
+        internal void SetRegistry(string key, string values) =>
             File.WriteAllText(Path.Combine(Box.Dir("registry", "LocalMachine", key.Replace('\\', '/')), "values.xml"), "<values>" + values + "</values>");
 
         public string Setting(string name) => Box.RegistryValue(Settings, name);
@@ -139,16 +144,16 @@ namespace Tests.DsaService
 
         public ServiceEndpointTests(RunningService service) => _service = service;
 
-        static T Channel<T>(string address)
+        internal static T Channel<T>(string address)
         {
             var binding = new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = 1 << 24 };
             return new ChannelFactory<T>(binding, "net.tcp://127.0.0.1:" + address).CreateChannel();
         }
 
-        static DSACommunicationService.IDsa Dsa => Channel<DSACommunicationService.IDsa>("28381/DSACommunicationService/Dsa");
+        internal static DSACommunicationService.IDsa Dsa => Channel<DSACommunicationService.IDsa>("28381/DSACommunicationService/Dsa");
 
         /// <summary>Calls the REST listener; returns the HTTP status and the ApiResponse.</summary>
-        static (int Status, JObject Answer) Rest(string method, string path)
+        internal static (int Status, JObject Answer) Rest(string method, string path)
         {
             var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:28380" + path);
             request.Method = method;
@@ -162,12 +167,15 @@ namespace Tests.DsaService
                 return ((int)response.StatusCode, JObject.Parse(reader.ReadToEnd()));
         }
 
-        static ulong Scan()
+        /// <summary>Calls a REST route that must answer 200; returns the ApiResponse's Response.</summary>
+        internal static JToken Call(string method, string path)
         {
-            var (status, answer) = Rest("POST", "/2/detect/getproductsanddownloads?language=en&country=us");
+            var (status, answer) = Rest(method, path);
             Assert.Equal(200, status);
-            return ulong.Parse((string)answer["Response"]["sessionId"]);
+            return answer["Response"];
         }
+
+        internal static ulong Scan() => ulong.Parse((string)Call("POST", "/2/detect/getproductsanddownloads?language=en&country=us")["sessionId"]);
 
         [Fact]
         public void DsaSettingsLandInTheSettingsRegistry()
@@ -236,16 +244,6 @@ namespace Tests.DsaService
             (status, answer) = Rest("GET", "/2/download/getprogress?sessionid=99999");
             Assert.Equal((400, "unknown sessionid 99999"), (status, (string)answer["Message"]));
             Assert.Equal(404, Rest("GET", "/2/download/progress?sessionid=" + session).Status);
-        }
-
-        [Fact]
-        public void ExternalScansIntoANewSession()
-        {
-            var external = Channel<DSAExternalService.IExternal>("28382/DSAExternalService/External");
-            var result = external.GetProductsAndDownloads("en", "us");
-            Assert.Equal(30421, result.Devices.Single().UpdatedDriver.Id);
-            Assert.NotEmpty(result.Inventory.Children);
-            Assert.Empty(external.DownloadProgress(result.SessionId));
         }
     }
 }

@@ -2,12 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Security.Cryptography;
-using System.ServiceModel;
 using System.Threading;
-using Newtonsoft.Json.Linq;
 using Tests.DsaService;
+using static Tests.DsaService.ServiceEndpointTests;
 using Xunit;
 
 namespace Tests.DsaServiceHelper
@@ -24,8 +22,7 @@ namespace Tests.DsaServiceHelper
         public HelperService()
         {
             Install = Service.Box.Dir("drive", "Program Files", "Intel", "Driver and Support Assistant");
-            foreach (var file in Directory.GetFiles(Path.Combine(Sandbox.RepoRoot, "011_DSAServiceHelper", "bin", Path.GetFileName(Sandbox.BinDir.TrimEnd('/')))))
-                File.Copy(file, Path.Combine(Install, Path.GetFileName(file)), true);
+            RunningService.CopyOutput("011_DSAServiceHelper", Install);
             var records = Path.Combine(Service.LogDirectory, "Test Data", "GetDownloads.xml");
             var hash = string.Concat(MD5.Create().ComputeHash(File.ReadAllBytes(Installer)).Select(b => b.ToString("x2")));
             File.WriteAllText(records, File.ReadAllText(records).Replace("<Size>1048576</Size><Hash>0123456789abcdef</Hash>",
@@ -85,22 +82,6 @@ namespace Tests.DsaServiceHelper
             }
         }
 
-        static JObject Rest(string method, string path)
-        {
-            var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:28380" + path);
-            request.Method = method;
-            request.Proxy = null;
-            if (method == "POST") request.ContentLength = 0;
-            using (var response = request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream()))
-                return JObject.Parse(reader.ReadToEnd());
-        }
-
-        static ulong Scan() => (ulong)Rest("POST", "/2/detect/getproductsanddownloads?language=en&country=us")["Response"]["sessionId"];
-
-        static DSACommunicationService.IDsa Dsa => new ChannelFactory<DSACommunicationService.IDsa>(new NetTcpBinding(SecurityMode.None),
-            "net.tcp://127.0.0.1:28381/DSACommunicationService/Dsa").CreateChannel();
-
         /// <summary>Lays the installer as the record's file into the session's download folder; returns the installer's log.</summary>
         string LayInstaller(ulong sessionId)
         {
@@ -154,9 +135,9 @@ namespace Tests.DsaServiceHelper
         {
             var sessionId = Scan();
             var installerLog = LayInstaller(sessionId);
-            Rest("POST", $"/2/install/start?sessionid={sessionId}&ids=30421");
+            Call("POST", $"/2/install/start?sessionid={sessionId}&ids=30421");
             // Unstarted (4) or Installing (5) until the install has ended
-            for (var i = 0; i < 300 && (int)Rest("GET", "/2/install/getprogress?sessionid=" + sessionId)["Response"]["Installs"][0]["Status"] >= 4; i++)
+            for (var i = 0; i < 300 && (int)Call("GET", "/2/install/getprogress?sessionid=" + sessionId)["Installs"][0]["Status"] >= 4; i++)
                 Thread.Sleep(100);
 
             var installer = File.ReadAllText(installerLog).Split(' ')[0];

@@ -23,6 +23,7 @@ namespace Tests.DsaWcfProxies
                 var device = result.Devices.Single();
                 Assert.Equal(new[] { "Iris Xe Graphics", "30421", "31.0.101.4502" },
                     new[] { device.Name, device.UpdatedDriver.Id.ToString(), device.UpdatedDriver.Version });
+                Assert.NotEmpty(result.Inventory.Children);
                 Assert.Empty(client.DownloadProgress(result.SessionId));
                 Assert.Empty(client.InstallProgress(result.SessionId));
                 Assert.Throws<FaultException>(() => client.DownloadProgress(result.SessionId + 1000));

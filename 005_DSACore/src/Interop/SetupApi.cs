@@ -14,7 +14,6 @@ namespace DSACore.Interop
         internal const int SPDRP_DEVICEDESC = 0x0;
         internal const int SPDRP_HARDWAREID = 0x1;
         internal const int SPDRP_COMPATIBLEIDS = 0x2;
-        internal const int SPDRP_CLASSGUID = 0x8;
         internal const int SPDRP_DRIVER = 0x9;
         internal const int SPDRP_FRIENDLYNAME = 0xC;
         internal const int ERROR_NO_MORE_ITEMS = 259;

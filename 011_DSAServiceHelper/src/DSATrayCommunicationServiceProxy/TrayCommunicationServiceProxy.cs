@@ -6,8 +6,5 @@ namespace DSATrayCommunicationServiceProxy
     {
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/ITray/Stop", ReplyAction="http://tempuri.org/ITray/StopResponse")]
         void Stop();
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/ITray/Stop", ReplyAction="http://tempuri.org/ITray/StopResponse")]
-        System.Threading.Tasks.Task StopAsync();
     }
 }

@@ -1,26 +1,13 @@
 namespace DSACommunicationServiceProxy
 {
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
-    public interface IDsaChannel : DSACommunicationServiceProxy.IDsa, System.ServiceModel.IClientChannel
-    {
-    }
-    
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public partial class DsaClient : System.ServiceModel.ClientBase<DSACommunicationServiceProxy.IDsa>, System.IDisposable, DSACommunicationServiceProxy.IDsa
     {
         
+        // Closes the channel, or aborts it where it faulted (Close would throw there)
         void System.IDisposable.Dispose()
         {
-            this.Dispose(true);
-        }
-        
-        protected virtual void Dispose(bool disposing)
-        {
-            if ((disposing != true))
-            {
-                return;
-            }
             try
             {
                 if ((this.State != System.ServiceModel.CommunicationState.Faulted))
@@ -37,32 +24,7 @@ namespace DSACommunicationServiceProxy
             }
         }
         
-        ~DsaClient()
-        {
-            this.Dispose(false);
-        }
-        
         public DsaClient()
-        {
-        }
-        
-        public DsaClient(string endpointConfigurationName) : 
-                base(endpointConfigurationName)
-        {
-        }
-        
-        public DsaClient(string endpointConfigurationName, string remoteAddress) : 
-                base(endpointConfigurationName, remoteAddress)
-        {
-        }
-        
-        public DsaClient(string endpointConfigurationName, System.ServiceModel.EndpointAddress remoteAddress) : 
-                base(endpointConfigurationName, remoteAddress)
-        {
-        }
-        
-        public DsaClient(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
-                base(binding, remoteAddress)
         {
         }
         

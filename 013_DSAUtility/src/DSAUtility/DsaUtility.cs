@@ -6,7 +6,5 @@ namespace DSAUtility
     public static DownloadController Download { get; } = DownloadController.GetInstance();
     public static LoggingController Logging { get; } = LoggingController.GetInstance();
     public static LocalizationController Localization { get; } = LocalizationController.GetInstance();
-    // the older name of Download
-    public static DownloadController Web => Download;
   }
 }

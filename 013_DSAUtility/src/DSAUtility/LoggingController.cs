@@ -90,21 +90,6 @@ namespace DSAUtility
             Write("Error", exception.Message, exception, type, context, functionName);
         }
 
-        public static void TraceInformation(string message)
-        {
-            _instance.Write("Information", message, null, null, "", "");
-        }
-
-        public static void TraceWarning(string message)
-        {
-            _instance.Write("Warning", message, null, null, "", "");
-        }
-
-        public static void TraceError(string message)
-        {
-            _instance.Write("Error", message, null, null, "", "");
-        }
-
         /// <summary>
         /// Saves content (a downloaded document, a device list) as fileName in the log directory.
         /// </summary>

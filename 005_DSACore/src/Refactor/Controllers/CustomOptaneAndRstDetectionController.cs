@@ -63,8 +63,6 @@ namespace DSACore.Controllers
                 var manifest = record.Manifest;
                 foreach (var component in manifest.Components.Where(c => c.VersionDetectionType == DSADownloadCenter.ManifestTypes.DetectionType.Service && c.HardwareSignatures.Count == 0))
                 {
-                    // Components with any other detection type are skipped silently, with no log
-                    // line.
                     if (component.VersionDetectionType == DSADownloadCenter.ManifestTypes.DetectionType.Service)
                     {
                         // The query is matched case-insensitively against "OPTANE" and "RST".

@@ -76,9 +76,6 @@ namespace DSACore.Models
         internal Device(Interop.Device interopDevice) : this()
         {
             InteropDevice = interopDevice;
-            DeviceId = interopDevice.DeviceId;
-            ClassGuid = interopDevice.ClassGuidString;
-            Name = Common.FixSymbols(interopDevice.Name);
             HardwareIds.AddRange(interopDevice.HardwareIds);
             CompatibleIds.AddRange(interopDevice.CompatibleIds);
             GetPartialHardwareIds();
