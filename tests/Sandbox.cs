@@ -57,6 +57,18 @@ namespace Tests
             return target;
         }
 
+        string wmiInstances;
+
+        /// <summary>
+        /// Lays the WMI stand-in for the programs that Run starts, as the README does: its assembly on MONO_PATH and a copy of
+        /// its example instances named by WMI_INSTANCES.
+        /// </summary>
+        public void LayWmi()
+        {
+            wmiInstances = Path.Combine(Root, "Instances.xml");
+            File.Copy(Path.Combine(RepoRoot, "stubs", "WMI", "Instances.xml"), wmiInstances, true);
+        }
+
         /// <summary>Starts a built program under Mono in the sandbox and waits for it; returns its exit code.</summary>
         public int Run(string exe, string args, string workDir = null, int timeoutMs = 60000)
         {
@@ -71,6 +83,11 @@ namespace Tests
             psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Registry;
             psi.EnvironmentVariables["ProgramData"] = ProgramData;
             psi.EnvironmentVariables["SystemDrive"] = SystemDrive;
+            if (wmiInstances != null)
+            {
+                psi.EnvironmentVariables["MONO_PATH"] = Path.Combine(RepoRoot, "stubs", "WMI", "bin", Path.GetFileName(BinDir.TrimEnd('/')));
+                psi.EnvironmentVariables["WMI_INSTANCES"] = wmiInstances;
+            }
             using (var p = Process.Start(psi))
             {
                 Output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();

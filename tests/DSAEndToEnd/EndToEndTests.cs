@@ -15,8 +15,9 @@ namespace Tests.DsaEndToEnd
     /// <summary>
     /// The service as the README's end-to-end section starts it: the example data of stubs/DsaTestData (Devices.xml,
     /// "Test Data" with the installer stand-in's size and hash), the helper beside it, an older version of the tool
-    /// in %SystemDrive%\Tools, the automatic scan due, and http_proxy naming the mirror stand-in, which serves the
-    /// installer stand-in under each record's file at 2048 bytes a second.
+    /// in %SystemDrive%\Tools, the automatic scan due, http_proxy naming the mirror stand-in, which serves the
+    /// installer stand-in under each record's file at 2048 bytes a second, and the WMI stand-in beside the service with
+    /// its example instances.
     /// </summary>
     public sealed class EndToEndService : IDisposable
     {
@@ -41,6 +42,9 @@ namespace Tests.DsaEndToEnd
                 foreach (var file in new[] { "30421/gfx.exe", "30422/wifi.exe", "40001/tool.exe" })
                     File.Copy(Installer, Path.Combine(box.Dir("mirror", Path.GetDirectoryName(file)), Path.GetFileName(file)));
                 RunningService.CopyOutput("011_DSAServiceHelper", start.WorkingDirectory);
+                RunningService.CopyOutput("stubs/WMI", start.WorkingDirectory);
+                File.Copy(Path.Combine(Sandbox.RepoRoot, "stubs", "WMI", "Instances.xml"), Path.Combine(box.Root, "Instances.xml"));
+                start.EnvironmentVariables["WMI_INSTANCES"] = Path.Combine(box.Root, "Instances.xml");
 
                 File.WriteAllText(Path.Combine(box.Root, "tool.cs"), "[assembly: System.Reflection.AssemblyFileVersion(\"0.9.0.0\")] class Tool { static void Main() { } }");
                 Process.Start("mcs", $"-out:\"{Path.Combine(box.Dir("drive", "Tools"), "tool.exe")}\" \"{Path.Combine(box.Root, "tool.cs")}\"").WaitForExit();
@@ -156,16 +160,17 @@ namespace Tests.DsaEndToEnd
             done = Until(() => progress(40001), p => (int)p["Status"] == 5 || (int)p["Status"] == 1);
             Assert.Equal((5, _size), ((int)done["Status"], (long)done["BytesDownloaded"]));
 
-            // Install: the helper runs each installer; the driver's check ends at WMI, the tool's by its file version
+            // Install: the helper runs each installer; the driver is checked by its version in WMI, the tool by its file version
             Rest("POST", $"install/start?{session}&ids=30421,40001");
             var installs = Until(() => Rest("GET", "install/getprogress?" + session)["Installs"], all => all.All(i => (int)i["Status"] < 4));
-            Assert.Equal(new[] { "30421 1", "40001 0" }, installs.Select(i => $"{i["Id"]} {i["Status"]}"));
+            Assert.Equal(new[] { "30421 0", "40001 0" }, installs.Select(i => $"{i["Id"]} {i["Status"]}"));
             Assert.EndsWith("/install=%SystemDrive%/Tools/tool.exe", File.ReadAllLines(Path.Combine(folder, "DriverInstaller.log"))[1]);
             Assert.Equal("1.0.0.0", FileVersionInfo.GetVersionInfo(Path.Combine(_e2e.Service.Box.SystemDrive, "Tools", "tool.exe")).FileVersion);
-            Assert.Contains("The method or operation is not implemented.", _e2e.Service.Log.Substring(_e2e.Service.Log.IndexOf("GetDriverFromWmi: Start")));
+            Assert.Contains("Driver found: Intel Corporation Iris Xe Graphics 01/01/0001 31.0.101.4502", _e2e.Service.Log);
 
-            // The system report
-            Assert.Contains("Wi-Fi 6 AX200", (string)Rest("GET", "report/reporthtml?" + session));
+            // The system report: the devices, and the board and BIOS that WMI names
+            var report = (string)Rest("GET", "report/reporthtml?" + session);
+            Assert.All(new[] { "Wi-Fi 6 AX200", "EXB10-Board", "EXB10.0042" }, text => Assert.Contains(text, report));
         }
 
         [Fact]
@@ -178,7 +183,7 @@ namespace Tests.DsaEndToEnd
             Assert.Equal((5, _size), (download.Status, download.BytesDownloaded));
 
             external.StartInstall(session, new List<int> { 30421 });
-            Assert.Equal(1, Until(() => external.InstallProgress(session).Single(), i => i.Status < 4).Status);
+            Assert.Equal(0, Until(() => external.InstallProgress(session).Single(), i => i.Status < 4).Status);
 
             // is-latest from version-dev.json: the running version, then a newer one
             var latest = external.IsLatest();
