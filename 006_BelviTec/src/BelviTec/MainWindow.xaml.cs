@@ -461,7 +461,7 @@ namespace BelviTec
                 // rescan, No clears it, and Cancel or dismissing the box aborts closing.
                 if (_mainpageButtonsVm.InstallCount > 0 && _currentInstallScreen != null && !installPending)
                 {
-                    var result = MessageBox.Show(GetLocalizedString("Common_WindowClosingMessage"), GetLocalizedString("BelviTec:Resources:Common_ExitWarningCaption"), MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
+                    var result = MessageBox.Show(GetLocalizedString("BelviTec:Resources:Common_WindowClosingMessage"), GetLocalizedString("BelviTec:Resources:Common_ExitWarningCaption"), MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
                     switch (result)
                     {
                         case MessageBoxResult.Yes:
@@ -479,7 +479,7 @@ namespace BelviTec
         }
         private void IduuReopened(DsaClient dsaClient)
         {
-            var result = MessageBox.Show(GetLocalizedString("Common_IduuReopenedMessage"), GetLocalizedString("BelviTec:Resources:Common_ExitWarningCaption"), MessageBoxButton.YesNo, MessageBoxImage.Question);
+            var result = MessageBox.Show(GetLocalizedString("BelviTec:Resources:Common_IduuReopenedMessage"), GetLocalizedString("BelviTec:Resources:Common_ExitWarningCaption"), MessageBoxButton.YesNo, MessageBoxImage.Question);
             if (result == MessageBoxResult.Yes)
                 AutomaticSearch(null, null);
             // Cleared whatever the answer, so the reopen prompt appears only once for each stored

@@ -222,6 +222,9 @@ public interface IDsa {
     [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IDriverInstallHistory/GetVisibleDriverInstallHistory", ReplyAction="http://tempuri.org/IDriverInstallHistory/GetVisibleDriverInstallHistoryResponse")]
     System.Threading.Tasks.Task<DSACore.Models.DriverInstallHistory[]> GetVisibleDriverInstallHistoryAsync();
     
+    [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IDriverInstallHistory/UpdateDriverInstallHistoryInstallDate", ReplyAction="http://tempuri.org/IDriverInstallHistory/UpdateDriverInstallHistoryInstallDateResponse")]
+    void UpdateDriverInstallHistoryInstallDate(string downloadRecordId, System.DateTime installDate);
+    
     [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/ISelfUpdate/IsLatestDsa", ReplyAction="http://tempuri.org/ISelfUpdate/IsLatestDsaResponse")]
     bool IsLatestDsa();
     
@@ -365,4 +368,164 @@ public interface IDsa {
     
     [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IInstallFlow/GetUpdate", ReplyAction="http://tempuri.org/IInstallFlow/GetUpdateResponse")]
     System.Threading.Tasks.Task<DSACore.Models.AvailableUpdate> GetUpdateAsync(int downloadCenterRecordId);
+}
+
+/// <summary>
+/// The client of IDsa that the screens create with new DsaClient(); its endpoint (contract "IDsa") is in
+/// BelviTec.exe.config. It forwards the operations that the client calls.
+/// </summary>
+[System.Diagnostics.DebuggerStepThroughAttribute()]
+[System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+public partial class DsaClient : System.ServiceModel.ClientBase<IDsa> {
+    
+    public DsaClient() {
+    }
+    
+    public string GetStringSetting(string setting) {
+        return base.Channel.GetStringSetting(setting);
+    }
+    
+    public System.Nullable<int> GetIntSetting(string setting) {
+        return base.Channel.GetIntSetting(setting);
+    }
+    
+    public System.Nullable<bool> GetBoolSetting(string setting) {
+        return base.Channel.GetBoolSetting(setting);
+    }
+    
+    public DSACore.AutoCheckScanFrequency GetAutoCheckScanFrequencySetting() {
+        return base.Channel.GetAutoCheckScanFrequencySetting();
+    }
+    
+    public DSACore.LanguageSetting GetLanguageSetting() {
+        return base.Channel.GetLanguageSetting();
+    }
+    
+    public string GetSupportedLanguageString(DSACore.UserLanguage languageSetting) {
+        return base.Channel.GetSupportedLanguageString(languageSetting);
+    }
+    
+    public DSACore.UserLanguage GetSupportedLanguage(DSACore.LanguageSetting languageSetting, string currentCultureName) {
+        return base.Channel.GetSupportedLanguage(languageSetting, currentCultureName);
+    }
+    
+    public void SetStringSetting(string setting, string value) {
+        base.Channel.SetStringSetting(setting, value);
+    }
+    
+    public void SetIntSetting(string setting, int value) {
+        base.Channel.SetIntSetting(setting, value);
+    }
+    
+    public void SetBoolSetting(string setting, bool value) {
+        base.Channel.SetBoolSetting(setting, value);
+    }
+    
+    public void SetAutoCheckScanFrequencySetting(DSACore.AutoCheckScanFrequency value) {
+        base.Channel.SetAutoCheckScanFrequencySetting(value);
+    }
+    
+    public void TraceInformation(string message) {
+        base.Channel.TraceInformation(message);
+    }
+    
+    public void TraceError(string message, bool skipAddKeyValue) {
+        base.Channel.TraceError(message, skipAddKeyValue);
+    }
+    
+    public void TraceInformationMessages(DSACore.Models.LogMessage[] messages) {
+        base.Channel.TraceInformationMessages(messages);
+    }
+    
+    public void LogForDca(DSACore.Models.AvailableUpdate availableUpdate, bool isInstallSuccess) {
+        base.Channel.LogForDca(availableUpdate, isInstallSuccess);
+    }
+    
+    public DSACore.Models.ProductGroup[] GetProductLines() {
+        return base.Channel.GetProductLines();
+    }
+    
+    public DSACore.Models.IntelMotherboard[] GetMotherboards(int groupId) {
+        return base.Channel.GetMotherboards(groupId);
+    }
+    
+    public System.Collections.Generic.Dictionary<int, DSACore.Models.DownloadCenterOperatingSystem> GetOsDetails() {
+        return base.Channel.GetOsDetails();
+    }
+    
+    public bool IsApiAvailable() {
+        return base.Channel.IsApiAvailable();
+    }
+    
+    public void SaveDriverInstallHistory() {
+        base.Channel.SaveDriverInstallHistory();
+    }
+    
+    public void HideDriverInInstallHistory(string downloadRecordId) {
+        base.Channel.HideDriverInInstallHistory(downloadRecordId);
+    }
+    
+    public void HideAllDriversInInstallHistory() {
+        base.Channel.HideAllDriversInInstallHistory();
+    }
+    
+    public DSACore.Models.DriverInstallHistory[] GetVisibleDriverInstallHistory() {
+        return base.Channel.GetVisibleDriverInstallHistory();
+    }
+    
+    public void UpdateDriverInstallHistoryInstallDate(string downloadRecordId, System.DateTime installDate) {
+        base.Channel.UpdateDriverInstallHistoryInstallDate(downloadRecordId, installDate);
+    }
+    
+    public bool IsLatestIduu(System.Version version) {
+        return base.Channel.IsLatestIduu(version);
+    }
+    
+    public DSACore.Models.DsaVersionDetails GetVersionDetails() {
+        return base.Channel.GetVersionDetails();
+    }
+    
+    public bool DownloadLatestIduu(string url, string folderPath) {
+        return base.Channel.DownloadLatestIduu(url, folderPath);
+    }
+    
+    public DSACore.Models.AutoDetectResult AutoDetectDrivers(DSACore.UserLanguage languageSetting) {
+        return base.Channel.AutoDetectDrivers(languageSetting);
+    }
+    
+    public DSACore.Models.DownloadCenterOperatingSystem[] GetOperatingSystemsForMotherboard(int motherboardId) {
+        return base.Channel.GetOperatingSystemsForMotherboard(motherboardId);
+    }
+    
+    public DSACore.Models.AvailableUpdate[] GetIntelSystemUpdates(int motherboardId, int osId, DSACore.UserLanguage languageSetting) {
+        return base.Channel.GetIntelSystemUpdates(motherboardId, osId, languageSetting);
+    }
+    
+    public DSACore.Models.Download[] DownloadDrivers(DSACore.Models.Download[] downloads, DSACore.Models.IntelMotherboard motherboard, string downloadDirectory) {
+        return base.Channel.DownloadDrivers(downloads, motherboard, downloadDirectory);
+    }
+    
+    public void PauseDownload(string downloadId) {
+        base.Channel.PauseDownload(downloadId);
+    }
+    
+    public void ResumeDownload(string downloadId) {
+        base.Channel.ResumeDownload(downloadId);
+    }
+    
+    public void StopDownload(string downloadId) {
+        base.Channel.StopDownload(downloadId);
+    }
+    
+    public void RetryDownloadDriver(string downloadId) {
+        base.Channel.RetryDownloadDriver(downloadId);
+    }
+    
+    public System.Collections.Generic.Dictionary<string, DSACore.Models.DownloadProgress> GetDownloadProgress() {
+        return base.Channel.GetDownloadProgress();
+    }
+    
+    public void ResetDownload() {
+        base.Channel.ResetDownload();
+    }
 }

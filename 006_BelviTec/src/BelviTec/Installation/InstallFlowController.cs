@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using BelviTec.Logging;
 
 namespace BelviTec.Installation
 {
@@ -64,7 +63,7 @@ namespace BelviTec.Installation
                     if (_currentlyInstallingDriverId != update.File.Url)
                     {
                         update.InstallationInfo.InstallationState = InstallationState.Cancelled;
-                        NotifyInstallCompleted( driverId , InstallationStatus.Canceled);
+                        NotifyInstallCompleted( update.File.Url , InstallationStatus.Canceled);
                     }
                 }
                 using (DsaClient client = new DsaClient())

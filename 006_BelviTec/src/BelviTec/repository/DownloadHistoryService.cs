@@ -70,7 +70,7 @@ namespace BelviTec.repository
                     DriverId = item.DriverId,
                     FileName = item.FileName,
                     DriverName = item.DriverName,
-                    Status = item.InstallDate != null ? StatusExtensions.GetUIString("DriverDownload:Resources:InstallList_Status_Installed") : StatusExtensions.GetUIString("DriverDownload:Resources:DownloadList_Status_Downloaded"),
+                    Status = item.InstallDate != null ? StatusExtensions.GetUIString("BelviTec:Resources:InstallList_Status_Installed") : StatusExtensions.GetUIString("BelviTec:Resources:DownloadList_Status_Downloaded"),
                     InstallDate = item.InstallDate,
                     DownloadDate = item.DownloadDate,
                     Version = item.DriverVersion,

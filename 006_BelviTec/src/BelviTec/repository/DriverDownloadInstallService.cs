@@ -38,6 +38,9 @@ namespace BelviTec.repository
         private readonly InstallFlowController _flowController;
         private Dictionary<string, bool> _completeDownloads;
 
+        public DriverDownloadInstallService() : this(new InstallFlowController())
+        {
+        }
 
         /// <summary>
         /// Subscribes to the flow controller's install events here. The controller then holds a
@@ -66,7 +69,7 @@ namespace BelviTec.repository
         {
             using (var client = new DsaClient())
             {
-                client.Reset();
+                client.ResetDownload();
             }
 
             _completeDownloads = null;
@@ -179,7 +182,7 @@ namespace BelviTec.repository
                     // Only Complete marks a download as done. A download stopped for any other
                     // reason keeps polling alive, and its stop event is raised again on every
                     // tick.
-                    if (progress.DownloadStopped.StoppedState == StopReason.Complete)
+                    if (progress.DownloadStopped.StoppedState == DownloadStoppedState.Complete)
                     {
                         _completeDownloads[key] = true;
                     }
