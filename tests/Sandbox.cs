@@ -61,12 +61,13 @@ namespace Tests
 
         /// <summary>
         /// Lays the WMI stand-in for the programs that Run starts, as the README does: its assembly on MONO_PATH and a copy of
-        /// its example instances named by WMI_INSTANCES.
+        /// its example instances named by WMI_INSTANCES. Returns the path of that copy.
         /// </summary>
-        public void LayWmi()
+        public string LayWmi()
         {
             wmiInstances = Path.Combine(Root, "Instances.xml");
             File.Copy(Path.Combine(RepoRoot, "stubs", "WMI", "Instances.xml"), wmiInstances, true);
+            return wmiInstances;
         }
 
         /// <summary>Starts a built program under Mono in the sandbox and waits for it; returns its exit code.</summary>

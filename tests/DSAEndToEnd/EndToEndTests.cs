@@ -43,8 +43,7 @@ namespace Tests.DsaEndToEnd
                     File.Copy(Installer, Path.Combine(box.Dir("mirror", Path.GetDirectoryName(file)), Path.GetFileName(file)));
                 RunningService.CopyOutput("011_DSAServiceHelper", start.WorkingDirectory);
                 RunningService.CopyOutput("stubs/WMI", start.WorkingDirectory);
-                File.Copy(Path.Combine(Sandbox.RepoRoot, "stubs", "WMI", "Instances.xml"), Path.Combine(box.Root, "Instances.xml"));
-                start.EnvironmentVariables["WMI_INSTANCES"] = Path.Combine(box.Root, "Instances.xml");
+                start.EnvironmentVariables["WMI_INSTANCES"] = box.LayWmi();
 
                 File.WriteAllText(Path.Combine(box.Root, "tool.cs"), "[assembly: System.Reflection.AssemblyFileVersion(\"0.9.0.0\")] class Tool { static void Main() { } }");
                 Process.Start("mcs", $"-out:\"{Path.Combine(box.Dir("drive", "Tools"), "tool.exe")}\" \"{Path.Combine(box.Root, "tool.cs")}\"").WaitForExit();
