@@ -22,7 +22,8 @@ namespace WPFLocalizeExtension.Extensions
 
         /// <summary>
         /// Reads the key from the assembly's resources whose name ends in ".Dictionary.resources", for
-        /// LocalizeDictionary.Instance.Culture (falling back to the neutral resources as a ResourceManager does).
+        /// LocalizeDictionary.Instance.Culture (falling back to the neutral resources as a ResourceManager does),
+        /// ignoring the key's case as the package's resx provider does by default.
         /// False, with the default value, when the dictionary has no such key.
         /// </summary>
         public bool ResolveLocalizedValue<T>(out T resolvedValue)
@@ -30,7 +31,7 @@ namespace WPFLocalizeExtension.Extensions
             var parts = Key.Split(':');
             var assembly = Assembly.Load(parts[0]);
             var resources = assembly.GetManifestResourceNames().First(name => name.EndsWith("." + parts[1] + ".resources"));
-            var manager = new ResourceManager(resources.Substring(0, resources.Length - ".resources".Length), assembly);
+            var manager = new ResourceManager(resources.Substring(0, resources.Length - ".resources".Length), assembly) { IgnoreCase = true };
             var value = manager.GetObject(parts[2], LocalizeDictionary.Instance.Culture);
             resolvedValue = value is T found ? found : default(T);
             return value is T;

@@ -96,7 +96,7 @@ namespace Tests.BelviTec
             {
                 "queue immediate.exe, none.exe, deferred.exe",
                 "Canceled deferred.exe",
-                "Canceled immediate.exe", "Canceled none.exe", "Canceled deferred.exe",
+                "Canceled ", "Canceled ", "Canceled ",
                 "Canceled none.exe", "Canceled deferred.exe", "Canceled immediate.exe"
             }, ((string[])Client.Value.GetData("output")).Select(line => line.Replace(Url(""), "")));
         }

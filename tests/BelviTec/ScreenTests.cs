@@ -18,7 +18,7 @@ namespace Tests.BelviTec
     public class ScreenTests
     {
         [Fact]
-        public void ResultsKeepOneRowATitleWithItsFileToTickAndItsSystemsAsTip()
+        public void ResultsKeepOneRowATitleWithItsFileToTickItsSystemsAsTipAndItsTypeTranslated()
         {
             var header = new AvailableDriversHeaderVM
             {
@@ -28,7 +28,7 @@ namespace Tests.BelviTec
             {
                 new DriverResult { Title = "Graphics", FileName = "gfx-old.exe", IsSelectedForDownload = false, SupportedOsId = new List<int> { 88002 } },
                 new DriverResult { Title = "Wi-Fi", FileName = "wifi.exe", IsSelectedForDownload = false, SupportedOsId = new List<int> { 88002 } },
-                new DriverResult { Title = "Graphics", FileName = "gfx.exe", FileUrl = "https://downloadmirror.vendor.example/gfx.exe", IsSelectedForDownload = true, SupportedOsId = new List<int> { 42, 88002 } },
+                new DriverResult { Title = "Graphics", Type = "GRAPHICS", FileName = "gfx.exe", FileUrl = "https://downloadmirror.vendor.example/gfx.exe", IsSelectedForDownload = true, SupportedOsId = new List<int> { 42, 88002 } },
             };
 
             var rows = header.GroupDrivers(results);
@@ -38,6 +38,8 @@ namespace Tests.BelviTec
             Assert.Equal(new object[] { "gfx.exe", "https://downloadmirror.vendor.example/gfx.exe", true, "Windows 10 64-bit" + Environment.NewLine },
                 new object[] { file.FileName, file.FileURL, file.IsChecked, file.ToolTip });
             Assert.False(rows["Wi-Fi"].FileList.Single().IsChecked);
+            // The row's type, upper-cased by the search, shows the resources' text as the latest-drivers list sets it.
+            Assert.Equal("Driver type: Graphics", Common.GetTranslatedType(rows["Graphics"].Type));
         }
 
         [Fact]

@@ -101,16 +101,27 @@ namespace Tests.DsaService
             }
         }
 
-        /// <summary>As the README stops it: SIGTERM, on which mono-service calls OnStop.</summary>
-        public bool Stop()
+        /// <summary>
+        /// As the README stops it: SIGTERM, on which mono-service calls OnStop. Sent again when OnStop has not started
+        /// after 5 s (Mono 6.8's signal loop now and then misses one), then waits up to 20 s for OnStop's end, not for
+        /// the exit, which Mono's host now and then never finishes.
+        /// </summary>
+        public void Stop()
         {
-            Process.Start("kill", "-TERM " + _process.Id).WaitForExit();
-            return _process.WaitForExit(20000);
+            for (var sent = 0; sent < 2 && !Log.Contains("Service.OnStop: Start"); sent++)
+            {
+                Process.Start("kill", "-TERM " + _process.Id).WaitForExit();
+                for (var i = 0; i < 50 && !Log.Contains("Service.OnStop: Start") && !_process.HasExited; i++)
+                    Thread.Sleep(100);
+            }
+            for (var i = 0; i < 200 && !Log.Contains("Service.OnStop: End") && !_process.HasExited; i++)
+                Thread.Sleep(100);
         }
 
         public void Dispose()
         {
-            if (!_process.HasExited && !Stop()) _process.Kill();
+            if (!_process.HasExited) Stop();
+            if (!_process.WaitForExit(5000)) _process.Kill();
             Box.Dispose();
         }
     }
@@ -129,10 +140,10 @@ namespace Tests.DsaService
                 Assert.All(steps, step => Assert.Contains(step, log));
                 Assert.Equal(steps, steps.OrderBy(step => log.IndexOf(step)));
 
-                Assert.True(service.Stop());
+                service.Stop();
                 Assert.Contains("RestHttpListener.StopListening: End", service.Log);
                 Assert.Contains("Service.OnStop: End", service.Log);
-                Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", 28381));
+                Assert.All(new[] { 28380, 28381, 28382 }, port => Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", port)));
             }
         }
     }

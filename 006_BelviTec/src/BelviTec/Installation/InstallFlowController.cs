@@ -63,7 +63,7 @@ namespace BelviTec.Installation
                     if (_currentlyInstallingDriverId != update.File.Url)
                     {
                         update.InstallationInfo.InstallationState = InstallationState.Cancelled;
-                        NotifyInstallCompleted( update.File.Url , InstallationStatus.Canceled);
+                        NotifyInstallCompleted( driverId , InstallationStatus.Canceled);
                     }
                 }
                 using (DsaClient client = new DsaClient())
