@@ -74,8 +74,7 @@ namespace Tests.DsaService
             psi.EnvironmentVariables["SystemDrive"] = Box.SystemDrive;
             prepare?.Invoke(this, psi);
             _process = Process.Start(psi);
-            for (var i = 0; i < 300 && !Log.Contains("Successful startup") && !_process.HasExited; i++)
-                Thread.Sleep(100);
+            WaitForLog("Successful startup", 300);
         }
 
         /// <summary>Copies the build output of a project (of the tests' configuration) into a folder.</summary>
@@ -111,10 +110,15 @@ namespace Tests.DsaService
             for (var sent = 0; sent < 2 && !Log.Contains("Service.OnStop: Start"); sent++)
             {
                 Process.Start("kill", "-TERM " + _process.Id).WaitForExit();
-                for (var i = 0; i < 50 && !Log.Contains("Service.OnStop: Start") && !_process.HasExited; i++)
-                    Thread.Sleep(100);
+                WaitForLog("Service.OnStop: Start", 50);
             }
-            for (var i = 0; i < 200 && !Log.Contains("Service.OnStop: End") && !_process.HasExited; i++)
+            WaitForLog("Service.OnStop: End", 200);
+        }
+
+        /// <summary>Waits, in tenths of a second, until the log holds the line or the process has ended.</summary>
+        void WaitForLog(string line, int tenths)
+        {
+            for (var i = 0; i < tenths && !Log.Contains(line) && !_process.HasExited; i++)
                 Thread.Sleep(100);
         }
 
