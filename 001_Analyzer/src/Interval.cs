@@ -1729,7 +1729,7 @@ namespace Analyzer
 				{
 
 					// Append the C, P, state summaries to the t8x file and move to upload dir.
-					sw = new StreamWriter(new FileStream(CFile, FileMode.OpenOrCreate, FileAccess.ReadWrite), Encoding.UTF8);
+					sw = new StreamWriter(new FileStream(CFile, FileMode.Append, FileAccess.Write), Encoding.UTF8);
 
 					sw.WriteLine("[VersionDate]");
 					sw.WriteLine("{0}", DtConfig.VersionDate.ToString(Interval.AnalyzerStandardDateTimeFormat));
@@ -2589,8 +2589,8 @@ namespace Analyzer
 				{
 					modinfo_t modinfo = sfile.Modules[m];
 					// The file version is built from dwFileVersionMS together with
-					// dwProductVersionLS.
-					string fileVersion = utils.cvtversion(modinfo.version.dwFileVersionMS, modinfo.version.dwProductVersionLS);
+					// dwFileVersionLS.
+					string fileVersion = utils.cvtversion(modinfo.version.dwFileVersionMS, modinfo.version.dwFileVersionLS);
 					string productVersion = utils.cvtversion(modinfo.version.dwProductVersionMS, modinfo.version.dwProductVersionLS);
 					DateTime fileTime = DateTime.FromFileTime(modinfo.filetime);
 					string key = modinfo.filename.ToLowerInvariant();
@@ -2687,11 +2687,11 @@ namespace Analyzer
 				// Version 6 files index the samples by pid
 				Dictionary<int, int> v6IndexMap = new Dictionary<int, int>(sfile.Procs.Length);
 				// In version 6 files a process record is found by pid, and here it is mapped to
-				// its main module index.
+				// its index in the process list.
 				if (sfile.hdr.version >= 6)
 				{
 					for (int k = 0; k < sfile.Procs.Length; k++)
-						v6IndexMap[sfile.Procs[k].pid] = sfile.Procs[k].main_module;
+						v6IndexMap[sfile.Procs[k].pid] = k;
 				}
 
 				Dictionary<int, int> seenProcs = new Dictionary<int, int>();
@@ -2751,9 +2751,9 @@ namespace Analyzer
 								{
 									// New sample: start a new hot process row
 									lastHotSample = sampleCount;
-									// hdrTime is added here as 100 ns ticks, unlike the division
-									// by pcFrequency used elsewhere.
-									DateTime rowTime = DateTime.FromFileTime(sfile.hdr.starttime) + new TimeSpan((long)hdrTime);
+									// hdrTime is converted to seconds by dividing by
+									// pcFrequency, as elsewhere.
+									DateTime rowTime = DateTime.FromFileTime(sfile.hdr.starttime) + TimeSpan.FromSeconds((double)hdrTime / (double)fs.pcFrequency);
 									DtConfigInfo.hot_proc_file.Write(rowTime.ToString(AnalyzerStandardDateTimeFormat));
 									dptf_hotprocess_globals.hot_process_index = 0;
 									for (int n = 0; n < 6; n++)
@@ -2785,7 +2785,7 @@ namespace Analyzer
 
 								if (ctrPath != null && ctrPath.Length > 0 && ctrPath.IndexOf(dptf_hotprocess_constants.DPTF_INPUT_NAME_PREFIX_STRING) == 0)
 								{
-									DateTime dptfTime = DateTime.FromFileTime(sfile.hdr.starttime) + new TimeSpan((long)hdrTime);
+									DateTime dptfTime = DateTime.FromFileTime(sfile.hdr.starttime) + TimeSpan.FromSeconds((double)hdrTime / (double)fs.pcFrequency);
 									DtConfigInfo.dptf_file.WriteLine(dptfTime.ToString(AnalyzerStandardDateTimeFormat) + ", "
 										+ ctrPath.ToString() + ", " + fs.samplestrings[sfile.Samples[sampleIdx].ival]);
 								}
