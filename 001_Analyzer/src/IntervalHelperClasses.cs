@@ -215,20 +215,21 @@ namespace Analyzer
 						{
 							// For the first and last half-window of samples, the current index
 							// moves through the filled window instead of reading new samples.
-							if ((i < window.Middle) || (i >= (_samples.Count - window.Middle)))
+							if ((i <= window.Middle) || (i >= (_samples.Count - window.Middle)))
 							{
 								window.Advance();
-								lasttime = window.CurElem.sample.timestamp;
+								lasttime = window[window.Size - 1].sample.timestamp;
 							}
 							else
 							{
 								welem e1;
-								e1.ctrDuration = _samples[i].timestamp - lasttime;
-								e1.procDuration = _samples[i].timestamp - proctime;
-								lasttime = _samples[i].timestamp;
-								if (_samples[i].procs != null)
-									proctime = _samples[i].timestamp;
-								e1.sample = _samples[i];
+								int next = i + window.Middle;
+								e1.ctrDuration = _samples[next].timestamp - lasttime;
+								e1.procDuration = _samples[next].timestamp - proctime;
+								lasttime = _samples[next].timestamp;
+								if (_samples[next].procs != null)
+									proctime = _samples[next].timestamp;
+								e1.sample = _samples[next];
 								window.Advance(ref e1);
 							}
 							AtSample();
