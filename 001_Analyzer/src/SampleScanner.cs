@@ -407,6 +407,7 @@ namespace Analyzer
             private DateTime MetaTimeStamp;
             private double[] MetaCounters;//// 0: XAxisCounter; 1: YAxisCounter
             private bool[] MetaCountersAvail;//// 0: XAxisCounter; 1: YAxisCounter
+            private int[] BinCounts; // number of pairs fed into each bin
 
 
             internal MultiCountersHistogram(HistogramWindowFilter histoWinFil, string yAxisCounterName)
@@ -418,6 +419,7 @@ namespace Analyzer
                 MetaCounterNum = 2;
                 MetaCounters = new double[MetaCounterNum];
                 MetaCountersAvail = new bool[MetaCounterNum];
+                BinCounts = new int[BinNums];
                 for (int i = 0; i < MetaCounterNum; i++)
                 {
                     MetaCounters[i] = 0.0;
@@ -487,10 +489,10 @@ namespace Analyzer
                                     StartTime = sample.TimeStamp;
                                 }
                                 EndTime = sample.TimeStamp;
-                                // Each bin holds a running mean of the Y counter, but it is
-                                // weighted by the histogram-wide nrSamples, not by that bin's own
-                                // count.
-                                HistogramValues[binIndex] = HistogramValues[binIndex] * (nrSamples / (1.0 * (nrSamples + 1.0))) + MetaCounters[Histogram.YAxisCounterIndex] * (1.0 / (1.0 * (nrSamples + 1.0)));
+                                // Each bin holds a running mean of the Y counter, weighted by
+                                // that bin's own count.
+                                HistogramValues[binIndex] = HistogramValues[binIndex] * (BinCounts[binIndex] / (1.0 * (BinCounts[binIndex] + 1.0))) + MetaCounters[Histogram.YAxisCounterIndex] * (1.0 / (1.0 * (BinCounts[binIndex] + 1.0)));
+                                BinCounts[binIndex]++;
                                 Average = ((nrSamples) / (1.0 * (nrSamples + 1))) * Average + (MetaCounters[Histogram.YAxisCounterIndex]) / (1.0 * (nrSamples + 1));
                                 nrSamples++;
                             }
@@ -610,13 +612,12 @@ namespace Analyzer
             public TDTFile(HeaderData tdtheaderData)
             {
                 headerData = tdtheaderData;
-                // hh is the 12-hour clock, so an interval ending at 01:00 and one ending at 13:00
-                // on the same day give the same file name.
-                TDTFileName = headerData.MetricPrefix + headerData.Component + headerData.IntervalEnd.ToString("yyyyMMddhhmmss") + ".TDT";
+                // HH is the 24-hour clock, so intervals ending at 01:00 and 13:00 on the same day
+                // give different file names.
+                TDTFileName = headerData.MetricPrefix + headerData.Component + headerData.IntervalEnd.ToString("yyyyMMddHHmmss") + ".TDT";
                 TDTFileFullName = Path.Combine(tdtheaderData.FileDirectory, TDTFileName);
-                // OpenOrCreate does not truncate, so a shorter write leaves old bytes from a
-                // previous file at the end.
-                sw = new StreamWriter(new FileStream(TDTFileFullName, FileMode.OpenOrCreate, FileAccess.ReadWrite), Encoding.UTF8);
+                // Create truncates any existing file of the same name before writing.
+                sw = new StreamWriter(new FileStream(TDTFileFullName, FileMode.Create, FileAccess.ReadWrite), Encoding.UTF8);
                 sw.AutoFlush = true;
             }
 
