@@ -231,27 +231,29 @@ namespace Analyzer
             if (!fi.Exists)
                 throw new Exception("File " + filename + " does not exist.");
 
-            BinaryReader br = new BinaryReader(fi.OpenRead());
-            hdr.restore(br);
-
-            // Restore the statistics
-            statistics.restore(br);
-
-            // Deserialize the modules
-            modules = new SampleModule[hdr.nmodules];
-            for (int i = 0; i < hdr.nmodules; i++)
+            using (BinaryReader br = new BinaryReader(fi.OpenRead()))
             {
-                SampleModule sm = new SampleModule();
-                sm.restore(br);
-                modules[i] = sm;
-            }
-            // Deserialize the procs
-            procs = new SampleProcess[hdr.nprocs];
-            for (int i = 0; i < hdr.nprocs; i++)
-            {
-                SampleProcess sp = new SampleProcess();
-                sp.restore(br);
-                procs[i] = sp;
+                hdr.restore(br);
+
+                // Restore the statistics
+                statistics.restore(br);
+
+                // Deserialize the modules
+                modules = new SampleModule[hdr.nmodules];
+                for (int i = 0; i < hdr.nmodules; i++)
+                {
+                    SampleModule sm = new SampleModule();
+                    sm.restore(br);
+                    modules[i] = sm;
+                }
+                // Deserialize the procs
+                procs = new SampleProcess[hdr.nprocs];
+                for (int i = 0; i < hdr.nprocs; i++)
+                {
+                    SampleProcess sp = new SampleProcess();
+                    sp.restore(br);
+                    procs[i] = sp;
+                }
             }
         }
     }
