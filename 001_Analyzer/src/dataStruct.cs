@@ -253,9 +253,8 @@ namespace Analyzer
             endtime = utils.cvtfiletime(br);
 
             pcFrequency = br.ReadUInt64();
-            // ncores is read only above version 2, even though the field comment says version 2 or
-            // later.
-            if (version > 2) ncores = br.ReadInt32(); else ncores = 0;
+            // ncores is read from version 2 onwards, as the field comment says.
+            if (version >= 2) ncores = br.ReadInt32(); else ncores = 0;
             if (version >= 5) nstrings = br.ReadInt32(); else nstrings = 0;
             if (version >= 6) flagETW = br.ReadUInt32(); else flagETW = 0;
         }
