@@ -236,9 +236,8 @@ namespace Analyzer
             FileInfo[] foundfiles = directory.GetFiles("*.dat");
             FileInfo[] foundfiles5 = directory.GetFiles("*.da5");
             DirectoryInfo diruserlogs = new DirectoryInfo(dirname + DtScpWifiConfigSetup.USERLOGS_DIR);
-            // This throws if the userlogs subfolder does not exist, because no Exists check
-            // precedes it.
-            FileInfo[] userlogsfoundfiles5 = diruserlogs.GetFiles("*.da5");
+            // A missing userlogs subfolder contributes no files.
+            FileInfo[] userlogsfoundfiles5 = diruserlogs.Exists ? diruserlogs.GetFiles("*.da5") : new FileInfo[0];
 
             FileInfo[] foundfilesBoth = new FileInfo[foundfiles.Length + foundfiles5.Length + userlogsfoundfiles5.Length];
             foundfiles.CopyTo(foundfilesBoth, 0);
@@ -382,7 +381,7 @@ namespace Analyzer
             }
             DirectoryInfo diruserlogs = new DirectoryInfo(Directory + DtScpWifiConfigSetup.USERLOGS_DIR);
             FileInfo[] keyfoundfiles = directory.GetFiles("*_key-*.csv");
-            FileInfo[] userlogskeyfoundfiles = diruserlogs.GetFiles("*_key-*.csv");
+            FileInfo[] userlogskeyfoundfiles = diruserlogs.Exists ? diruserlogs.GetFiles("*_key-*.csv") : new FileInfo[0];
 
             // Only the main folder's key file is required; the userlogs one is optional.
             if (keyfoundfiles.Length <= 0)
