@@ -416,11 +416,11 @@ namespace Intel.DCA.DBAccessLayer
                             bin_columns = 1;
 
                         // A bin row whose min and max sum to zero (for example 0 and 0) switches
-                        // to fixed unit-width bins, but only when TDP scaling is off.
+                        // to bins 1/columns wide, but only when TDP scaling is off.
                         use_max = !use_tdp && ((bin_value_min + bin_value_max) == 0);
 
                         if(use_max)
-                            bin_width = 1 / (bin_columns);
+                            bin_width = 1.0 / (bin_columns);
                         else
                             bin_width = (bin_value_max - bin_value_min) / (bin_columns);
 
