@@ -165,7 +165,7 @@ namespace Tests.DsaEndToEnd
             Assert.Equal(new[] { "30421 0", "40001 0" }, installs.Select(i => $"{i["Id"]} {i["Status"]}"));
             Assert.EndsWith("/install=%SystemDrive%/Tools/tool.exe", File.ReadAllLines(Path.Combine(folder, "DriverInstaller.log"))[1]);
             Assert.Equal("1.0.0.0", FileVersionInfo.GetVersionInfo(Path.Combine(_e2e.Service.Box.SystemDrive, "Tools", "tool.exe")).FileVersion);
-            Assert.Contains("Driver found: Intel Corporation Iris Xe Graphics 01/01/0001 31.0.101.4502", _e2e.Service.Log);
+            Assert.Contains("Driver found: Intel Corporation Iris Xe Graphics 01/01/2021 31.0.101.4502", _e2e.Service.Log);
 
             // The system report: the devices, and the board and BIOS that WMI names
             var report = (string)Rest("GET", "report/reporthtml?" + session);

@@ -3,6 +3,7 @@ using DSADownloadCenter;
 using DSAUtility;
 
 using System;
+using System.Globalization;
 using System.Management;
 
 namespace DSACore.Controllers.Computer
@@ -224,7 +225,9 @@ namespace DSACore.Controllers.Computer
         {
             var driver = new Driver();
             // When the date cannot be parsed, ReleaseDate keeps its default value.
-            if (DateTime.TryParse(wmiDriver["DriverDate"]?.ToString(), out var driverDate))
+            var driverDateText = wmiDriver["DriverDate"]?.ToString();
+            if (driverDateText != null && driverDateText.Length >= 8 &&
+                DateTime.TryParseExact(driverDateText.Substring(0, 8), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var driverDate))
             {
                 driver.ReleaseDate = driverDate;
             }
