@@ -283,7 +283,6 @@ namespace DSACore.Controllers.Flow
                 DownloadProgressByRecordId[update.DownloadCenterRecord.RecordId].Status = update.ThreadedDownload.DownloadState;
                 if (!update.ThreadedDownload.IsDownloaded)
                 {
-                    update.ThreadedDownload.StartDownload(_downloadDirectory);
                     lock (_currentNumberOfThreadsLock)
                     {
                         _currentNumberOfThreads++;
@@ -292,9 +291,17 @@ namespace DSACore.Controllers.Flow
                             _threadMaxNumLimitEvent.Reset();
                         }
                     }
+                    update.ThreadedDownload.StartDownload(_downloadDirectory);
                 }
 
                 _threadMaxNumLimitEvent.WaitOne();
+            }
+
+            if (_doesDownloadLoopRestart)
+            {
+                DsaUtility.Logging.TraceInformation("Restarting loop.", GetType());
+                _doesDownloadLoopRestart = false;
+                StartDownloadThread(null);
             }
 
             TraceMethodEnd();
