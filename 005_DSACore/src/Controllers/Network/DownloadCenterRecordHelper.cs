@@ -37,8 +37,9 @@ namespace DSACore.Controllers.Network
         }
 
         /// <summary>
-        /// Only '*' and '?' are translated. Other regex characters such as '.' or '\' stay as regex
-        /// syntax, and the pattern is not anchored, so "PCI\VEN_1*" also matches inside longer ids.
+        /// Only '*' and '?' are translated and '\' is matched literally; other regex syntax such as
+        /// "[0-9A-F]" stays, and the pattern is anchored, so "PCI\VEN_1*" matches only ids that start
+        /// with "PCI\VEN_1".
         /// </summary>
         public static string CreateRegexFromComponentHardwareId(string componentHardwareId)
         {
@@ -47,7 +48,7 @@ namespace DSACore.Controllers.Network
                 throw new ArgumentNullException(nameof(componentHardwareId));
             }
             
-            return componentHardwareId.Replace("*", ".*").Replace("?", ".");
+            return "^" + componentHardwareId.Replace(@"\", @"\\").Replace("*", ".*").Replace("?", ".") + "$";
         }
     }
 }
