@@ -90,6 +90,7 @@ namespace DSACore.Controllers.Network
                     DownloadState = DownloadState.Downloading;
                     WasQueued = false;
                 }
+                PauseDownloadEvent.Set();
             }
             TraceMethodEnd();
         }
@@ -311,7 +312,7 @@ namespace DSACore.Controllers.Network
                                                 break;
                                             }
                                         }
-                                        while (totalSize > totalRead);
+                                        while (currentBytesRead > 0 && (totalSize < 0 || totalSize > totalRead));
 
                                         // Flush the remaining data
                                         if (0 != bufferedSize)
@@ -322,7 +323,7 @@ namespace DSACore.Controllers.Network
 
                                         fileStream.Close();
 
-                                        if (IsCanceled || totalSize != totalRead)
+                                        if (IsCanceled || (totalSize >= 0 && totalSize != totalRead))
                                         {
                                             // incomplete download
                                             if (IsCanceled)
