@@ -93,7 +93,7 @@ namespace DSACore.Helpers
                 case DSAUtility.SourceEnvironment.Test:
                     return DownloadCenterTypes.Environment.Test;
                 case DSAUtility.SourceEnvironment.Production:
-                    return DownloadCenterTypes.Environment.Staging;
+                    return DownloadCenterTypes.Environment.Production;
                 default:
                     return DownloadCenterTypes.Environment.Production;
             }
