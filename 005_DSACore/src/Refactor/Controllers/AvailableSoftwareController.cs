@@ -362,28 +362,35 @@ namespace DSACore.Refactor.Controllers
 
                             // Only a brand-new entry is added here; an existing entry was changed
                             // in place and only its device grouping may need updating.
-                            if (!availableSoftware.ContainsKey(downloadRecord.RecordId))
+                            if (!availableSoftware.ContainsKey(downloadRecord.RecordId)
+                                || !availableSoftware[downloadRecord.RecordId].ContainsKey(manifestComponent.Id))
                             {
                                 DsaUtility.Logging.TraceInformation(
                                     $"Added software ({currentAvailableSoftware}) to list of updates for this computer",
                                     this.GetType(),
                                     string.Empty,
                                     MethodName);
-                                // Guards against a duplicate record id, which happens when a
-                                // second component of the same record reaches this point; that
-                                // component is then lost from availableSoftware but still grouped
-                                // below.
+                                // A second component of an already stored record is added to
+                                // that record's inner dictionary; the catch only logs an
+                                // unexpected duplicate.
                                 try
                                 {
-                                    availableSoftware.Add(
-                                        downloadRecord.RecordId,
-                                        new Dictionary<int, AvailableSoftware>
-                                            {
+                                    if (availableSoftware.ContainsKey(downloadRecord.RecordId))
+                                    {
+                                        availableSoftware[downloadRecord.RecordId].Add(manifestComponent.Id, currentAvailableSoftware);
+                                    }
+                                    else
+                                    {
+                                        availableSoftware.Add(
+                                            downloadRecord.RecordId,
+                                            new Dictionary<int, AvailableSoftware>
                                                 {
-                                                    manifestComponent.Id,
-                                                    currentAvailableSoftware
-                                                }
-                                            });
+                                                    {
+                                                        manifestComponent.Id,
+                                                        currentAvailableSoftware
+                                                    }
+                                                });
+                                    }
                                 }
                                 catch (Exception exception)
                                 {
