@@ -337,7 +337,7 @@ namespace DSACore.Controllers
                                        $"{availableSoftware.FileDate} " +
                                        $"{availableSoftware.Version} ({availableSoftware.DisplayVersion}) " +
                                        $"{availableSoftware.InstalledVersion} ({availableSoftware.DisplayInstalledVersion}) " +
-                                       $"{availableSoftware.File.Url} " +
+                                       $"{availableSoftware.File?.Url} " +
                                        $"{(availableSoftware.IsUpdate ? "selected" : "NOT selected")}", GetType(),
                                        functionName: nameof(GetAvailableSoftware));
                 }

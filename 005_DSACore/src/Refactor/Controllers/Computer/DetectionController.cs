@@ -257,7 +257,7 @@ namespace DSACore.Refactor.Controllers.Computer
                                                         $"{availableSoftwareDetails.FileDate} " +
                                                         $"{availableSoftwareDetails.Version} ({availableSoftwareDetails.DisplayVersion}) " +
                                                         $"{availableSoftwareDetails.InstalledVersion} ({availableSoftwareDetails.DisplayInstalledVersion}) " +
-                                                        $"{availableSoftwareDetails.File.Url} " +
+                                                        $"{availableSoftwareDetails.File?.Url} " +
                                                         $"({(availableSoftwareDetails.IsUpdate ? "selected" : "NOT selected")})");
                 }
 
