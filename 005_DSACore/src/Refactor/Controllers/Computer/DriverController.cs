@@ -41,14 +41,15 @@ namespace DSACore.Refactor.Controllers.Computer
 				throw new ArgumentOutOfRangeException();
 
 			string driversFolder = Settings.GetDataSourceDirectory();
-			// In dev builds with a data source folder, drivers are first filled from Drivers.xml;
-			// failures there are ignored and normal detection still runs afterwards.
+			// In dev builds with a data source folder, drivers are filled from Drivers.xml;
+			// if that fails, normal detection runs instead.
 			if (driversFolder != null)
 			{
 				try
 				{
 					var dff = new DriversFromFile(driversFolder, "Drivers.xml");
 					await dff.GetDrivers(devices);
+					return;
 				}
 				catch
 				{
