@@ -350,11 +350,13 @@ namespace DSACore.Controllers
                 };
                 dismProc.Start();
 
-                // Standard output is read to the end before standard error, and both reads block
-                // until DISM closes the streams. The timeout below applies only after that.
+                // Standard error is read in the background while standard output is read to the
+                // end, and both reads complete only when DISM closes the streams. The timeout below
+                // applies only after that.
+                var errorsTask = dismProc.StandardError.ReadToEndAsync();
                 var output = dismProc.StandardOutput.ReadToEnd();
                 DSAUtility.DsaUtility.Logging.TraceInformation($"DISM clean image output {output}", GetType());
-                var errors = dismProc.StandardError.ReadToEnd();
+                var errors = errorsTask.Result;
                 DSAUtility.DsaUtility.Logging.TraceWarning($"DISM clean image errors {errors}", GetType());
 
                 // DismTimeout is in milliseconds, so 1500000 is 25 minutes. The exit code is not
