@@ -170,7 +170,7 @@ namespace DSACore.Refactor.Controllers
 
 
                 var utility = new FileHelper();
-                if (utility.CreateSafeDirectory(sELxFolder))
+                if (!utility.CreateSafeDirectory(sELxFolder))
                 {
                     throw new Exception($"{sELxFolder} is not a safe directory");
                 }
