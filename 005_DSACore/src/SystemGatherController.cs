@@ -311,7 +311,7 @@ namespace DSACore
                         break;
 
                     case SystemReportTypes.SystemGatherQueryValueConversionType.ProcessorVoltage:
-                        if (!ulong.TryParse(value, NumberStyles.HexNumber, CultureInfo.InvariantCulture,
+                        if (!ulong.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture,
                             out var voltageValue))
                         {
                             break;
@@ -327,7 +327,7 @@ namespace DSACore
                         }
 
                         // WMI CurrentVoltage-style value: only the low byte is used, and its
-                        // decimal digits get a point after the first. Example: "0x21" parses to
+                        // decimal digits get a point after the first. Example: "33" parses to
                         // 33, giving "3.3"; a low byte of 12 gives "1.2". A single-digit low byte
                         // such as 5 has no second digit, so Insert(1, ".") yields "5.".
                         value = voltageBytes[0].ToString().Insert(1, ".");

@@ -319,15 +319,15 @@ namespace DSACore.Controllers
                     case SystemGatherQueryValueConversionType.ProcessorVoltage:
                         if (!ulong.TryParse(
                             result,
-                            NumberStyles.HexNumber,
+                            NumberStyles.Integer,
                             CultureInfo.InvariantCulture,
                             out var resultUInt64))
                         {
                             break;
                         }
 
-                        // Only the lowest byte of the hex value is used. Its decimal digits get a
-                        // point after the first digit, e.g. "1C" is 28, which gives "2.8".
+                        // Only the lowest byte of the value is used. Its decimal digits get a
+                        // point after the first digit, e.g. "28" gives "2.8".
                         var resultBytes = BitConverter.GetBytes(resultUInt64);
                         if (resultBytes.Length != 8)
                         {
