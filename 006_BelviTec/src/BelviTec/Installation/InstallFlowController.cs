@@ -60,7 +60,10 @@ namespace BelviTec.Installation
             {
                 foreach (var update in _installationController.InstallQueue)
                 {
-                    if (_currentlyInstallingDriverId != update.File.Url)
+                    if (_currentlyInstallingDriverId != update.File.Url
+                        && update.InstallationInfo.InstallationState != InstallationState.Success
+                        && update.InstallationInfo.InstallationState != InstallationState.AwaitingReboot
+                        && update.InstallationInfo.InstallationState != InstallationState.Failed)
                     {
                         update.InstallationInfo.InstallationState = InstallationState.Cancelled;
                         NotifyInstallCompleted( driverId , InstallationStatus.Canceled);
