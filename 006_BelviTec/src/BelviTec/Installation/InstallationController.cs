@@ -271,7 +271,7 @@ namespace BelviTec.Installation
             // Installing Zip extension file
             Process zipProcess = new Process();
             var installFile = Path.Combine(installFilePath, installFileName);
-            var extractPath = Path.Combine(installFileName, "extract");
+            var extractPath = Path.Combine(installFilePath, "extract");
 
             //Delete only if prev. folder exist
             if (Directory.Exists(extractPath))
