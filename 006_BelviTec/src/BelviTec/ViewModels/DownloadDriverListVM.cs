@@ -70,7 +70,7 @@ namespace BelviTec.ViewModels
                 var downloadDriverList = _availableDriversService.GetDownloadingDrivers();
                 foreach (var driver in downloadDriverList)
                 {
-                    if (DownloadDriverListVMs.All(ddlvm => ddlvm.DriverId != driver.DownloadRecordId))
+                    if (DownloadDriverListVMs.All(ddlvm => ddlvm.DriverId != driver.FileUrl))
                     {
                         var availableDriver = new DownloadDriverDetails
                         {
