@@ -191,7 +191,7 @@ namespace BelviTec.ViewModels
                     Status = driver.InstallationInfo.InstallationState == InstallationState.AwaitingReboot ? InstallDriverStatus.AwaitingReboot : driver.InstallationInfo.IsInstalled ? InstallDriverStatus.Installed : InstallDriverStatus.Queued,
                     DriverId = driver.File.Url,
                     IsCheckboxEnabled = true,
-                    InstallFlag = true,
+                    InstallFlag = driver.InstallationInfo.InstallationState != InstallationState.AwaitingReboot && !driver.InstallationInfo.IsInstalled,
                     CanCancel = true
                 };
                 InstallDriverListVMs.Add(driverVm);
