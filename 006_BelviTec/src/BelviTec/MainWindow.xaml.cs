@@ -300,14 +300,14 @@ namespace BelviTec
 
                 ShowBusy();
                 // The search runs on a pool thread and the continuation runs on the context
-                // captured here, which requires this method to be called on the UI thread. If the
-                // search faulted, result.Result rethrows it as an AggregateException.
+                // captured here, which requires this method to be called on the UI thread. A
+                // faulted search passes no result.
                 Task.Factory.StartNew(() => 
                 { 
                     return _searchService.AutomaticSearch(); 
                 }).ContinueWith((result) => 
                 { 
-                    GoToSearchResults(result.Result); 
+                    GoToSearchResults(result.Exception == null ? result.Result : null); 
                 }, TaskScheduler.FromCurrentSynchronizationContext());
                 // Runs straight after the search starts, not after it finishes, and overrides the
                 // disabled state that ShowBusy set.
@@ -392,6 +392,13 @@ namespace BelviTec
             // Each call builds a new results screen and reads the download directory again, so a
             // changed setting takes effect on the next search.
             _mainpageButtonsVm.ClearAllButtonSelections();
+            // A failed search leaves the busy screen for the home screen.
+            if (results == null)
+            {
+                ShowConnectionIssueDialog();
+                ShowMain(null, null);
+                return;
+            }
             string downloadDirectory;
             using (var dsaClient = new DsaClient())
             {

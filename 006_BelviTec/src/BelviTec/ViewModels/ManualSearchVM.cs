@@ -105,7 +105,7 @@ namespace BelviTec.ViewModels
                     _searchCommand = new RelayCommand(param =>
                     {
                         _showBusy();
-                        Task.Factory.StartNew(() => _searchService.ManualSearch(SelectedProductName.Id, SelectedOS.Id, SelectedOS.Name, SelectedProductLine.Name, SelectedProductName.Name)).ContinueWith(result => _goToResult(result.Result), TaskScheduler.FromCurrentSynchronizationContext());
+                        Task.Factory.StartNew(() => _searchService.ManualSearch(SelectedProductName.Id, SelectedOS.Id, SelectedOS.Name, SelectedProductLine.Name, SelectedProductName.Name)).ContinueWith(result => _goToResult(result.Exception == null ? result.Result : null), TaskScheduler.FromCurrentSynchronizationContext());
                     }, param => SelectedOS != null);
                 }
                 return _searchCommand;
