@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using DSACore;
 using DSACore.Models;
@@ -61,6 +62,10 @@ namespace BelviTec.repository
 
         bool _stopPoll;
 
+        private volatile int _pollGeneration;
+
+        private readonly AsyncLocal<int> _chainGeneration = new AsyncLocal<int>();
+
         /// <summary>
         /// Resets the client and clears the completion map, so the next poll rebuilds it from a
         /// fresh snapshot. The first poll runs after 100 ms.
@@ -74,9 +79,11 @@ namespace BelviTec.repository
 
             _completeDownloads = null;
             _stopPoll = false;
+            var generation = ++_pollGeneration;
 
             Task.Run(async () =>
             {
+                _chainGeneration.Value = generation;
                 await Task.Delay(100);
                 DownloadProgressPoll();
             });
@@ -125,6 +132,12 @@ namespace BelviTec.repository
         /// </summary>
         private void DownloadProgressPoll()
         {
+            // A chain superseded by a later StartDownloadProgressPoll call ends here.
+            if (_chainGeneration.Value != _pollGeneration)
+            {
+                return;
+            }
+
             if (_stopPoll)
             {
                 // The stop request is consumed here, so one StopDownloadProgressPoll call ends
@@ -150,17 +163,18 @@ namespace BelviTec.repository
                 return;
             }
 
-            // The tracked keys are fixed by the first non-null snapshot. A later snapshot must not
-            // add keys, because a new key that reports a stop would not be found in the map. If
-            // the first snapshot is empty, All() is true, so AllDownloadServiceStopped fires at
-            // once and polling ends.
-            if (_completeDownloads == null)
+            // The map is built from the first non-null snapshot, and keys first seen in a later
+            // snapshot are added as they appear. If the first snapshot is empty, All() is true, so
+            // AllDownloadServiceStopped fires at once and polling ends.
+            var completeDownloads = _completeDownloads;
+            if (completeDownloads == null)
             {
-                _completeDownloads = new Dictionary<string, bool>();
+                completeDownloads = new Dictionary<string, bool>();
                 foreach (var key in progressData.Keys)
                 {
-                    _completeDownloads[key] = false;
+                    completeDownloads[key] = false;
                 }
+                _completeDownloads = completeDownloads;
             }
 
             // Progress takes precedence. A snapshot carrying both progress and a stop reports only
@@ -168,6 +182,10 @@ namespace BelviTec.repository
             foreach (var key in progressData.Keys)
             {
                 var progress = progressData[key];
+                if (!completeDownloads.ContainsKey(key))
+                {
+                    completeDownloads[key] = false;
+                }
                 // Check Data Received
                 if (progress.DataReceived != null)
                 {
@@ -175,7 +193,7 @@ namespace BelviTec.repository
                 }
 
                 // Check Download Stopped
-                else if ((progress.DownloadStopped != null) && (!_completeDownloads[key]))
+                else if ((progress.DownloadStopped != null) && (!completeDownloads[key]))
                 {
                     DownloadServiceStopped?.Invoke(this, progress.DownloadStopped);
 
@@ -184,13 +202,13 @@ namespace BelviTec.repository
                     // tick.
                     if (progress.DownloadStopped.StoppedState == DownloadStoppedState.Complete)
                     {
-                        _completeDownloads[key] = true;
+                        completeDownloads[key] = true;
                     }
                 }
             }
 
             // Exit poll when all complete
-            if (_completeDownloads.Values.All(complete => complete == true))
+            if (completeDownloads.Values.All(complete => complete == true))
             {
                 AllDownloadServiceStopped?.Invoke(this);
             }
