@@ -301,66 +301,73 @@ namespace DSAService
         /// </summary>
         private void AutoScanPoll()
         {
-            var settings = DsaApp.Settings.GetAutoCheckScanFrequency();
-
-            if (settings != AutoCheckScanFrequency.Never)
+            try
             {
-                var nextScan = DsaApp.Settings.GetAutoCheckScanNextScan();
-                var lastScan = DsaApp.Settings.GetAutoCheckScanLastScan();
+                var settings = DsaApp.Settings.GetAutoCheckScanFrequency();
 
-                // MinValue means no schedule exists yet. That poll only stores a first time and
-                // does not scan.
-                if (nextScan == DateTime.MinValue)
+                if (settings != AutoCheckScanFrequency.Never)
                 {
-                    nextScan = DsaApp.AutoCheckScan.CalculateNextScanTime(settings);
-                    DsaApp.Settings.SetAutoCheckScanNextScan(nextScan);
+                    var nextScan = DsaApp.Settings.GetAutoCheckScanNextScan();
+                    var lastScan = DsaApp.Settings.GetAutoCheckScanLastScan();
 
-                    Logging.TraceInformation($"First scan time set to {DsaApp.Settings.GetAutoCheckScanNextScan().ToLocalTime()}.", GetType());
-                }
-                else if (DateTime.UtcNow > nextScan)
-                {
-                    if (lastScan == DateTime.MinValue)
-                    {
-                        Logging.TraceInformation($"Starting first scan.", GetType());
-                    }
-                    else
-                    {
-                        Logging.TraceInformation($"Starting scan. Last scan was at {lastScan.ToLocalTime()}, {(DateTime.UtcNow - lastScan)} ago.", GetType());
-                    }
-
-                    bool success = false;
-
-                    try
-                    {
-                        new DSACore.Controllers.Flow.ScanFlowController().ScanDownloadOnly(UserLanguage.En, false);
-                        success = true;
-
-                        Logging.TraceInformation($"Found {DsaApp.Settings.GetNumberUpdatesAvailable()} updates.", GetType());
-                    }
-                    catch (Exception ex)
-                    {
-                        Logging.TraceError("Auto-scan failed", ex, GetType());
-                    }
-
-                    // Set the time for the next scan
-
-                    if (success)
+                    // MinValue means no schedule exists yet. That poll only stores a first time and
+                    // does not scan.
+                    if (nextScan == DateTime.MinValue)
                     {
                         nextScan = DsaApp.AutoCheckScan.CalculateNextScanTime(settings);
+                        DsaApp.Settings.SetAutoCheckScanNextScan(nextScan);
+
+                        Logging.TraceInformation($"First scan time set to {DsaApp.Settings.GetAutoCheckScanNextScan().ToLocalTime()}.", GetType());
                     }
-                    else
+                    else if (DateTime.UtcNow > nextScan)
                     {
-                        nextScan = DateTime.UtcNow.AddHours(1);
+                        if (lastScan == DateTime.MinValue)
+                        {
+                            Logging.TraceInformation($"Starting first scan.", GetType());
+                        }
+                        else
+                        {
+                            Logging.TraceInformation($"Starting scan. Last scan was at {lastScan.ToLocalTime()}, {(DateTime.UtcNow - lastScan)} ago.", GetType());
+                        }
+
+                        bool success = false;
+
+                        try
+                        {
+                            new DSACore.Controllers.Flow.ScanFlowController().ScanDownloadOnly(UserLanguage.En, false);
+                            success = true;
+
+                            Logging.TraceInformation($"Found {DsaApp.Settings.GetNumberUpdatesAvailable()} updates.", GetType());
+                        }
+                        catch (Exception ex)
+                        {
+                            Logging.TraceError("Auto-scan failed", ex, GetType());
+                        }
+
+                        // Set the time for the next scan
+
+                        if (success)
+                        {
+                            nextScan = DsaApp.AutoCheckScan.CalculateNextScanTime(settings);
+                        }
+                        else
+                        {
+                            nextScan = DateTime.UtcNow.AddHours(1);
+                        }
+
+                        DsaApp.Settings.SetAutoCheckScanNextScan(nextScan);
+
+                        Logging.TraceInformation($"Next scan at {DsaApp.Settings.GetAutoCheckScanNextScan().ToLocalTime()}", GetType());
                     }
-
-                    DsaApp.Settings.SetAutoCheckScanNextScan(nextScan);
-
-                    Logging.TraceInformation($"Next scan at {DsaApp.Settings.GetAutoCheckScanNextScan().ToLocalTime()}", GetType());
                 }
-            }
 
-			// Purge orphaned sessions
-	        SessionsContainer.PurgeSessions();
+                // Purge orphaned sessions
+                SessionsContainer.PurgeSessions();
+            }
+            catch (Exception ex)
+            {
+                Logging.TraceError("Auto-scan poll failed", ex, GetType());
+            }
 
 			// Task loop
 			Task.Run(async () =>
