@@ -504,15 +504,15 @@ namespace FPSAnalyzerTask
             fps.Columns.Add("window_height", typeof(Int16));
             fps.Columns.Add("desktopsize", typeof(int));
             fps.Columns.Add("mode", typeof(Int16));
-            fps.Columns.Add("nrs", typeof(Int16));
+            fps.Columns.Add("nrs", typeof(int));
             fps.Columns.Add("avg_fps", typeof(float));
             // bin index
             for (int i = 0; i < NumBins; i++)
             {
                 string val = "Bin_" + i;
-                fps.Columns.Add(val, typeof(Int16));
+                fps.Columns.Add(val, typeof(int));
             }
-            // The bin and max_val columns are Int16, so the stored values are limited to 32 767.
+            // The max_val column is Int16, so the stored value is limited to 32 767.
             fps.Columns.Add("max_val", typeof(Int16));
             return fps;
         }
