@@ -23,9 +23,7 @@ namespace AnalyzerTask
         {
             get
             {
-                // Created on first read so a logger set through the setter replaces the default;
-                // other members use the _logger field directly and would see null until this
-                // getter has run once.
+                // Created on first read so a logger set through the setter replaces the default.
                 if (_logger == null)
                 {
                     _logger = new SvcLogger(System.IO.Directory.GetCurrentDirectory(),
@@ -102,7 +100,7 @@ namespace AnalyzerTask
                 {
                     return _tasks[id];
                 }
-                _logger.Log(SvcLogger.LogLevel.ERROR, "Task not found. ID: " + id);
+                Logger.Log(SvcLogger.LogLevel.ERROR, "Task not found. ID: " + id);
                 return null;
             }
         }
@@ -180,7 +178,7 @@ namespace AnalyzerTask
             }
             catch (Exception ex)
             {
-                _logger.Log(SvcLogger.LogLevel.ERROR, "Exception in RegisterTask with " + ex.Message);
+                Logger.Log(SvcLogger.LogLevel.ERROR, "Exception in RegisterTask with " + ex.Message);
                 return taskId;
             }
 
@@ -197,7 +195,7 @@ namespace AnalyzerTask
                         // a different instance with the same id throws and returns null.
                         if (_tasks[task.Id] == task)
                         {
-                            _logger.Log(SvcLogger.LogLevel.ERROR, "Task is already registered.  Ignoring the second registration.  TaskId: " + task.Id);
+                            Logger.Log(SvcLogger.LogLevel.ERROR, "Task is already registered.  Ignoring the second registration.  TaskId: " + task.Id);
                         }
                         else
                         {
@@ -214,14 +212,14 @@ namespace AnalyzerTask
                     // Dependencies are not checked for existence at registration, so tasks can be
                     // registered in any order.
                     _tasks[task.Id] = task;
-                    _logger.Log(SvcLogger.LogLevel.DEBUG, "RegisterTask completed. TaskId: " + task.Id);
+                    Logger.Log(SvcLogger.LogLevel.DEBUG, "RegisterTask completed. TaskId: " + task.Id);
                     return task.Id;
                 }
             }
             catch (Exception ex)
             {
                 taskId = null;
-                _logger.Log(SvcLogger.LogLevel.ERROR, "Exception in RegisterTask with task " +  task.Id + " " + ex.Message);
+                Logger.Log(SvcLogger.LogLevel.ERROR, "Exception in RegisterTask with task " +  task.Id + " " + ex.Message);
             }
             return taskId;
         }
@@ -244,7 +242,7 @@ namespace AnalyzerTask
             }
             catch (Exception ex)
             {
-                _logger.Log(SvcLogger.LogLevel.ERROR, "Exception in UnregisterTaskById with task " + id + " " + ex.Message);
+                Logger.Log(SvcLogger.LogLevel.ERROR, "Exception in UnregisterTaskById with task " + id + " " + ex.Message);
             }
         }
         
@@ -337,8 +335,8 @@ namespace AnalyzerTask
                     }
                 }
 
-                // The lock is re-entrant, so GetTask can take it again from inside this block.
-                return dep.Where(c => c.Value == 0).Select(c => GetTask(c.Key)).ToList();
+                // Tasks without an entry have no dependents, so they are the leaves.
+                return _tasks.Values.Where(t => !dep.ContainsKey(t.Id)).ToList();
             }
 
         }
@@ -384,7 +382,7 @@ namespace AnalyzerTask
                         }
                         catch (Exception e)
                         {
-                            _logger.Log(SvcLogger.LogLevel.ERROR, "Cannot add the task " + t.Id + " execution due to exception on " + e.Message);
+                            Logger.Log(SvcLogger.LogLevel.ERROR, "Cannot add the task " + t.Id + " execution due to exception on " + e.Message);
                         }
                     }
 
@@ -398,14 +396,14 @@ namespace AnalyzerTask
                         }
                         catch (Exception e)
                         {
-                            _logger.Log(SvcLogger.LogLevel.ERROR, "Cannot start the task execution " + te.Id + " due to exception on " + e.Message);
+                            Logger.Log(SvcLogger.LogLevel.ERROR, "Cannot start the task execution " + te.Id + " due to exception on " + e.Message);
                         }
                     }
                 }
             }
             catch (Exception e)
             {
-                _logger.Log(SvcLogger.LogLevel.FATAL, "Exception in on ScheduleTasks on " + e.Message);
+                Logger.Log(SvcLogger.LogLevel.FATAL, "Exception in on ScheduleTasks on " + e.Message);
             }    
         }
 
@@ -418,14 +416,18 @@ namespace AnalyzerTask
             try
             {
                 //wait for all the task executions to be completed before returning.
-                IEnumerable<Task> tasks = _taskExecutions.Values.Select(t => t.TaskExecution);
-                // Waits without a timeout; millisecondstimeout is not used. If ScheduleTasks never
-                // ran, the null dictionary throws and the exception is logged.
-                Task.WaitAll(tasks.ToArray());
+                Task[] tasks;
+                lock (_lock)
+                {
+                    tasks = _taskExecutions.Values.Select(t => t.TaskExecution).ToArray();
+                }
+                // Waits up to millisecondstimeout. If ScheduleTasks never ran, the null dictionary
+                // throws and the exception is logged.
+                Task.WaitAll(tasks, millisecondstimeout);
             }
             catch (Exception e)
             {
-                _logger.Log(SvcLogger.LogLevel.FATAL, "Cannot wait for all the tasks to be completed due to exception on " + e.Message);
+                Logger.Log(SvcLogger.LogLevel.FATAL, "Cannot wait for all the tasks to be completed due to exception on " + e.Message);
             }
         }
 
@@ -453,7 +455,7 @@ namespace AnalyzerTask
             }
             catch (Exception e)
             {
-                _logger.Log(SvcLogger.LogLevel.FATAL, "Exception in CancelTaskExecution with task " + id + " on " + e.Message);
+                Logger.Log(SvcLogger.LogLevel.FATAL, "Exception in CancelTaskExecution with task " + id + " on " + e.Message);
             }
         }
 
@@ -480,7 +482,7 @@ namespace AnalyzerTask
             catch (Exception e)
             {
                 retVal = false;
-                _logger.Log(SvcLogger.LogLevel.FATAL, "Exception in VerifySchedule on " + e.Message);
+                Logger.Log(SvcLogger.LogLevel.FATAL, "Exception in VerifySchedule on " + e.Message);
             }
 
             return retVal;
