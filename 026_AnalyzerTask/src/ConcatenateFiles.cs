@@ -78,7 +78,7 @@ namespace AnalyzerTask
                 string[] info = item.Split(splitter);
 
                 // Entries with more than three fields are skipped. "userdata" alone, one field,
-                // then reads past the end and throws.
+                // is skipped as well.
                 if (info.Length == 0 || info.Length > 3)
                     continue;
 
@@ -93,6 +93,9 @@ namespace AnalyzerTask
                     optUserDataFlag = 1; //Becomes userdata type
                     userDataIdx += 1; //offset 1 for this keyword
                 }
+
+                if (userDataIdx >= info.Length)
+                    continue;
 
                 string inputToAdd = info[userDataIdx].ToLower().Trim();
                 // With no output name, the upper-cased input is used, e.g. "userdata,spec" maps
