@@ -96,9 +96,14 @@ namespace DCAConsent
         private void consentSetter_RunWorkerCompleted(
             object sender, RunWorkerCompletedEventArgs e)
         {
-            // Runs on the UI thread. An exception from the worker is only shown and the dialog
-            // stays open; otherwise the application exits.
-            if (e.Error != null) MessageBox.Show(e.Error.Message);
+            // Runs on the UI thread. An exception from the worker is shown, the buttons are enabled
+            // again and the dialog stays open; otherwise the application exits.
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.Message);
+                acceptButton.Enabled = true;
+                declineButton.Enabled = true;
+            }
             else
             {
                 acceptButton.Enabled = true;
@@ -136,9 +141,9 @@ namespace DCAConsent
                 else
                 {
                     rtb.Font = new Font(rtb.Font.FontFamily, fontSize, GraphicsUnit.Point);
-                    // Then 0.1 pt steps down, re-estimating each time, until the text fills 70% to
-                    // 100% of the box.
-                    for (; textHeight > rtbHeight || textHeight < rtbHeight * 0.7f; textHeight = CalculateTextHeight(rtb))
+                    // Then 0.1 pt steps down, re-estimating each time, until the text no longer
+                    // overflows the box.
+                    for (; textHeight > rtbHeight; textHeight = CalculateTextHeight(rtb))
                     {
                         fontSize -= (float)0.1;
                         rtb.Font = new Font(rtb.Font.FontFamily, fontSize, GraphicsUnit.Point);
