@@ -713,7 +713,7 @@ namespace DCAConsent {
                 lpsa.nLength = Marshal.SizeOf(lpsa);
                 lpsa.bInheritHandle = true;
                 RegResult lpdwDisposition = RegResult.OpenedExistingKey;
-                Int32 retVal = RegCreateKeyEx(HKEY_LOCAL_MACHINE, keyPath, 0, "", RegOption.NonVolatile, RegSAM.Write,
+                Int32 retVal = RegCreateKeyEx(HKEY_LOCAL_MACHINE, keyPath, 0, "", RegOption.NonVolatile, RegSAM.Write | RegSAM.WOW64_64Key,
                                               ref lpsa, out keyHandle, out lpdwDisposition);
                 if (retVal != 0) {
                     result = 1;
