@@ -108,6 +108,7 @@ namespace DCAConsent
                                     {
                                         Logger.Log(SvcLogger.LogLevel.ERROR, "Cannot process accept, decline and quite together");
                                         System.Windows.Forms.Application.Exit();
+                                        return false;
                                     }
                                     AcceptConsent();
                                     show = false;
@@ -130,6 +131,7 @@ namespace DCAConsent
                                     {
                                         Logger.Log(SvcLogger.LogLevel.ERROR, "Cannot process accept, decline and quite together");
                                         System.Windows.Forms.Application.Exit();
+                                        return false;
                                     }
                                     DeclineConsent();
                                     show = false;
@@ -152,6 +154,7 @@ namespace DCAConsent
                                 {
                                     Logger.Log(SvcLogger.LogLevel.ERROR, "Cannot process accept, decline and quite together");
                                     System.Windows.Forms.Application.Exit();
+                                    return false;
                                 }
 
                                 // Withdraws consent only if a valid value exists; an unset value
