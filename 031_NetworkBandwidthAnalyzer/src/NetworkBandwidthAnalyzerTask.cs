@@ -182,7 +182,7 @@ namespace NetworkBandwidthAnalyzer
                                                     	and      
                                                     		b.input_description like ('OS:NETWORK INTERFACE%') 
                                                         and 
-                                                            b.input_description not like ('OS:NETWORK INTERFACE::BYTES TOTAL/SEC::*')
+                                                            b.input_description not like ('OS:NETWORK INTERFACE::BYTES TOTAL/SEC::%')
 														group by 
                                                     	CASE
 															WHEN b.input_description like 'OS:NETWORK INTERFACE::BYTES RECEIVED/SEC::%' THEN 'OS:NETWORK INTERFACE::BYTES RECEIVED/SEC::'
