@@ -48,6 +48,18 @@ namespace Tests.DCAConsent
         }
 
         [Fact]
+        public void AcceptAndDeclineInOneCallApplyOnlyTheFirst()
+        {
+            using (var box = WithServiceStandIn())
+            {
+                box.Run("DCAConsent.exe", "--accept --decline");
+
+                Assert.Equal("1", box.RegistryValue(IcipKey, "Consent"));
+                Assert.Equal("/install", File.ReadAllText(ServiceLog(box)).Trim());
+            }
+        }
+
+        [Fact]
         public void QuietWithdrawsOnlyAConsentThatIsSet()
         {
             using (var box = WithServiceStandIn())

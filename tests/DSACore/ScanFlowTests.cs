@@ -52,7 +52,7 @@ namespace Tests.DsaCore
         const string Manifests = @"<Manifests>
   <Manifest><RecordId>30421</RecordId><Components><Component><Id>1</Id><Type>Graphics</Type><HardwareSignatures><HardwareSignature>VEN_8086&amp;DEV_9A49</HardwareSignature></HardwareSignatures>
     <VersionDetectionType>Registry</VersionDetectionType><Version>31.0.101.4502</Version></Component></Components></Manifest>
-  <Manifest><RecordId>30500</RecordId><Components><Component><Id>1</Id><Type>LAN</Type><HardwareSignatures><HardwareSignature>VEN_8086&amp;DEV_15F*</HardwareSignature></HardwareSignatures>
+  <Manifest><RecordId>30500</RecordId><Components><Component><Id>1</Id><Type>LAN</Type><HardwareSignatures><HardwareSignature>PCI\VEN_8086&amp;DEV_15F*</HardwareSignature><HardwareSignature>VEN_8086&amp;DEV_15F*</HardwareSignature></HardwareSignatures>
     <VersionDetectionType>Registry</VersionDetectionType><Version>1.1.4.43</Version></Component></Components></Manifest>
   <Manifest><RecordId>30600</RecordId><Components><Component><Id>1</Id><Type>Wireless</Type><HardwareSignatures><HardwareSignature>VEN_8086&amp;DEV_2723</HardwareSignature></HardwareSignatures>
     <VersionDetectionType>Registry</VersionDetectionType></Component></Components></Manifest>
