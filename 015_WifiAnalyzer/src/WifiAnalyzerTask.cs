@@ -259,7 +259,7 @@ namespace WifiAnalyzer
                 // This counts interface-state samples whose value is outside the known state list.
                 // The single count row gates the state report and the AP report below: a nonzero
                 // count skips both.
-                String strQry_FilterFor_GPS_Data_Rows = @"select 
+                String strQry_Count_Unknown_State_Rows = @"select 
                                         count(*) as no_of_rows
                                         from input_libraries a 
 										inner join inputs b on a.ID_INPUT_LIBRARY = b.ID_INPUT_LIBRARY and a.SESSION_ID = b.SESSION_ID 
@@ -270,7 +270,7 @@ namespace WifiAnalyzer
                 DataTable odt_noofrows = new DataTable();
                 // count(*) with no GROUP BY always returns exactly one row, so Rows[0] is present
                 // further down.
-                odt_noofrows = obj_dbQueryEngine.RetrieveTableData(strQry_FilterFor_GPS_Data_Rows);
+                odt_noofrows = obj_dbQueryEngine.RetrieveTableData(strQry_Count_Unknown_State_Rows);
                                                 
                 // Each report has its own try/catch, so a failure in one report is logged and the
                 // remaining reports still run.

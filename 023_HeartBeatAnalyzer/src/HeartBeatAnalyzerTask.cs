@@ -225,7 +225,7 @@ namespace HeartBeatAnalyzer
 
 				// all_session_ids table 
 
-				string valid_insert_sessions = @"create table all_session_ids
+				string create_all_sessions = @"create table all_session_ids
                                                     (
                                                     	interval_start_utc datetime,
                                                     	interval_end_utc	datetime,
@@ -243,7 +243,7 @@ namespace HeartBeatAnalyzer
 
 				// Stamps each invalid session with the overall analysis interval. Because of the
 				// cross join, nothing is inserted when analysis_interval has no row.
-				string valid_insert_sessions_query = @"insert into all_session_ids
+				string invalid_insert_sessions_query = @"insert into all_session_ids
                                                             select interval_start_utc,interval_end_utc,interval_start_local,interval_end_local,session_id,
                                                             open_time_utc,close_time_utc,open_time_local,close_time_local,interval_sec,'invalid' as is_valid,reason from
                                                             ( 
@@ -254,7 +254,7 @@ namespace HeartBeatAnalyzer
 				
 				// Stamps each valid session the same way, with an empty reason. The is_valid text
 				// set here is what the heartbeat queries group on.
-				string invalid_insert_sessions_query = @"insert into all_session_ids
+				string valid_insert_sessions_query = @"insert into all_session_ids
                                                         select interval_start_utc,interval_end_utc,interval_start_local,interval_end_local,session_id,
                                                         open_time_utc,close_time_utc,open_time_local,close_time_local,interval_sec,'valid','' from
                                                         ( 
@@ -262,9 +262,9 @@ namespace HeartBeatAnalyzer
                                                         cross join 
                                                         analysis_interval
                                                         )";
-                engine.RunQuery(valid_insert_sessions);
-                engine.RunQuery(valid_insert_sessions_query);
-				engine.RunQuery(invalid_insert_sessions_query);
+                engine.RunQuery(create_all_sessions);
+                engine.RunQuery(invalid_insert_sessions_query);
+				engine.RunQuery(valid_insert_sessions_query);
 				
 
 				// tmp_s0_ts

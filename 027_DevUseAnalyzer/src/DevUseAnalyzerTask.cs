@@ -304,9 +304,9 @@ namespace DevUseAnalyzer
                         }
                         else
                         {
-                            bool new_dev_flag = (device_idx = device_parsed_data.FindIndex(o => (o.dev_uqid == this_device_unique_id))) >= 0;
+                            bool known_device = (device_idx = device_parsed_data.FindIndex(o => (o.dev_uqid == this_device_unique_id))) >= 0;
 
-                            if (new_dev_flag)
+                            if (known_device)
                             {
                                 dev_status_cache = device_parsed_data[device_idx].dev_status;
 

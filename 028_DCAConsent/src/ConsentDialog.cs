@@ -72,7 +72,7 @@ namespace DCAConsent
         /// Flips both buttons so a second click cannot call RunWorkerAsync while the worker is
         /// busy, which would throw InvalidOperationException.
         /// </summary>
-        private void ToggleProgressBarVisibility()
+        private void ToggleButtonsEnabled()
         {
             acceptButton.Enabled = !acceptButton.Enabled;
             declineButton.Enabled = !declineButton.Enabled;
@@ -273,7 +273,7 @@ namespace DCAConsent
 
         private void declineButtonClick(object sender, EventArgs e)
         {
-            ToggleProgressBarVisibility();
+            ToggleButtonsEnabled();
             consentSetter.RunWorkerAsync(false); // Don't block UI.
         }
 
@@ -283,7 +283,7 @@ namespace DCAConsent
 
         private void acceptButtonClick(object sender, EventArgs e)
         {
-            ToggleProgressBarVisibility();
+            ToggleButtonsEnabled();
             consentSetter.RunWorkerAsync(true); // Don't block UI.
         }
 

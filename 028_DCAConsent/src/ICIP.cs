@@ -372,7 +372,7 @@ namespace DCAConsent {
                 process.OutputDataReceived += OutputHandler;
                 // Start does not wait for exit, so the result of the install or uninstall is not
                 // known here.
-                System.Boolean thereQResult = process.Start();
+                process.Start();
             }
             catch (Exception e) {
                 Program.Logger.Log(SvcLogger.LogLevel.ERROR, ("Failed on SetService with " + e.Message));

@@ -30,8 +30,8 @@ namespace ProcessAnalyzer
                 queryEngine = new DBQueryEngine();
                 // The analysis tables and the view are created inside this per-collector database.
                 // The attached IDC database is only read.
-                String CAROOT = Path.Combine(options.CollectorDataLocation, "Process.atldb");
-                queryEngine.InitDBConnection(CAROOT, options.Logger);
+                String processDbFile = Path.Combine(options.CollectorDataLocation, "Process.atldb");
+                queryEngine.InitDBConnection(processDbFile, options.Logger);
 
                 //Attach IDC Database
                 String AtachIDC = "ATTACH '" + (options.IdcDatabaseFilename ?? "").Replace("'", "''") + "' AS IDC_DATABASE";
@@ -302,11 +302,10 @@ namespace ProcessAnalyzer
                              proc_name,
                              version";
 
-                string FileDescription = null;
+                string rowHeader = null;
                 string DevicePrefix = @"\??\";
-                // FileDescription receives a value here but is never read in this method. The
-                // local is reused only as a column name further down.
-                queryEngine.GetV8RowHeader(options.SystemGuid, out FileDescription, '\u0001');
+                // rowHeader receives a value here but is never read in this method.
+                queryEngine.GetV8RowHeader(options.SystemGuid, out rowHeader, '\u0001');
                 result = queryEngine.RetrieveTableData(RetrieveTempView);
                 result.Columns.Add("FileDescription");
                 result.Columns.Add("CompanyName");
