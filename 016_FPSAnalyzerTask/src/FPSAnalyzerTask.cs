@@ -158,7 +158,7 @@ namespace FPSAnalyzerTask
                                         +" and max(d.private_data) > 0"
                                         +" order by d.measurement_time asc", fps_metric_name);
 
-                DataTable FpsReport = _dbEngine.RetrieveTableData((string)sql);
+                DataTable FpsReport = _dbEngine.RetrieveTableData(sql);
 
                 //Retrieve FPS Sginal data
                 sql = string.Format("select measurement_time,"
@@ -169,7 +169,7 @@ namespace FPSAnalyzerTask
                                                     + " group by d.measurement_time"
                                                     + " order by d.measurement_time asc", signal_metric_name);
                 
-                DataTable FpsReport_with_signal = _dbEngine.RetrieveTableData((string)sql);
+                DataTable FpsReport_with_signal = _dbEngine.RetrieveTableData(sql);
 
                 // Missing signal data is logged but is not fatal. Each app then falls back to a
                 // single non-game session in detect_game_sessions.
@@ -407,18 +407,19 @@ namespace FPSAnalyzerTask
             int nrs = 0;
             double max_val = 0;
             double sum = 0;
-            int tmp = 0;
-            int tmp1 = 0;
+            int binIndexOffset = 0;
+            int firstOverflowBin = 0;
             double val;
 
             DateTime end_session_ts = start_session_ts.AddSeconds(Totalseconds);
 
-            // tmp is 10 / 5 - 1 = 1. It is subtracted from val / BinSize so that the lowest
-            // in-range value, 10 fps, lands at index 1, right after the below-range bin 0.
-            tmp = lb_fps / BinSize - 1;// Negative value => index needed
-            // tmp1 is 200 / 5 - 1 = 39, the first index after the last in-range bin. The three
-            // overflow bins are tmp1, tmp1 + 1 and tmp1 + 2, which is 41 = NumBins - 1.
-            tmp1 = ub_fps / BinSize - tmp;
+            // binIndexOffset is 10 / 5 - 1 = 1. It is subtracted from val / BinSize so that the
+            // lowest in-range value, 10 fps, lands at index 1, right after the below-range bin 0.
+            binIndexOffset = lb_fps / BinSize - 1;// Negative value => index needed
+            // firstOverflowBin is 200 / 5 - 1 = 39, the first index after the last in-range bin.
+            // The three overflow bins are firstOverflowBin, firstOverflowBin + 1 and
+            // firstOverflowBin + 2, which is 41 = NumBins - 1.
+            firstOverflowBin = ub_fps / BinSize - binIndexOffset;
            
             //Extacting Frames
             string timerange = String.Format("measurement_time >= '{0}' and measurement_time <= '{1}'",start_session_ts,end_session_ts);
@@ -457,20 +458,20 @@ namespace FPSAnalyzerTask
                     {
                         // Example: 57.3 fps gives (int)(57.3 / 5) - 1 = 11 - 1 = 10. Values just
                         // under ub_fps, such as 199.9, give 39 - 1 = 38, so this branch never
-                        // reaches tmp1.
-                        bin[(int)(val / BinSize) - tmp] += 1;
+                        // reaches firstOverflowBin.
+                        bin[(int)(val / BinSize) - binIndexOffset] += 1;
                     }
-                    else if (val >= 200 && val <= 300)
+                    else if (val >= ub_fps && val <= 300)
                     {
-                        bin[tmp1] += 1;
+                        bin[firstOverflowBin] += 1;
                     }
                     else if (val > 300 && val <= 400)
                     {
-                        bin[tmp1 + 1] += 1;
+                        bin[firstOverflowBin + 1] += 1;
                     }
                     else if (val > 400)
                     {
-                        bin[tmp1 + 2] += 1;
+                        bin[firstOverflowBin + 2] += 1;
                     }
                 }
 
@@ -481,8 +482,8 @@ namespace FPSAnalyzerTask
                 row["avg_fps"] = avg_fps;
                 for (int i = 0; i < NumBins; i++)
                 {
-                    string v1 = "Bin_" + i;
-                    row[v1] = bin[i];
+                    string columnName = "Bin_" + i;
+                    row[columnName] = bin[i];
                 }
                 row["max_val"] = max_val;
                 fps_reports.Rows.Add(row);

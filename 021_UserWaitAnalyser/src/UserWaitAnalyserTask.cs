@@ -649,8 +649,7 @@ namespace UserWaitAnalyser
                     line.Append(we.after_netkworkutil_min).Append(delimChar);
                     line.Append(we.after_networkutil_max).Append(delimChar);
 
-                    string str = line.ToString();
-                    outFile.WriteLine(str);
+                    outFile.WriteLine(line.ToString());
                 }
                 outFile.Close();
             }

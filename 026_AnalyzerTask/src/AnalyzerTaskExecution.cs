@@ -130,8 +130,7 @@ namespace AnalyzerTask
 
             // Lazy: the scheduler lookups run when the sequence is enumerated, not here; a null
             // entry would fail at that point.
-            IEnumerable<Task> result = tasks.Select(t => t._taskExecution);
-            return result;
+            return tasks.Select(t => t._taskExecution);
         }
 
         /// <summary>

@@ -86,9 +86,9 @@ namespace AnalyzerTask
                 int optUserDataFlag = 0; //this flag is turned on with "userdata" keyword
 
                 //Just the comma separated params.
-                string str1 = info[userDataIdx].ToLower().Trim();
+                string firstParam = info[userDataIdx].ToLower().Trim();
 
-                if (str1.Equals(USERDATA_KEYWORD))
+                if (firstParam.Equals(USERDATA_KEYWORD))
                 {
                     optUserDataFlag = 1; //Becomes userdata type
                     userDataIdx += 1; //offset 1 for this keyword

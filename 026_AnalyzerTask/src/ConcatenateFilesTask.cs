@@ -50,9 +50,7 @@ namespace AnalyzerTask
                     {
                         if (!(string.IsNullOrEmpty(file) || string.IsNullOrWhiteSpace(file)))
                         {
-                            string fileNameValue = file;
-
-                            string[] fileParameters = fileNameValue.Split(',');
+                            string[] fileParameters = file.Split(',');
                             // Entries with more than three comma-separated parts are silently
                             // skipped.
                             if ((fileParameters.Length > 0) && (fileParameters.Length <= 3))
@@ -156,9 +154,8 @@ namespace AnalyzerTask
             public static bool brief = false;
             public string GetHeaderStr()
             {
-                string valueFromPath = (brief ? "" :
+                return header + (brief ? "" :
                     "SerialNum,Model,Component,IntervalStart,IntervalEnd");
-                return header + valueFromPath; 
             }
             public void WriteHeaderStream(string component, AnalyzerTaskExecutionOptions options)
             {

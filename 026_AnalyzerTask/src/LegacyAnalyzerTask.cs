@@ -70,7 +70,7 @@ namespace AnalyzerTask
 
                 // Constructing the Interval performs the analysis; the instance itself is not used
                 // further.
-                Analyzer.Interval interval = new Analyzer.Interval(options.CollectorDataLocation, (DateTime)options.LastAnalysisTime, (DateTime)options.StartTime, tdtConfig, daInfo);
+                Analyzer.Interval interval = new Analyzer.Interval(options.CollectorDataLocation, options.LastAnalysisTime, options.StartTime, tdtConfig, daInfo);
 
                 // log.txt is overwritten each run with the engine's collected messages.
                 using (StreamWriter sw = new StreamWriter(Path.Combine(uploaddirectory, "log.txt"), false, new UTF8Encoding()))

@@ -135,7 +135,7 @@ namespace DevUseAnalyzer
             /// New devices are given the status of their first row, so this default only applies to
             /// objects created elsewhere.
             /// </summary>
-            public int dev_status = 2;//default REMOVED
+            public int dev_status = DEV_STATUS_REMOVED;
             public double dev_usage_seconds = 0.0;
             public int dev_status_cache = 0;
             public int dev_status_first = 0;

@@ -194,8 +194,7 @@ namespace DCAConsent
             bitToUse = 3 - (bitToUse % 4);
 
             string charInHex = GUID.Substring(charToUse, 1);
-            int result = Convert.ToInt32(hexToBin(charInHex).Substring(bitToUse, 1));
-            return result;
+            return Convert.ToInt32(hexToBin(charInHex).Substring(bitToUse, 1));
         }
 
         private void MakeABTests()

@@ -148,16 +148,15 @@ namespace DCAConsent {
         
         public void Log(LogLevel loglevel, string text) {
             String s = ConstructFullMsg(loglevel, EntryName, text);
-            // The literals match LogTypeEventLog, LogTypeLogFile and LogTypeConsole. Every
-            // constructor sets one of them, so some branch always applies.
+            // Every constructor sets one of the three log types, so some branch always applies.
             switch (LogType) {
-                case 1:
+                case LogTypeEventLog:
                     AddToEventLogger(loglevel, s);
                     break;
-                case 2:
+                case LogTypeLogFile:
                     AddToLogFile(s);
                     break;
-                case 3:
+                case LogTypeConsole:
                     AddToConsole(s);
                     break;
             }
@@ -165,13 +164,13 @@ namespace DCAConsent {
         
         public void Clear() {
             switch (LogType) {
-                case 1:
+                case LogTypeEventLog:
                     ClearEventLogger();
                     break;
-                case 2:
+                case LogTypeLogFile:
                     ClearLogFile();
                     break;
-                case 3:
+                case LogTypeConsole:
                     // The console cannot be cleared, so this does nothing.
                     break;
             }

@@ -45,8 +45,7 @@ namespace Intel.DCA.OSPerfCounterAnalyzerTasks
             // matching on ParamName must use the string as written.
             if (inputs == null || inputs.Count() == 0) throw new ArgumentException("inputs is null or empty.", "input");
             var cpuQuery = new DCADBQuery(db, inputs);
-            var result = cpuQuery.ExecuteQuery();
-            return result;
+            return cpuQuery.ExecuteQuery();
         }
 
         /// <summary>

@@ -36,9 +36,7 @@ namespace Intel.DCA.OSPerfCounterAnalyzerTasks
             }
 
             DCADBCounterQuery query = new DCADBCounterQuery(db, input);
-            DCADBCounterQueryResult retVal = query.ExecuteQuery();
-
-            return retVal;
+            return query.ExecuteQuery();
         }
 
         /// <summary>

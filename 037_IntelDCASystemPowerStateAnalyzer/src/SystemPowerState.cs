@@ -59,8 +59,7 @@ namespace Intel.DCA.SystemPowerStateAnalyzerTask
                 return PowerStateEvents.Invalid;
             // Only an exact match on one of the four input descriptions gives a known event. Any
             // other text gives Invalid.
-            string str = data.Description;
-            switch (str)
+            switch (data.Description)
             {
                 case SystemPowerStat.STR_OS_SSTATE_UP : return PowerStateEvents.SystemUp;
                 case SystemPowerStat.STR_OS_SSTATE_DOWN: return PowerStateEvents.SystemDown;
@@ -117,8 +116,7 @@ namespace Intel.DCA.SystemPowerStateAnalyzerTask
         public DCADBQueryResult ExecuteDBQuery(DCADataContext db, string[] inputs)
         {
             DCADBQuery query = new DCADBQuery(db, inputs);
-            DCADBQueryResult result = query.ExecuteQuery();
-            return result;
+            return query.ExecuteQuery();
         }
         
         public IEnumerable<SystemPowerStatEvent> Transform(DCADBQueryResult queryResult )
@@ -139,8 +137,7 @@ namespace Intel.DCA.SystemPowerStateAnalyzerTask
             if (data == null) return null;
             // Sorting again by Timestamp keeps the report in time order even if the input order
             // changes.
-            var dout =  data.Where(d => SystemPowerStatEvent.IsSState(d)).OrderBy(d => d.Timestamp);
-            return dout;
+            return data.Where(d => SystemPowerStatEvent.IsSState(d)).OrderBy(d => d.Timestamp);
         }
 
         /// <summary>
