@@ -118,17 +118,17 @@ namespace DSADownloadCenter
                 // get the environment base /en/api/
                 pathDetail = $"{host}{environment}BaseApi";
                 string apiBase = "";
-                string containsLanguage = (language == null || language == "en") ? "" : "/" + language;
+                string languagePrefix = (language == null || language == "en") ? "" : "/" + language;
                 switch (pathDetail)
                 {
                     case "DownloadCenterDevelopmentBaseApi":
-                        apiBase = containsLanguage + Resources.Settings.DownloadCenterDevelopmentBaseApi;
+                        apiBase = languagePrefix + Resources.Settings.DownloadCenterDevelopmentBaseApi;
                         break;
                     case "DownloadCenterTestBaseApi":
-                        apiBase = containsLanguage + Resources.Settings.DownloadCenterTestBaseApi;
+                        apiBase = languagePrefix + Resources.Settings.DownloadCenterTestBaseApi;
                         break;
                     case "DownloadCenterProductionBaseApi":
-                        apiBase = containsLanguage + Resources.Settings.DownloadCenterProductionBaseApi;
+                        apiBase = languagePrefix + Resources.Settings.DownloadCenterProductionBaseApi;
                         break;
                 }
                 path = apiBase + path;

@@ -339,8 +339,7 @@ namespace DSARestService
 
         private string GetFullDownloadPath(string rootDownloadDirectory)
         {
-            string downloadPath = DownloadFlowController.DownloadDirectorySubfolder;
-            return IO.Path.Combine(rootDownloadDirectory, downloadPath);
+            return IO.Path.Combine(rootDownloadDirectory, DownloadFlowController.DownloadDirectorySubfolder);
         }
     }
 }

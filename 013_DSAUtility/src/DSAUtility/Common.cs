@@ -396,10 +396,8 @@ namespace DSAUtility
                 {
                     int installedVersionComponent = installedVersionComponents[index];
                     int updateVersionComponent = updateVersionComponents[index];
-                    int installedVersionComponentInt = installedVersionComponent;
-                    int updateVersionComponentInt = updateVersionComponent;
 
-                    compareResult = installedVersionComponentInt.CompareTo(updateVersionComponentInt);
+                    compareResult = installedVersionComponent.CompareTo(updateVersionComponent);
                     index++;
                 }
 

@@ -149,14 +149,14 @@ namespace DSAUtility
           TraceMethodEnd("null");
           return null;
         }
-        var key1 = _registryHiveDictionary[strArray[0]];
+        var hive = _registryHiveDictionary[strArray[0]];
         string valueName = strArray.Last();
-        string key2 = "";
+        string subKeyWithSlash = "";
         for (int index = 1; index < strArray.Length - 1; ++index)
-          key2 = key2 + strArray[index] + "\\";
-        string key3 = key2.Remove(key2.Length - 1);
-        TraceMethodEnd($"{key1}, {key3}, {valueName}");
-        return new RegistryQuery(key1, key3, valueName);
+          subKeyWithSlash = subKeyWithSlash + strArray[index] + "\\";
+        string subKey = subKeyWithSlash.Remove(subKeyWithSlash.Length - 1);
+        TraceMethodEnd($"{hive}, {subKey}, {valueName}");
+        return new RegistryQuery(hive, subKey, valueName);
       }
       catch (Exception ex)
       {

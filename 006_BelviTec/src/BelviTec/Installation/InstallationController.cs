@@ -379,20 +379,20 @@ namespace BelviTec.Installation
             ManagementObjectSearcher managementObjectSearcher =
                 new ManagementObjectSearcher(new SelectQuery("Win32_PnPSignedDriver"));
 
-            foreach (ManagementObject WmiInfo in managementObjectSearcher.Get())
+            foreach (ManagementObject signedDriver in managementObjectSearcher.Get())
             {
-                if ((WmiInfo["HardWareID"]?.ToString() ?? string.Empty).Contains(hwSignature4IdParsed))
+                if ((signedDriver["HardWareID"]?.ToString() ?? string.Empty).Contains(hwSignature4IdParsed))
                 {
-                    if ((WmiInfo["ClassGuid"]?.ToString() ?? string.Empty).Contains(driverClassGuid))
+                    if ((signedDriver["ClassGuid"]?.ToString() ?? string.Empty).Contains(driverClassGuid))
                     {
                         var returnValues = new WmiInfo
                         {
-                            Version = WmiInfo["DriverVersion"]?.ToString() ?? string.Empty
+                            Version = signedDriver["DriverVersion"]?.ToString() ?? string.Empty
                         };
 
                         string userWinDir = System.Environment.GetEnvironmentVariable("windir");
-                        returnValues.InfFile = (WmiInfo["InfName"] != null && userWinDir != null)
-                                ? Path.Combine(userWinDir, "Inf", WmiInfo["InfName"].ToString())
+                        returnValues.InfFile = (signedDriver["InfName"] != null && userWinDir != null)
+                                ? Path.Combine(userWinDir, "Inf", signedDriver["InfName"].ToString())
                                 : string.Empty;
 
                         return returnValues;

@@ -127,13 +127,13 @@ namespace BelviTec.TrayCommunication
         {
             var window = (MainWindow)Application.Current.MainWindow;
 
-            foreach (var command in window.CommandBindings)
+            foreach (CommandBinding binding in window.CommandBindings)
             {
                 // Every binding with a matching name executes, so duplicates run more than once. A
                 // binding whose command is not a RoutedUICommand throws here.
-                if (((RoutedUICommand)((CommandBinding)command).Command).Name == commandName)
+                if (((RoutedUICommand)binding.Command).Name == commandName)
                 {
-                    ((CommandBinding)command).Command.Execute(new object());
+                    binding.Command.Execute(new object());
                 }
             }
         }

@@ -15,7 +15,7 @@ namespace BelviTec.ViewModels
     /// </summary>
     public class AvailableDriversListVM
     {
-        private readonly IAvailableDriversService _driversDownloadService;
+        private readonly IAvailableDriversService _availableDriversService;
         private readonly IDriverDownloadInstallService _downloadInstallService;
         private readonly AvailableDriversHeaderVM _availableDriversHeaderVM;
         private readonly MainpageButtonsVM _mainpageButtonsVM;
@@ -29,7 +29,7 @@ namespace BelviTec.ViewModels
             IDriverDownloadInstallService downloadInstallService, AvailableDriversHeaderVM availableDriversHeaderVM,
             MainpageButtonsVM mainpageButtonsVM, IntelMotherboard motherboard)
         {
-            _driversDownloadService = availableDriverService;
+            _availableDriversService = availableDriverService;
             _downloadInstallService = downloadInstallService;
             _availableDriversHeaderVM = availableDriversHeaderVM;
             _mainpageButtonsVM = mainpageButtonsVM;
@@ -138,7 +138,7 @@ namespace BelviTec.ViewModels
                         // row's own IsChecked plays no part here.
                         List<AvailableDriverInfoVM> driversToDownload = (from availableDriver in AvailableDriverInfoVMs where availableDriver.FileList.Any(f => f.IsChecked) select availableDriver).ToList();
                         _downloadInstallService.StartDownloadProgressPoll();
-                        _driversDownloadService.DownloadSelectedDrivers(driversToDownload, _motherboard, _availableDriversHeaderVM.DownloadDirectory);
+                        _availableDriversService.DownloadSelectedDrivers(driversToDownload, _motherboard, _availableDriversHeaderVM.DownloadDirectory);
                         Command.ShowDownloads.Execute(null, null);
                     },
                     param =>

@@ -571,9 +571,9 @@ namespace BelviTec.ViewModels
                     // The format is resolved on every event, so a language change shows on the
                     // next update. {0} is bytes received and {1} the total size.
                     var key = new WPFLocalizeExtension.Extensions.LocExtension("BelviTec:Resources:DownloadList_Progress");
-                    string framework;
-                    key.ResolveLocalizedValue(out framework);
-                    driver.ProgressString = string.Format(framework, e.BytesReceived.ToFormattedSize(2), e.TotalSize.ToFormattedSize(1));
+                    string progressFormat;
+                    key.ResolveLocalizedValue(out progressFormat);
+                    driver.ProgressString = string.Format(progressFormat, e.BytesReceived.ToFormattedSize(2), e.TotalSize.ToFormattedSize(1));
                     IsAnyDownloading = true;
                     IsAllPause = false;
                 }
@@ -649,11 +649,11 @@ namespace BelviTec.ViewModels
         /// </summary>
         private static string GetTranslatedString(string resourceString)
         {
-            var framework = "";
+            var localizedText = "";
             var key = new WPFLocalizeExtension.Extensions.LocExtension(resourceString);
-            key.ResolveLocalizedValue(out framework);
+            key.ResolveLocalizedValue(out localizedText);
 
-            return framework;
+            return localizedText;
         }
     }
 }

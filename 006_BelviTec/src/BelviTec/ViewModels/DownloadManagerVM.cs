@@ -11,11 +11,7 @@ namespace BelviTec.ViewModels
     {
         public DownloadManagerVM(IAvailableDriversService availableDriversService, IDriverDownloadInstallService driversDownloadService, MainpageButtonsVM mainpageButtonsVM, Action showInstalls)
         {
-            IAvailableDriversService driverService = availableDriversService;
-            IDriverDownloadInstallService downloadInstallService = driversDownloadService;
-            MainpageButtonsVM mainpageButtonsVm = mainpageButtonsVM;
-            Action showDownloads = showInstalls;
-            DownloadList = new DownloadDriverListVM(driverService, downloadInstallService, mainpageButtonsVm, showDownloads);
+            DownloadList = new DownloadDriverListVM(availableDriversService, driversDownloadService, mainpageButtonsVM, showInstalls);
         }
 
         /// <summary>

@@ -148,7 +148,7 @@ namespace BelviTec.repository
                     IsDownloadable = true,
                     IsEnabled = true,
                     IsChecked = true,
-                    ExpectedFileSize = (long)x.File.Size,
+                    ExpectedFileSize = x.File.Size,
                     ReleaseDate = (DateTime)x.DownloadCenterRecord.ReleaseDate,
                     Hash = x.File.Hash
 
@@ -219,7 +219,7 @@ namespace BelviTec.repository
                     SupportedOsId = x.File.OSes.Select(os => (int)os).ToList(),
                     IsDownloadable = true,
                     IsEnabled = true,
-                    ExpectedFileSize = (long)x.File.Size,
+                    ExpectedFileSize = x.File.Size,
                     ReleaseDate = (DateTime)x.DownloadCenterRecord.ReleaseDate,
                     Hash = x.File.Hash
 
