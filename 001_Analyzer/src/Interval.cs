@@ -2787,7 +2787,7 @@ namespace Analyzer
 								{
 									DateTime dptfTime = DateTime.FromFileTime(sfile.hdr.starttime) + TimeSpan.FromSeconds((double)hdrTime / (double)fs.pcFrequency);
 									DtConfigInfo.dptf_file.WriteLine(dptfTime.ToString(AnalyzerStandardDateTimeFormat) + ", "
-										+ ctrPath.ToString() + ", " + fs.samplestrings[sfile.Samples[sampleIdx].ival]);
+										+ ctrPath + ", " + fs.samplestrings[sfile.Samples[sampleIdx].ival]);
 								}
 
 								if (ctrPath != null)

@@ -171,17 +171,17 @@ namespace Analyzer
             // Delete the files used for summary, including check whether the Isstate file and fgndsyslog file should be deleted.
             if (delete)
             {
-                SampleTime[] icaseipsort = new SampleTime[iv.SampleIntervals.Length];
-                iv.SampleIntervals.CopyTo(icaseipsort, 0);
+                SampleTime[] sortedIntervals = new SampleTime[iv.SampleIntervals.Length];
+                iv.SampleIntervals.CopyTo(sortedIntervals, 0);
                 mycomparer mc = new mycomparer();
-                Array.Sort(icaseipsort, mc);
+                Array.Sort(sortedIntervals, mc);
                 // Entries loaded from .sum files are kept; only raw sample files are deleted. A
                 // failed delete here is not caught per file, and it also stops the state-file and
                 // userlogs cleanup.
-                foreach (SampleTime istimeA in icaseipsort)
+                foreach (SampleTime sampleTime in sortedIntervals)
                 {
-                    if (!istimeA.file_is_summary)
-                        System.IO.File.Delete(istimeA.pathname);
+                    if (!sampleTime.file_is_summary)
+                        System.IO.File.Delete(sampleTime.pathname);
                 }
 
                 //
@@ -209,7 +209,7 @@ namespace Analyzer
                             }
                             catch (Exception exc)
                             {
-                                globalData.addmsg("Warning: Failed on delte file " + filePath.ToString() + " in saveIntervalHelper with msg " + exc.Message);
+                                globalData.addmsg("Warning: Failed on delte file " + filePath + " in saveIntervalHelper with msg " + exc.Message);
                             }
                         }
                     }

@@ -286,8 +286,7 @@ namespace Analyzer
             UInt32 lo = br.ReadUInt32();
             hi = br.ReadUInt32();
             // The low word is read first, then the high word shifted into the top 32 bits.
-            long ret = (long)hi << 32 | (long)lo;
-            return ret;
+            return (long)hi << 32 | (long)lo;
         }
 
         internal static string cvtdate(long time) {

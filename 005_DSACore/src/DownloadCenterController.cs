@@ -182,8 +182,7 @@ namespace DSACore
         public static string GetAllManifestsUrl()
         {
             // This only builds the address and never contacts the server.
-            string allManifestsURL = $"{DsaXmlUrlNew}{ApiGetAllManifests}";
-            return allManifestsURL;
+            return $"{DsaXmlUrlNew}{ApiGetAllManifests}";
         }
         #endregion
 

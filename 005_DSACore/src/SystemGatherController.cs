@@ -1081,8 +1081,7 @@ namespace DSACore
             // A null dictionary cannot occur here, because the helper always returns an instance,
             // empty on failure.
             var array = dictionary.Values.ToArray();
-            var value = string.Join(", ", array);
-            return value;
+            return string.Join(", ", array);
         }
 
         private Dictionary<string, string> GetRegistryInstalledInternetBrowsersAsDictionary(out string defaultBrowserKey)

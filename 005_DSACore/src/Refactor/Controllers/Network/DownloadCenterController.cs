@@ -41,13 +41,13 @@ namespace DSACore.Refactor.Controllers.Network
 
         public Dictionary<int, DownloadCenterRecord> GetDownloadCenterRecords(int osId, int productId, string language, ISettings settings)
         {
-            var downloadsXml = _getDownloadCenterRecordsXmlDocument((int)osId, productId, language, settings);
+            var downloadsXml = _getDownloadCenterRecordsXmlDocument(osId, productId, language, settings);
             return ParseDownloadRecordsXmlDocument(downloadsXml, language, osId);
         }
 
         public Dictionary<int, DownloadCenterRecord> GetDownloadCenterRecords(int osId, string language, ISettings settings)
         {
-            var downloadsXml = _getDownloadCenterRecordsXmlDocument((int)osId, null, language, settings);
+            var downloadsXml = _getDownloadCenterRecordsXmlDocument(osId, null, language, settings);
             return ParseDownloadRecordsXmlDocument(downloadsXml, language, osId);
         }
 
