@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Threading;
+using DSACore;
 using Newtonsoft.Json.Linq;
 using Tests.DsaService;
 using static Tests.DsaService.ServiceEndpointTests;
@@ -141,27 +142,27 @@ namespace Tests.DsaEndToEnd
             Assert.Equal(paused, (long)progress(30421)["BytesDownloaded"]);
             Assert.True(paused < _size);
             Rest("POST", $"download/resume?{session}&id=30421");
-            var done = Until(() => progress(30421), p => (int)p["Status"] != 3);
-            Assert.Equal((5, _size, _size), ((int)done["Status"], (long)done["Size"], (long)done["BytesDownloaded"]));
+            var done = Until(() => progress(30421), p => (int)p["Status"] != (int)DownloadState.Downloading);
+            Assert.Equal(((int)DownloadState.Downloaded, _size, _size), ((int)done["Status"], (long)done["Size"], (long)done["BytesDownloaded"]));
             Assert.Equal(EndToEndService.Md5(_e2e.Installer), EndToEndService.Md5(Path.Combine(folder, "gfx.exe")));
             lock (_e2e.MirrorRequests)
                 Assert.Contains("GET http://downloadmirror.vendor.example/30421/gfx.exe 200 " + _size, _e2e.MirrorRequests);
-            Assert.Equal(1, (int)Until(() => progress(30422), p => (int)p["Status"] == 1 || (int)p["Status"] == 5)["Status"]);
+            Assert.Equal((int)DownloadState.Failed, (int)Until(() => progress(30422), p => (int)p["Status"] == (int)DownloadState.Failed || (int)p["Status"] == (int)DownloadState.Downloaded)["Status"]);
             Assert.Contains("File hash is incorrect for driver 30422", _e2e.Service.Log);
 
             // Cancelled on the way (the part is deleted), then retried
             Rest("POST", $"download/start?{session}&ids=40001");
             Until(() => (long)progress(40001)["BytesDownloaded"], bytes => bytes > 0);
             Rest("POST", $"download/cancel?{session}&id=40001");
-            Assert.Equal(9, (int)Until(() => progress(40001), p => (int)p["Status"] != 3)["Status"]);
+            Assert.Equal((int)DownloadState.Cancelled, (int)Until(() => progress(40001), p => (int)p["Status"] != (int)DownloadState.Downloading)["Status"]);
             Assert.False(File.Exists(Path.Combine(folder, "tool.exe")));
             Rest("POST", $"download/retry?{session}&id=40001");
-            done = Until(() => progress(40001), p => (int)p["Status"] == 5 || (int)p["Status"] == 1);
-            Assert.Equal((5, _size), ((int)done["Status"], (long)done["BytesDownloaded"]));
+            done = Until(() => progress(40001), p => (int)p["Status"] == (int)DownloadState.Downloaded || (int)p["Status"] == (int)DownloadState.Failed);
+            Assert.Equal(((int)DownloadState.Downloaded, _size), ((int)done["Status"], (long)done["BytesDownloaded"]));
 
             // Install: the helper runs each installer; the driver is checked by its version in WMI, the tool by its file version
             Rest("POST", $"install/start?{session}&ids=30421,40001");
-            var installs = Until(() => Rest("GET", "install/getprogress?" + session)["Installs"], all => all.All(i => (int)i["Status"] < 4));
+            var installs = Until(() => Rest("GET", "install/getprogress?" + session)["Installs"], all => all.All(i => (int)i["Status"] < (int)InstallationStatus.Unstarted));
             Assert.Equal(new[] { "30421 0", "40001 0" }, installs.Select(i => $"{i["Id"]} {i["Status"]}"));
             Assert.EndsWith("/install=%SystemDrive%/Tools/tool.exe", File.ReadAllLines(Path.Combine(folder, "DriverInstaller.log"))[1]);
             Assert.Equal("1.0.0.0", FileVersionInfo.GetVersionInfo(Path.Combine(_e2e.Service.Box.SystemDrive, "Tools", "tool.exe")).FileVersion);
@@ -178,11 +179,11 @@ namespace Tests.DsaEndToEnd
             var external = Channel<DSAExternalService.IExternal>("28382/DSAExternalService/External");
             var session = external.GetProductsAndDownloads("en", "us").SessionId;
             external.StartDownload(session, new List<int> { 30421 });
-            var download = Until(() => external.DownloadProgress(session).Single(), d => d.Status != 3);
-            Assert.Equal((5, _size), (download.Status, download.BytesDownloaded));
+            var download = Until(() => external.DownloadProgress(session).Single(), d => d.Status != (int)DownloadState.Downloading);
+            Assert.Equal(((int)DownloadState.Downloaded, _size), (download.Status, download.BytesDownloaded));
 
             external.StartInstall(session, new List<int> { 30421 });
-            Assert.Equal(0, Until(() => external.InstallProgress(session).Single(), i => i.Status < 4).Status);
+            Assert.Equal((int)InstallationStatus.Success, Until(() => external.InstallProgress(session).Single(), i => i.Status < (int)InstallationStatus.Unstarted).Status);
 
             // is-latest from version-dev.json: the running version, then a newer one
             var latest = external.IsLatest();

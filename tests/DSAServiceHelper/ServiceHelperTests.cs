@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Threading;
+using DSACore;
 using Tests.DsaService;
 using static Tests.DsaService.ServiceEndpointTests;
 using Xunit;
@@ -113,9 +114,9 @@ namespace Tests.DsaServiceHelper
             var (exitCode, output, _) = Helper($"install {sessionId} 30421");
 
             // The helper runs elevated: it hands on itself, then the installer; the exit code keeps the id's low 8 bits.
-            var installer = int.Parse(File.ReadAllText(installerLog).Split(' ')[0]);
-            Assert.Equal(installer.ToString(), output.Split('\n')[1]);
-            Assert.Equal(installer & 0xFF, exitCode);
+            var installerPid = int.Parse(File.ReadAllText(installerLog).Split(' ')[0]);
+            Assert.Equal(installerPid.ToString(), output.Split('\n')[1]);
+            Assert.Equal(installerPid & 0xFF, exitCode);
 
             // Same size, another hash
             var file = Path.Combine(Path.GetDirectoryName(installerLog), "gfx.exe");
@@ -136,13 +137,13 @@ namespace Tests.DsaServiceHelper
             var sessionId = Scan();
             var installerLog = LayInstaller(sessionId);
             Call("POST", $"/2/install/start?sessionid={sessionId}&ids=30421");
-            // Unstarted (4) or Installing (5) until the install has ended
-            for (var i = 0; i < 300 && (int)Call("GET", "/2/install/getprogress?sessionid=" + sessionId)["Installs"][0]["Status"] >= 4; i++)
+            // Unstarted or Installing until the install has ended
+            for (var i = 0; i < 300 && (int)Call("GET", "/2/install/getprogress?sessionid=" + sessionId)["Installs"][0]["Status"] >= (int)InstallationStatus.Unstarted; i++)
                 Thread.Sleep(100);
 
-            var installer = File.ReadAllText(installerLog).Split(' ')[0];
-            Assert.Contains($"Installer process id to watch: {installer}.", _helper.Service.Log);
-            Assert.Contains($"Installer process ({installer}) exited", _helper.Service.Log);
+            var installerPid = File.ReadAllText(installerLog).Split(' ')[0];
+            Assert.Contains($"Installer process id to watch: {installerPid}.", _helper.Service.Log);
+            Assert.Contains($"Installer process ({installerPid}) exited", _helper.Service.Log);
         }
 
         [Fact]
