@@ -8,7 +8,7 @@ using Intel.DCA.DBAccessLayer;
 using Tests.AnalyzerTasks;
 using Xunit;
 
-namespace Tests.AnalyzerTasks3
+namespace Tests.PowerAndCStateTasks
 {
     /// <summary>
     /// A host run on the example database with the rows of stubs/CollectorDatabase/power.sql added.
