@@ -314,29 +314,20 @@ namespace AnalyzerTask
             // registered task.
             VerifyUnresolvedDependencies();
 
-            Dictionary<string, int> dep = new Dictionary<string, int>();
+            HashSet<string> dependencies = new HashSet<string>();
             lock (_lock)
             {
-                // Counts how often each id appears as a dependency: the first occurrence stores 0,
-                // so 0 means exactly one dependent. Tasks that are nobody's dependency never get
-                // an entry.
+                // Every id that some task depends on; tasks that are nobody's dependency are the
+                // leaves.
                 foreach (var t in _tasks.Values)
                 {
                     foreach (var d in t.Dependencies)
                     {
-                        if (dep.ContainsKey(d))
-                        {
-                            dep[d]++;
-                        }
-                        else
-                        {
-                            dep[d] = 0;
-                        }
+                        dependencies.Add(d);
                     }
                 }
 
-                // Tasks without an entry have no dependents, so they are the leaves.
-                return _tasks.Values.Where(t => !dep.ContainsKey(t.Id)).ToList();
+                return _tasks.Values.Where(t => !dependencies.Contains(t.Id)).ToList();
             }
 
         }
