@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using DSACore;
 using DSACore.Models;
@@ -64,8 +63,6 @@ namespace BelviTec.repository
 
         private volatile int _pollGeneration;
 
-        private readonly AsyncLocal<int> _chainGeneration = new AsyncLocal<int>();
-
         /// <summary>
         /// Resets the client and clears the completion map, so the next poll rebuilds it from a
         /// fresh snapshot. The first poll runs after 100 ms.
@@ -83,9 +80,8 @@ namespace BelviTec.repository
 
             Task.Run(async () =>
             {
-                _chainGeneration.Value = generation;
                 await Task.Delay(100);
-                DownloadProgressPoll();
+                DownloadProgressPoll(generation);
             });
         }
 
@@ -130,10 +126,10 @@ namespace BelviTec.repository
         /// Runs on the thread pool, so every event raised here arrives off the UI thread. Each tick
         /// schedules the next one 250 ms later until all downloads complete or a stop is requested.
         /// </summary>
-        private void DownloadProgressPoll()
+        private void DownloadProgressPoll(int generation)
         {
             // A chain superseded by a later StartDownloadProgressPoll call ends here.
-            if (_chainGeneration.Value != _pollGeneration)
+            if (generation != _pollGeneration)
             {
                 return;
             }
@@ -158,7 +154,7 @@ namespace BelviTec.repository
                 Task.Run(async () =>
                 {
                     await Task.Delay(250);
-                    DownloadProgressPoll();
+                    DownloadProgressPoll(generation);
                 });
                 return;
             }
@@ -219,7 +215,7 @@ namespace BelviTec.repository
                 Task.Run(async () =>
                 {
                     await Task.Delay(250);
-                    DownloadProgressPoll();
+                    DownloadProgressPoll(generation);
                 });
             }
         }
