@@ -35,7 +35,7 @@ namespace DSADownloadCenter
         private const string TestDataFolderName = @"Test Data\";
         internal WebController()
         {
-            // allow SSL test certificates for outdated DSA Download Centers
+            // trace every server certificate check; a certificate with errors is refused in every build
             ServicePointManager.ServerCertificateValidationCallback = RemoteServerCertificateValidationCallback;
         }
 
@@ -261,7 +261,7 @@ namespace DSADownloadCenter
 
         #region Certificate Handling
 
-        // override certificate validation to approve "expected" server cert errors
+        // override certificate validation to trace it; "expected" server cert errors are refused too
         // see: https://docs.microsoft.com/en-us/dotnet/framework/network-programming/how-to-federate-through-a-web-proxy-or-a-firewall
         // see: https://learn.microsoft.com/en-us/dotnet/api/system.net.security.sslpolicyerrors
         public static bool RemoteServerCertificateValidationCallback(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
@@ -278,8 +278,9 @@ namespace DSADownloadCenter
                 case SslPolicyErrors.RemoteCertificateNotAvailable:
                 case SslPolicyErrors.RemoteCertificateNameMismatch:
                 case SslPolicyErrors.RemoteCertificateChainErrors:
-                    // These are expected when testing against an older DC.
-                    valid = Common.IsBetaBuild();
+                    // These are expected when testing against an older DC, but the callback covers every TLS
+                    // connection of the process, so they are refused in Beta builds too.
+                    valid = false;
                     break;
             }
 

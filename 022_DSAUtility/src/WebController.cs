@@ -32,7 +32,7 @@ namespace DSAUtility {
         static DownloadController() {
             _instance = new DownloadController();
 
-            // Allows remote certificates to be validated without providing certificates.
+            // Traces every remote certificate check; a certificate with errors is refused.
             ServicePointManager.ServerCertificateValidationCallback = RemoteServerCertificateValidationCallback;
         }
 
@@ -303,7 +303,7 @@ namespace DSAUtility {
         }
 
         /// <summary>
-        /// Provides validation of the cert if not a prod environment.
+        /// Accepts only a certificate without errors, in every environment.
         /// </summary>
         /// <param name="sender">The sender object.</param>
         /// <param name="certificate">The certificate.</param>
@@ -324,8 +324,9 @@ namespace DSAUtility {
                 case SslPolicyErrors.RemoteCertificateNotAvailable:
                 case SslPolicyErrors.RemoteCertificateNameMismatch:
                 case SslPolicyErrors.RemoteCertificateChainErrors:
-                    // Any non-prod environment we want to allow a missing or shaky certificate.
-                    result = !Common.IsProdBuild();
+                    // A missing or shaky certificate is refused in non-prod environments too, as the callback
+                    // covers every TLS connection of the process.
+                    result = false;
                     break;
             }
             TraceMethodEnd(typeof(DownloadController), string.Format("{0}", result), "RemoteServerCertificateValidationCallback");

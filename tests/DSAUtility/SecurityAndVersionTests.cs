@@ -1,4 +1,5 @@
 using System.IO;
+using System.Net.Security;
 using global::DSAUtility;
 using Xunit;
 
@@ -19,6 +20,13 @@ namespace Tests.DSAUtility
             var valid = Common.IsProdBuild() ? validInProd : validElsewhere;
             Assert.Equal(valid, SecurityController.ValidateUrl(url));
             Assert.Equal(valid && isDownloadMirror, SecurityController.VerifyDownloadUrl(url));
+        }
+
+        [Fact]
+        public void ServerCertificatesWithErrorsAreRefusedInEveryBuild()
+        {
+            Assert.True(DownloadController.RemoteServerCertificateValidationCallback(null, null, null, SslPolicyErrors.None));
+            Assert.False(DownloadController.RemoteServerCertificateValidationCallback(null, null, null, SslPolicyErrors.RemoteCertificateChainErrors));
         }
 
         [Fact]
