@@ -204,8 +204,6 @@ namespace DSACore
                         break;
 
                     case SystemReportTypes.SystemGatherQueryValueConversionType.BytesToGbs:
-                        // Rounding only adds .5 GB; the Format string in the XML must truncate
-                        // (for example "{0:0}") for this to round to the nearest whole gigabyte.
                         value = string.Format(query.Format, FormatWmiPropertyValueAsGigabytesFromBytes(value, false));
                         break;
 
@@ -919,11 +917,10 @@ namespace DSACore
             double result = 0;
             try
             {
-                // Example: 8589934592 bytes / 1024^3 = 8.0, plus .5 gives 8.5, which a "{0:0}"
-                // format shows as 9 because .NET rounds half away from zero. Format therefore must
-                // truncate, or round=false be used, for exact sizes. A parse failure returns 0,
-                // not null, so the default resource never replaces it.
-                result = long.Parse(value) / Math.Pow(1024, 3) + (round ? .5 : 0);
+                // Example: 8589934592 bytes / 1024^3 = 8.0, which rounding keeps at 8. A parse
+                // failure returns 0, not null, so the default resource never replaces it.
+                result = long.Parse(value) / Math.Pow(1024, 3);
+                result = round ? Math.Round(result) : result;
             }
             catch (Exception ex)
             {
@@ -941,9 +938,10 @@ namespace DSACore
             double result = 0;
             try
             {
-                // Divides by 1024^2, so the result is in GB from KB. The .05 offset fits a
-                // one-decimal format. Example: 16777216 KB gives 16.0 + .05 = 16.05.
-                result = long.Parse(value) / Math.Pow(1024, 2) + (round ? .05 : 0);
+                // Divides by 1024^2, so the result is in GB from KB, rounded to tenths for a
+                // one-decimal format. Example: 16777216 KB gives 16.0.
+                result = long.Parse(value) / Math.Pow(1024, 2);
+                result = round ? Math.Round(result, 1) : result;
             }
             catch (Exception ex)
             {

@@ -124,6 +124,7 @@ Console.WriteLine(""REPORT "" + result.SystemInventoryReportPath);");
         {
             using (var box = new Sandbox())
             {
+                box.LayWmi();
                 var output = Scan(box, "Scan");
                 var reportPath = Path.Combine(box.Root, "logs", "Detailed-System-Report.html");
                 Assert.Contains("REPORT " + reportPath, output);
@@ -134,6 +135,9 @@ Console.WriteLine(""REPORT "" + result.SystemInventoryReportPath);");
                 Assert.Contains("<h3>Networking</h3>", report);
                 Assert.Contains("<td>PCI\\VEN_8086&DEV_15F3&SUBSYS_00000000&REV_03</td>", report);
                 Assert.DoesNotContain("Json Tool", report);
+                // The WMI stand-in's exact sizes, 16 GiB and 8 GiB, rounded once.
+                Assert.Contains("<th class=\"level1\">Total Physical Memory</th>\n<td>16 GB</td>", report);
+                Assert.Contains("<th class=\"level1\">Free Physical Memory</th>\n<td>8.0 GB</td>", report);
             }
         }
     }

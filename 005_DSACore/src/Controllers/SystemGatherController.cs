@@ -921,9 +921,10 @@ namespace DSACore.Controllers
 
             try
             {
-                // Divides by 1024^3 and adds 0.5 when rounding, e.g. 8589934592 bytes gives 8.5.
-                // Unparsable input is logged and gives 0.
-                gigafBytes = (long.Parse(value) / Math.Pow(1024, 3) + (round ? 0.5 : 0));
+                // Divides by 1024^3 and rounds to whole gigabytes when rounding, e.g. 8589934592
+                // bytes gives 8. Unparsable input is logged and gives 0.
+                gigafBytes = long.Parse(value) / Math.Pow(1024, 3);
+                gigafBytes = round ? Math.Round(gigafBytes) : gigafBytes;
             }
             catch (Exception exception)
             {
@@ -946,9 +947,10 @@ namespace DSACore.Controllers
 
             try
             {
-                // Divides by 1024^2 and adds 0.05 when rounding, e.g. 8388608 KB gives 8.05.
+                // Divides by 1024^2 and rounds to tenths when rounding, e.g. 8388608 KB gives 8.0.
                 // Unparsable input is logged and gives 0.
-                gigafBytes = (long.Parse(value) / Math.Pow(1024, 2) + (round ? 0.05 : 0));
+                gigafBytes = long.Parse(value) / Math.Pow(1024, 2);
+                gigafBytes = round ? Math.Round(gigafBytes, 1) : gigafBytes;
             }
             catch (Exception exception)
             {
