@@ -215,6 +215,10 @@ namespace Tests.DsaService
             Assert.Equal(_service.Setting("AutoCheckScanLastScan"), details.Ticks.ToString());
             Assert.Equal(_service.Setting("NumberUpdatesAvailable"), details.AvailableUpdates.ToString());
             Assert.Equal(_service.Setting("UserInitiatedScan"), details.UserInitiatedScan.ToString());
+
+            // 014's generated proxy of the same contract sets every environment the service knows.
+            Channel<global::IDsa>("28381/DSACommunicationService/Dsa").SetSourceEnvironmentSetting(DSACore.SourceEnvironment.Dev);
+            Assert.Equal("2", _service.Setting("SourceEnvironment"));
         }
 
         [Fact]

@@ -25,6 +25,9 @@ namespace DSACore {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Test = 1,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Dev = 2,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
