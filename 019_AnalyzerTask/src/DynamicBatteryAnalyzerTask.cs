@@ -88,16 +88,16 @@ namespace AnalyzerTask
             List<Event> events = new List<Event>();
             string signal_power_state = "POWERON", signal_event_type = "AC";
             float signal_battery_percent_remaining = -1;
-            double signal_battery_minutes_remaining = -1, voltage = 0xffffffff;
+            double signal_battery_minutes_remaining = -1, unknownTime = 0xffffffff;
 
             events.Add(new Event(-1, EventType.SESSION_START, sampleData.First().MEASUREMENT_TIMESTAMP, signal_power_state, signal_event_type, signal_battery_percent_remaining, signal_battery_minutes_remaining));
 
             foreach (SampleData sample in sampleData)
             {
                 // Operations related to the scenarios of the events
-                if ((foundMetrics = sample.GetMetricsById(MetricsMap.metrics.BATT_VOLTAGE).ToList()).Count() > 0)
+                if ((foundMetrics = sample.GetMetricsById(MetricsMap.metrics.BATT_REMAINING_TIME).ToList()).Count() > 0)
                 {
-                    signal_battery_minutes_remaining = (voltage == foundMetrics[0].ival
+                    signal_battery_minutes_remaining = (unknownTime == foundMetrics[0].ival
                        ? -1
                        : foundMetrics[0].ival / 60.0);
                 }

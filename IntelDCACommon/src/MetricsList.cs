@@ -17,7 +17,7 @@ namespace Intel.DCA.Common
 
         public void Add_DynamicBattery()
         {
-            Add(MetricsMap.metrics.BATT_VOLTAGE, MetricsMap.metrics.BATT_CHG, MetricsMap.metrics.OS_RESUME,
+            Add(MetricsMap.metrics.BATT_REMAINING_TIME, MetricsMap.metrics.BATT_CHG, MetricsMap.metrics.OS_RESUME,
                 MetricsMap.metrics.OS_SUSPEND, MetricsMap.metrics.POWER_SOURCE);
         }
 

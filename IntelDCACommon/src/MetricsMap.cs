@@ -10,7 +10,7 @@ namespace Intel.DCA.Common
     {
         public enum metrics
         {
-            BATT_VOLTAGE,
+            BATT_REMAINING_TIME,
             BATT_CHG,
             OS_RESUME,
             OS_SUSPEND,
@@ -28,7 +28,7 @@ namespace Intel.DCA.Common
 
         internal static readonly Dictionary<metrics, string> Inputs = new Dictionary<metrics, string>
         {
-            { metrics.BATT_VOLTAGE, "ACPI-BATTERY:::VOLTAGE:mV:" },
+            { metrics.BATT_REMAINING_TIME, "ACPI-BATTERY:::REMAINING_TIME:s:" },
             { metrics.BATT_CHG, "ACPI-BATTERY:::CHARGE:%:" },
             { metrics.POWER_SOURCE, "ACPI-BATTERY:::POWER_SOURCE::" },
             { metrics.OS_RESUME, "OS:::SSTATE_UP::" },
