@@ -62,21 +62,27 @@ namespace Intel.DCA.OSPerfCounterAnalyzerTasks
             {
                 // Grouping is deferred; no data is read until the returned query is enumerated.
                 case SummaryDuration.Date:
-                    // Hour is pinned to 0 so every sample of a day maps to the same key, whatever
-                    // its hour.
+                    // Hour is pinned to 0 so every sample of one counter and calendar day maps to the
+                    // same key, whatever its hour.
                     return data.GroupBy(k => new DateTimeGroupByParam()
                     {
+                        Year = k.MEASUREMENT_TIME.Value.Year,
+                        Month = k.MEASUREMENT_TIME.Value.Month,
                         Day = k.MEASUREMENT_TIME.Value.Day,
                         Hour = 0,
+                        Input = k.ID_INPUT.ToString(),
                     });
 
                 case SummaryDuration.Date_Hour:
-                    // Hour comes from the timestamp, so samples at 10:05 and 10:55 share one group
-                    // and a sample at 11:00 starts the next.
+                    // Hour comes from the timestamp, so samples of one counter at 10:05 and 10:55
+                    // share one group and a sample at 11:00 starts the next.
                     return data.GroupBy(k => new DateTimeGroupByParam()
                     {
+                        Year = k.MEASUREMENT_TIME.Value.Year,
+                        Month = k.MEASUREMENT_TIME.Value.Month,
                         Day = k.MEASUREMENT_TIME.Value.Day,
                         Hour = k.MEASUREMENT_TIME.Value.Hour,
+                        Input = k.ID_INPUT.ToString(),
                     });
 
                 default:
