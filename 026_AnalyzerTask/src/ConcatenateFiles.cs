@@ -175,6 +175,8 @@ namespace AnalyzerTask
             foreach (var w in wl)
             {
                 string sourceDir = (w.Item2 == 0 ? options.CollectorDataLocation : options.CollectorUserDataLocation);
+                // The configured output name of the input that the prefix contains (or is).
+                string uploadOutput = InOutFileNames.First(item => w.Item1.Contains(item.Key)).Value.Item1;
 
                 string destFile;
                 string fileNameWithWildcard;
@@ -183,12 +185,12 @@ namespace AnalyzerTask
                 {
                     // Non-V8 groups become SURV8_<NAME><stamp>.tdt built from .td5 inputs; V8
                     // groups keep the .V8 extension and get no header.
-                    destFile = LEGACY_TDX_PREFIX + w.Item1.ToString().ToUpper() + GranularDT + WRITE_TDT_V5_EXT;
+                    destFile = LEGACY_TDX_PREFIX + uploadOutput + GranularDT + WRITE_TDT_V5_EXT;
                     fileNameWithWildcard = w.Item1 + "*" + FIND_TDT_V5_EXT; //Search the TD5 file containing "SPECIF-DL*"
                 }
                 else
                 {
-                    destFile = w.Item1.ToString().ToUpper() + GranularDT + FIND_V8_EXT;
+                    destFile = uploadOutput + GranularDT + FIND_V8_EXT;
                     fileNameWithWildcard = w.Item1 + "*" + FIND_V8_EXT;
                 }
 
